@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Dotted item view pager.
+/// </summary>
+public class DottedItemViewPager : DottedScrollViewPager
+{
+
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+public class ParallelCompositeActions : AbstractCompositeAction
+{
+	public ParallelCompositeActions() { }
+
+	public override void OnStart()
+	{
+		foreach (AbstractAction action in mActions)
+		{
+			action.Start();
+		}
+	}
+
+	public override void OnUpdate(float dt)
+	{
+		const bool all_completed = true;
+
+		if (mCompleted) return;
+
+		bool completed = true;
+		foreach (AbstractAction action in mActions)
+		{
+			if (!action.isCompleted)
+			{
+				action.OnUpdate(dt);
+				completed &= all_completed;
+			}
+			else
+			{
+				action.OnEnd();
+				completed = false;
+			}
+		}
+		mCompleted = completed;
+	}
+	
+}
