@@ -436,7 +436,7 @@ public class AdsManager : SingletonMonobehavior<AdsManager> {
 		}
 	}
 
-	public static void RegisterIAPForAds(Inventory inventory)
+	public static void RegisterIAPForAds(OnePF.Inventory inventory)
 	{
 		if (!Instance.sessionStarted)
 			return;

@@ -40,6 +40,18 @@ public class ChallengeClient : MonoBehaviour
   public event Action<AsyncCommand> CommandStarted;
   public event Action<AsyncCommand> CommandCompletion;
 
+  /// <summary>
+  /// Statuses of a failed sign-in, as raised by SigninFailed.
+  /// </summary>
+  public static class Result
+  {
+    public const int FAILED = 1;
+    public const int INVALID_SERVER_RESPONSE = 2;
+    public const int INVALID_XTOKEN = 3;
+    public const int USER_ASSOCIATED_WITH_FB = 10;
+    public const int FB_USER_MISMATCH = 11;
+  }
+
   public static void PostCommand(AsyncCommand command)
   {
     // Finds the client lazily by its object name. This only works after Awake has renamed the

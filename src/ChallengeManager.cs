@@ -255,7 +255,7 @@ public class ChallengeManager : Singleton<ChallengeManager> {
 
     //----------------------------------------------------------------
     public void CompleteMatch(Challenge currentChallenge) {
-        TutorialManager tutorial = Singleton<PlayerData>.Instance.Tutorial;
+        TutorialStatus tutorial = Singleton<PlayerData>.Instance.Tutorial;
 
         // The in_progress flag guards against sending the same match result twice; it is cleared
         // before sending so a repeated call does nothing.
@@ -263,7 +263,7 @@ public class ChallengeManager : Singleton<ChallengeManager> {
             currentChallenge.in_progress = false;
 
             Dictionary<string, object> json =  currentChallenge.CurrentResults.ToJSON();
-            string match_results = Json.Serialize(json);
+            string match_results = op.Serialize(json);
 
             ChallengeBattleCompleted cmd = new ChallengeBattleCompleted(currentChallenge.ChallengeId, currentChallenge.CurrentCharacter.id);
             cmd.SetArg("match_results",     match_results);

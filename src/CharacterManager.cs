@@ -9,7 +9,7 @@ using Scm.Common.XmlConfig;
 /// the equip screen.
 /// </summary>
 public class CharacterAttributes {
-    public enum CharacterStats { agility, attack, defense, stamina, strength }
+    public enum EStats { strength, stamina, agility, attack, defense }
 
     public const string LIGHT_CATEGORY   = "LIGHT";
     public const string MIDDLE_CATEGORY  = "MIDDLE";
@@ -423,7 +423,7 @@ public class CharacterManager : Singleton<CharacterManager> {
                 for (int n = 0; n < visualItems.Count; n++) {
                     VisualItem v = inventory.GetVisualItemById(visualItems[n] as String);
                     if (v != null) {
-                        character.SetVisualItem(v);
+                        character.SetVisualItem(v, false);
                     }
                 }
                 character.UpdateStats();

@@ -1,17 +1,7 @@
 using UnityEngine;
 using System;
 using BoxingRules;
-
-public interface FighterAnimEventDelegate {
-	void OnCombatMode();
-	void OnAttackStartFrame();
-	void OnAttackHitFrame();
-	void OnMissedAttack();
-	void UpdateCombatState();
-	void OnAfterAttack();
-	void OnAfterDefense();
-	void OnAfterRecovery();
-}
+using ImpactSurface = ItemProperties.PropMaterial;
 
 /// <summary>
 /// Binds one fighter's avatar, animator and audio to the combat logic; animation events call back

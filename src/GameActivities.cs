@@ -4,7 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using GameEvents;
+using static GameEvents;
 
 /// <summary>
 /// Static helpers for spending, earning and messages; purchase state is kept in static fields

@@ -135,7 +135,7 @@ public static class HttpUtility
     baseStr.Append(request.GetRequestHeader("X-Date"));
     baseStr.Append(request.GetRequestHeader("X-Platform"));
 
-    using (HMAC algo = HMAC.Create())
+    using (HMAC algo = new HMACSHA1())
     {
       algo.Key = Encoding.ASCII.GetBytes(ClientConfig.Instance.MAC_KEY);
       byte[] signature = algo.ComputeHash(Encoding.ASCII.GetBytes(baseStr.ToString()));

@@ -9,7 +9,7 @@ using OnePF;
 /// consume, and finally the delegate callback.
 /// </summary>
 public class InAppPurchase : Singleton<InAppPurchase>{
-    private Inventory productInventory;
+    private OnePF.Inventory productInventory;
     #region inapp
     bool initialized;
     bool billingEnabled;
@@ -97,7 +97,7 @@ public class InAppPurchase : Singleton<InAppPurchase>{
     #endregion initialization
     #endregion
 
-    public Inventory Inventory { get { return productInventory; } }
+    public OnePF.Inventory Inventory { get { return productInventory; } }
     /// <summary>
     /// Returns null until the inventory query has succeeded.
     /// </summary>
@@ -280,7 +280,7 @@ public class InAppPurchase : Singleton<InAppPurchase>{
         initialized = true;
     }
 
-    private void OnQueryInventorySuccess(Inventory inventory)
+    private void OnQueryInventorySuccess(OnePF.Inventory inventory)
     {
         productInventory = inventory;
         initialized = true;

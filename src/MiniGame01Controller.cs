@@ -38,7 +38,6 @@ public class MiniGame01Controller : MiniGameController
 
 	private void OnTargetHit(GameObject hitTarget, float responseTime, bool hit)
 	{		
-		score.UpdateScore(responseTime);
 		AfterTargetHitEvent(hitTarget.transform, responseTime);
 
 		if(hit)

@@ -40,7 +40,7 @@ public class MountPoint
                 return;
             }
 
-            Transform bone3d = animator.GetBoneTransform(b);
+            Transform bone3d = animator.GetBoneTransform((HumanBodyBones)b);
             nodeObject.transform.parent = bone3d;
 
             // Restore local pos and rot

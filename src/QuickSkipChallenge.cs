@@ -51,7 +51,7 @@ public class QuickSkipChallenge : MonoBehaviour, QuickSkipDelegate {
 		int percentMultiplier = Singleton<GameDatabase>.Instance.QuickSkipReduction.GetChallengeReduction(character.Weight, completePercent);
 
 		unlockCost.coins = 0;
-		unlockCost.gems = MathUtils.CeilIntDiv(srcCost.gems * boxerMultiplier * percentMultiplier, 100 * 100);
+		unlockCost.gems = MathUtils.CeilIntDiv(srcCost.gems * boxerMultiplier * percentMultiplier, 100 * 100, 1);
 	}
 
 	public void OnSkip() {

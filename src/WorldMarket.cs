@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using BC_Json = BestHTTP.JSON;
 
 /// <summary>
 /// One sale listing from the world marketplace as sent by the server.

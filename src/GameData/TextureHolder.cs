@@ -1,0 +1,6 @@
+/// <summary>
+/// Base of the holders of item textures.
+/// </summary>
+public class TextureHolder
+{
+}

@@ -1,0 +1,7 @@
+public enum HttpContentType
+{
+	Form,
+	Json,
+	Text,
+	Binary
+}

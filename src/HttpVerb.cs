@@ -1,0 +1,5 @@
+public enum HttpVerb
+{
+	Get,
+	Post
+}

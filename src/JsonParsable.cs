@@ -1,0 +1,4 @@
+public interface JsonParsable
+{
+	void ParseFromJSON(object data);
+}
