@@ -186,8 +186,8 @@ public class TutorialStatus
 		{
 			mainTutorial.MarkOver();
 			CombatTutorialCompleted = true;
+			NotifyStateChanged();
 		}
-		NotifyStateChanged();
 	}
 
 	public void SetFTE(FirstTimeEvent fte)

@@ -466,7 +466,7 @@ public class UIManager : MonoBehaviour
         instance._uiCommands.Enqueue(new UIShowDialog(instance, dialogParams));
     }
 	
-    public static void ShowErrorDialog(string message, string action, object receiver, string onClosed, string onAction)
+    public static void ShowErrorDialog(string message, string action, object receiver, string onClosed, string onAction = null)
     {
         UIDialogParams dialogParams = new UIDialogParams();
 		if(action != null)
@@ -523,7 +523,7 @@ public class UIManager : MonoBehaviour
         instance._uiCommands.Enqueue(new UIChangeView(instance, currentView, nextView));
     }
 
-	public static void ShowPopup(GameObject prefab, bool instantiate, Action<GameObject> onInit = null)
+	public static void ShowPopup(GameObject prefab, bool instantiate = false, Action<GameObject> onInit = null)
 	{
         instance._uiCommands.Enqueue(new UIShowPopup(instance, prefab, instantiate, onInit));		
 	}

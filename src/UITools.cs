@@ -707,7 +707,7 @@ public class UITools
         }
     }
 
-    public static void SetActive(Transform parent, string child, bool active)
+    public static void SetActive(Transform parent, string child, bool active = true)
     {
         if (parent != null)
         {

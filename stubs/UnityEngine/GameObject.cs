@@ -86,6 +86,7 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_GameObject = this;
+			if (c is MonoBehaviour) FillSerializedDefaults(c, 0);
 			m_Components.Add(c);
 			var mb = c as MonoBehaviour;
 			if (mb != null) mb.Refresh();

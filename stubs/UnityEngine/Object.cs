@@ -112,6 +112,27 @@ namespace UnityEngine
 			return s_Fields[type] = list.ToArray();
 		}
 
+		// Gives null serialized fields (strings, arrays, lists, [Serializable] classes) the empty values a loaded object has.
+		internal static void FillSerializedDefaults(object o, int depth)
+		{
+			if (depth > 7) return;
+			foreach (FieldInfo f in InstanceFields(o.GetType()))
+			{
+				if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField), true) || f.GetValue(o) != null) continue;
+				Type t = f.FieldType;
+				object v = null;
+				if (t == typeof(string)) v = "";
+				else if (t.IsArray && t.GetArrayRank() == 1) v = Array.CreateInstance(t.GetElementType(), 0);
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+				else if (t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+				{
+					v = Activator.CreateInstance(t);
+					FillSerializedDefaults(v, depth + 1);
+				}
+				if (v != null) f.SetValue(o, v);
+			}
+		}
+
 		static void Remap(Object o, Dictionary<Object, Object> map)
 		{
 			foreach (FieldInfo f in InstanceFields(o.GetType()))

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class InputFilterTests
+	{
+		[Fact]
+		public void NameField_DropsEmojiFromTypedText()
+		{
+			PlayerLoop.Reset();
+			GameObject go = new GameObject("NameInput");
+			ChangeNameInputField input = go.AddComponent<ChangeNameInputField>();
+			PlayerLoop.Frame();
+
+			go.SendMessage("OnInput", "Bo\U0001F600b \U0001F44D!");
+
+			Assert.Equal("Bob !", input.text);
+		}
+
+		[Theory]
+		[InlineData('x', '\u2192', '\0')]
+		[InlineData('x', '\u3000', '\0')]
+		[InlineData('x', 'a', 'a')]
+		[InlineData('x', '\u00e8', '\u00e8')]
+		[InlineData('\ud835', '\udc00', '\0')]
+		[InlineData('\ud83d', '\ude00', '\ude00')]
+		public void SymbolsFilter_RejectsSymbolBlocks(char previous, char ch, char result)
+		{
+			Assert.Equal(result, UIInputFilter.SymbolsFilter("x" + previous, ch));
+		}
+
+		[Fact]
+		public void NameDatabase_BuildsNamesFromTwoEntriesOfTheGender()
+		{
+			NameDatabase names = ScriptableObject.CreateInstance<NameDatabase>();
+			names.maleData = new[] { "Marco;Rossi;The Hammer", "Luca;Bianchi;Iron Fist" };
+			names.femalData = new[] { "Giulia;Rinaldi;The Storm", "Sara;Moretti;Quicksilver" };
+			HashSet<string> maleFirst = new HashSet<string> { "Marco Luca", "Marco Bianchi", "Rossi Luca", "Rossi Bianchi",
+				"Luca Marco", "Luca Rossi", "Bianchi Marco", "Bianchi Rossi" };
+
+			for (int seed = 0; seed < 10; seed++)
+			{
+				UnityEngine.Random.InitState(seed);
+				string name, alias;
+				names.GetRandomName('M', out name, out alias);
+				Assert.Contains(name, maleFirst);
+				Assert.Contains(alias, new[] { "The Hammer", "Iron Fist" });
+
+				names.GetRandomName('F', out name, out alias);
+				Assert.Contains(alias, new[] { "The Storm", "Quicksilver" });
+			}
+		}
+	}
+}

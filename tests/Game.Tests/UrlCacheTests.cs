@@ -1,0 +1,47 @@
+using System.Collections.Specialized;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class UrlCacheTests
+	{
+		static NameValueCollection Headers(string lines)
+		{
+			NameValueCollection headers = new NameValueCollection();
+			foreach (string line in lines.Split('\n'))
+			{
+				int colon = line.IndexOf(':');
+				if (colon > 0) headers.Add(line.Substring(0, colon), line.Substring(colon + 1).Trim());
+			}
+			return headers;
+		}
+
+		[Fact]
+		public void Cache_ReturnsAResponseWithinItsMaxAge()
+		{
+			URLCache cache = new URLCache(3 << 20, "ChallengeCache", null);
+
+			cache.CacheRequest("/app_data/db.dat", "payload", 7, Headers("Cache-Control: public, max-age=60"));
+
+			URLCacheMemoryInfo hit = cache.GetCachedDataForRequest("/app_data/db.dat");
+			Assert.NotNull(hit);
+			Assert.Equal("payload", hit.rawData);
+			Assert.Null(cache.GetCachedDataForRequest("/app_data/other"));
+		}
+
+		[Theory]
+		[InlineData("ETag: \"abc\"\nCache-Control: max-age=60")]
+		[InlineData("Cache-Control: no-cache, max-age=60")]
+		[InlineData("Cache-Control: max-age=0")]
+		[InlineData("Cache-Control: private")]
+		[InlineData("")]
+		public void Cache_SkipsResponsesThatMayNotBeKept(string headers)
+		{
+			URLCache cache = new URLCache(3 << 20, "ChallengeCache", null);
+
+			cache.CacheRequest("/user/profile", "payload", 7, Headers(headers));
+
+			Assert.Null(cache.GetCachedDataForRequest("/user/profile"));
+		}
+	}
+}
