@@ -38,7 +38,7 @@ static class Program
 		while (!PlayerLoop.QuitRequested)
 		{
 			string line;
-			while (s_Input.TryDequeue(out line))
+			while (!PlayerLoop.QuitRequested && s_Input.TryDequeue(out line))
 				if (!Execute(line.Trim())) return 0;
 			if (s_InputEnded && s_Input.IsEmpty) break;
 			Step();
@@ -70,14 +70,22 @@ static class Program
 		var client = new GameObject("ChallengeClient");
 		client.AddComponent<RemoteClock>();
 		client.AddComponent<ChallengeClient>();
-		new GameObject("GameManager").AddComponent<GameManager>();
+		GameObject game = new GameObject("GameManager");
+		game.AddComponent<GameManager>();
+		// A scene object: AdsManager.CreateInstance makes none while one exists, and its Start instantiates
+		// the prefab set in its field.
+		GameObject fuse = Resources.Load<GameObject>("FuseSDK");
+		if (fuse.GetComponent<FuseSDK>() == null) fuse.AddComponent<FuseSDK>();
+		GameObject ads = new GameObject("AdsManager");
+		ads.transform.parent = game.transform;
+		ads.AddComponent<AdsManager>().fusePrefab = fuse;
 
 		GameObject managerObject = Node("UIManager", null);
 		UIManager manager = managerObject.AddComponent<UIManager>();
-		GameObject camera = Node("Camera", managerObject.transform);
-		camera.AddComponent<Camera>().cullingMask = 1 << s_UILayer;
-		camera.AddComponent<UICamera>();
+		UICameraFor(managerObject.transform);
 		GameObject top = Node("TopUI", managerObject.transform);
+		top.layer = LayerMask.NameToLayer("UI_Top");
+		UICameraFor(top.transform);
 		manager.Top_UI = top;
 		Hidden(Node("black_bg", top.transform));
 		manager.uiSpinner = Hidden(Label("Spinner", top.transform, "..."));
@@ -104,10 +112,10 @@ static class Program
 		StartScreen start = startObject.AddComponent<StartScreen>();
 		start.btnStart = Button("btn_start", startObject.transform, "Start");
 		start.btnFbLogin = Button("btn_fb_login", startObject.transform, "");
-		start.fbPicture = Node("fb_picture", startObject.transform);
+		start.fbPicture = Hidden(Node("fb_picture", startObject.transform));
 		start.fbPicture.AddComponent<FbPicture>();
-		start.fbLoginIncentive = Label("fb_login_incentive", startObject.transform, "");
-		start.fbLoginBonus = Label("fb_login_bonus", startObject.transform, "");
+		start.fbLoginIncentive = Hidden(Label("fb_login_incentive", startObject.transform, ""));
+		start.fbLoginBonus = Hidden(Label("fb_login_bonus", startObject.transform, ""));
 		start.txtLoading = Label("txt_loading", startObject.transform, "Loading...");
 
 		new GameObject("Host").AddComponent<FsmTap>();
@@ -116,9 +124,18 @@ static class Program
 	static GameObject Node(string name, Transform parent)
 	{
 		var go = new GameObject(name);
-		go.layer = s_UILayer;
+		go.layer = parent != null ? parent.gameObject.layer : s_UILayer;
 		if (parent != null) go.transform.parent = parent;
 		return go;
+	}
+
+	// The camera that takes NGUI's events for its parent's layer (UI_Main, or UI_Top for dialogs and
+	// the loading screen, which the game's input lock on UI_Main leaves clickable).
+	static void UICameraFor(Transform parent)
+	{
+		GameObject go = Node("Camera", parent);
+		go.AddComponent<Camera>().cullingMask = 1 << go.layer;
+		go.AddComponent<UICamera>().eventReceiverMask = 1 << go.layer;
 	}
 
 	static GameObject Label(string name, Transform parent, string text)
@@ -196,7 +213,7 @@ static class Program
 		GameObject go = t.gameObject;
 		if (!go.activeInHierarchy) return;
 		path = path == null ? go.name : path + "/" + go.name;
-		if (go.layer == s_UILayer)
+		if (go.layer != 0)
 		{
 			UILabel label = go.GetComponent<UILabel>();
 			UIInput input = go.GetComponent<UIInput>();

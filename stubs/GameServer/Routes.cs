@@ -380,7 +380,7 @@ namespace GameServer
 		{
 			var p = r.P;
 			var row = Item(id);
-			if (row == null || Data.Items.Get(row, "remove") != null) throw new Fail(2003, 0, J.Obj("remove", true, "coins", new int[0], "gems", new int[0]));
+			if (row == null || Data.Items.Get(row, "remove") != null) throw new Fail(2003, 0, J.Obj("remove", true, "coins", Prices(row, "coins"), "gems", Prices(row, "gems")));
 			var t = Data.Items;
 			string type = t.Get(row, "itemType"), cat = t.Get(row, "category");
 			Boxer b = r.Arg("character_id") != null ? MyBoxer(r) : null;
@@ -411,6 +411,12 @@ namespace GameServer
 				p.Add(p.Stats, "totalEquipFight", 1);
 			}
 			return Bal(p);
+		}
+
+		// An item's price per level (coins.0, coins.1, ...): the client indexes them after a refused purchase.
+		List<int> Prices(string[] row, string col)
+		{
+			return Data.Items.Headers.Where(h => h.StartsWith(col + ".")).Select(h => row == null ? 0 : Data.Items.Int(row, h)).ToList();
 		}
 
 		object BuyCoins(Req r)
