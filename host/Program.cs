@@ -1,5 +1,5 @@
 // The host: Unity's part of a start. Builds the boot scene in code, runs the player loop, prints the log
-// and each state the game's FSM enters, and takes typed input (click, type, show, wait, quit).
+// and each state the game's FSM enters, and takes typed input (click, type, key, show, wait, quit).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,7 +31,7 @@ static class Program
 		ClientConfig config = Resources.Load<ClientConfig>("GameSettings");
 		if (port > 0) config.APP_URL = "127.0.0.1:" + port;
 		Console.WriteLine("[host] server http://" + config.APP_URL + "/" + config.API_VERSION + ", data " + PlayerLoop.DataPath);
-		Console.WriteLine("[host] commands: click <path> | type <path> <text> | show | wait <state|seconds> | quit");
+		Console.WriteLine("[host] commands: click <path> | type <path> <text> | key <KeyCode> | show | wait <state|seconds> | quit");
 
 		BuildBootScene();
 		new Thread(ReadInput) { IsBackground = true }.Start();
@@ -105,10 +105,21 @@ static class Program
 		Hidden(Node("black_bg", dialog.transform));
 		manager.dialogAlert = dialog;
 
+		BuildStartScreen(false);
+
+		GameObject host = new GameObject("Host");
+		host.AddComponent<FsmTap>();
+		UnityEngine.Object.DontDestroyOnLoad(host);
+	}
+
+	// The UI root with the start screen: hidden in the boot scene (InitState shows it), shown in the
+	// Signin scene a reset loads.
+	internal static void BuildStartScreen(bool active)
+	{
 		GameObject uiRoot = Node("UIRoot", null);
 		uiRoot.tag = "UI_Root";
 		GameObject startObject = Node("BC_StartScreen", uiRoot.transform);
-		startObject.SetActive(false);
+		startObject.SetActive(active);
 		StartScreen start = startObject.AddComponent<StartScreen>();
 		start.btnStart = Button("btn_start", startObject.transform, "Start");
 		start.btnFbLogin = Button("btn_fb_login", startObject.transform, "");
@@ -117,8 +128,6 @@ static class Program
 		start.fbLoginIncentive = Hidden(Label("fb_login_incentive", startObject.transform, ""));
 		start.fbLoginBonus = Hidden(Label("fb_login_bonus", startObject.transform, ""));
 		start.txtLoading = Label("txt_loading", startObject.transform, "Loading...");
-
-		new GameObject("Host").AddComponent<FsmTap>();
 	}
 
 	static GameObject Node(string name, Transform parent)
@@ -185,6 +194,14 @@ static class Program
 				break;
 			case "wait":
 				Wait(arg);
+				break;
+			case "key":
+				KeyCode key;
+				if (!Enum.TryParse(arg, out key)) { Console.WriteLine("[host] unknown key: " + arg); break; }
+				Input.SetKey(key, true);
+				Step();
+				Input.SetKey(key, false);
+				Console.WriteLine("[key] " + key);
 				break;
 			default:
 				Console.WriteLine("[host] unknown command: " + parts[0]);
@@ -278,5 +295,10 @@ class FsmTap : MonoBehaviour
 		public override void OnUpdate() { m_State.OnUpdate(); }
 		public override void OnPush() { m_State.OnPush(); }
 		public override void OnPop() { Console.WriteLine("[FSM] back to " + m_Name); m_State.OnPop(); }
+	}
+
+	void OnLevelWasLoaded()
+	{
+		if (SceneManager.GetActiveScene().name == "Signin") Program.BuildStartScreen(true);
 	}
 }

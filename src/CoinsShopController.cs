@@ -59,7 +59,7 @@ internal class CoinsShopController : CurrencyShopController
 		}
 	}
 
-	void OnBuyBucks(GameObject dlg)
+	public void OnBuyBucks(GameObject dlg)
 	{
 		controller.ShowBucksPacks(true);
 	}

@@ -830,7 +830,7 @@ public class GameManager : MonoBehaviour {
 		//Version changed
 		case 601:
 			Analytics.SendDesignEvent(Analytics.EventArea.NULL,"ERROR:VERSION_CHANGED");
-			UIManager.ShowDialogMessage (TextManager.GetText("TXT_version_update"), this, "DownloadNewVersion", "OnExitApplication");
+			UIManager.ShowDialogMessage (TextManager.GetText("TXT_version_update"), gameObject, "DownloadNewVersion", "OnExitApplication");
 			break;
 		//Server Unavailable
 		case 503:
@@ -891,7 +891,7 @@ public class GameManager : MonoBehaviour {
 	{
 		if (!exitingApplication) {
 			exitingApplication = true;
-			UIManager.ShowDialogMessage(TextManager.GetText("TXT_quit_application"), this, "OnExitConfirm", "OnExitCancel");
+			UIManager.ShowDialogMessage(TextManager.GetText("TXT_quit_application"), gameObject, "OnExitConfirm", "OnExitCancel");
 		}
 	}
 	

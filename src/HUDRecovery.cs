@@ -157,7 +157,7 @@ public class HUDRecovery : MonoBehaviour
         // or they pile up across uses.
         SingletonMonobehavior<AdsManager>.Instance.onAdOpened += OnAdsShown;
         SingletonMonobehavior<AdsManager>.Instance.onAdClosed  += OnAdsClosed;
-        if (!AdsManager.ShowTag("672f7c6"))
+        if (!AdsManager.ShowTag(AdsManager.TAG_KORECOVERY))
         {
             // If the ad can't be shown, runs the close path right away so handlers are removed and
             // the banner hidden.

@@ -72,7 +72,7 @@ public class MainMenu : MonoBehaviour, EventPublisher.Listener {
         menubar.gameObject.SetActive(true);
 
         // Prefetch before any flow so an ad can be ready when placements are shown.
-        AdsManager.Prefetch("YOUR_AD_PLACEMENT_ID");
+        AdsManager.Prefetch(AdsManager.TAG_PREMATCH);
 
         // No last scene means a fresh launch; otherwise the menu reopens the results of the fight
         // or minigame just left.

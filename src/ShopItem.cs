@@ -155,7 +155,7 @@ public class ShopItem : BaseItemWithIcon
 				itemClass = ShopItemClass.CollectFightingBoost;
 			else
 			if(category=="ICC_KORECHARGE")
-				itemClass = ShopItemClass.CollectEnergyRestore;
+				itemClass = ShopItemClass.CollectKORestore;
 			else
 			if(category=="ICC_FIGHTBOOST")
 				itemClass =ShopItemClass.CollectStatsBoost;

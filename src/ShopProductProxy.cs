@@ -108,6 +108,7 @@ public class ShopProductProxy: CSVImport
 	{
 		_price.coins= _info.coins[0];
 		_price.gems = _info.gems[0];
+		UpdateAvailable(currentTime);
 	}
 
 	/// <summary>

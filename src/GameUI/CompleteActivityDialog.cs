@@ -13,6 +13,8 @@ public class CompleteActivityDialog : MonoBehaviour
 
 	Action confirm;
 	Action cancel;
+	string message;
+	VirtualCurrency.Credits cost;
 
 	void Start()
 	{
@@ -25,6 +27,12 @@ public class CompleteActivityDialog : MonoBehaviour
 	{
 		confirm = onConfirm;
 		cancel = onCancel;
+		this.message = message;
+		this.cost = cost;
+	}
+
+	void RefreshContents()
+	{
 		UITools.SetLabelText(txtMessage, message);
 		UITools.FillPrice(price, cost);
 	}

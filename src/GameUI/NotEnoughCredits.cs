@@ -30,17 +30,17 @@ public class NotEnoughCredits : MonoBehaviour
 		UIManager.ShowActionDialog(message, TextManager.GetText("TXT_goto_credits"), this, "OnGoToBucks");
 	}
 
-	void OnConvertConfirm(GameObject dialog)
+	public void OnConvertConfirm(GameObject dialog)
 	{
 		GameActivities.ConvertCurrency();
 	}
 
-	void OnConvertCancel(GameObject dialog)
+	public void OnConvertCancel(GameObject dialog)
 	{
 		GameActivities.ResetConversion();
 	}
 
-	void OnGoToBucks(GameObject dialog)
+	public void OnGoToBucks(GameObject dialog)
 	{
 		UIManager.Context.SetString("CreditShopFrom", "nobucks");
 		ShowCreditsShop(VirtualCurrency.GEMS);

@@ -17,7 +17,7 @@ public class NotEnoughEnergy : MonoBehaviour
 		UIManager.ShowView(energyShop, UIManager.OpenMode.SubPanel);
 	}
 
-	void OnGoToEnergyShop(GameObject dialog)
+	public void OnGoToEnergyShop(GameObject dialog)
 	{
 		ShowEnergyShop();
 	}

@@ -36,7 +36,7 @@ public class ShopShortcut : MonoBehaviour
 		UIManager.ShowView(shopCategories, UIManager.OpenMode.SubPanel);
 	}
 
-	void OnShortcutConfirm(GameObject dialog)
+	public void OnShortcutConfirm(GameObject dialog)
 	{
 		if (categoryLink)
 			OnGoToCategory(filter);

@@ -16,12 +16,12 @@ public class TrainingShortcut : MonoBehaviour
 		UIManager.ShowActionDialog(message, TextManager.GetText("TXT_goto_training"), this, "OnGoToTraining", "OnCancel");
 	}
 
-	void OnGoToTraining(GameObject dialog)
+	public void OnGoToTraining(GameObject dialog)
 	{
 		UIManager.ShowView(trainings, UIManager.OpenMode.SubPanel);
 	}
 
-	void OnCancel(GameObject dialog)
+	public void OnCancel(GameObject dialog)
 	{
 		if (cancel != null)
 			cancel();

@@ -186,6 +186,7 @@ namespace GameServer
 			var rounds = res.ContainsKey("roundResults") ? res["roundResults"] as List<object> : null;
 			c.Score += J.Int(res, "matchScore");
 			if (won) { c.Victories++; c.Next = m + 1; }
+			if (c.Rematch != null && m < c.Rematch.Length) c.Rematch[m] = !won;
 			c.Won = won && c.Next >= c.Matches;
 			c.Lost = !won;
 			c.Bits = Active | (c.Won ? WonBit : 0) | (c.Lost ? LostBit : 0);
@@ -259,6 +260,7 @@ namespace GameServer
 			var d = Bal(p, "scores", new Dictionary<string, int>(p.Scores), "earn_belts", belts, "earnedXp", xp,
 				"new_challenge_set", newSet, "rewards", J.Obj("coins", coins, "gems", gems));
 			if (injury != null) d["injury"] = injury;
+			if (bc.Offered.Contains(c)) d["next_challenge"] = c.ToJson();
 			return d;
 		}
 
@@ -556,7 +558,7 @@ namespace GameServer
 				for (int i = 0; i < bots; i++)
 				{
 					var b = Opponent(GameData.Weights[i % 3], tierIndex, "bot", rnd);
-					t.Bots.Add(new Participant { UserId = "bot-" + tier + "-" + i, Name = b.Name, Points = rnd.Next(20 * tierIndex, 200 * tierIndex) });
+					t.Bots.Add(new Participant { UserId = (900000 + 100 * tierIndex + i).ToString(), Name = b.Name, Points = rnd.Next(20 * tierIndex, 200 * tierIndex) });
 				}
 				p.Tournament = t;
 				p.Tier = tier;

@@ -56,7 +56,7 @@ namespace GameServer
 			var xps = Stats.Cast<object>().ToList();
 			var visual = Visual.Where(v => !string.IsNullOrEmpty(v)).ToList();
 			var d = J.Obj("id", Id, "created", J.Time(Created), "name", Name, "alias", Alias, "nation", Nation,
-				"weight", Weight, "user", Owner != null ? Owner.Id.ToString() : "", "user_name", Owner != null ? Owner.Name : "",
+				"weight", Weight, "user", Owner != null ? Owner.Id.ToString() : "", "user_name", Owner != null ? Owner.Name : null,
 				"max_items_slot", MaxItemsSlot, "on_sale", OnSale, "energy", Energy, "regenStart", RegenStart,
 				"level.xp", LevelXp, "training.xp", TrainingXp, "model", Model, "gender", Gender, "stats.name", names, "stats.xp", xps,
 				"career", J.Obj("stats", new Dictionary<string, int>(Career), "belts", Belts.ToList()),

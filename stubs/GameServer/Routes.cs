@@ -315,7 +315,7 @@ namespace GameServer
 		object UserGym(Req r)
 		{
 			ulong id;
-			if (ulong.TryParse(r.Arg("user_id"), out id)) return Gym(_players.FirstOrDefault(x => x.Id == id));
+			if (ulong.TryParse(r.Arg("user_id"), out id) && _players.Any(x => x.Id == id)) return Gym(_players.First(x => x.Id == id));
 			var rnd = Rand("gym", r.Arg("user_id"));
 			var list = new List<object>();
 			foreach (string w in GameData.Weights)

@@ -111,12 +111,23 @@ namespace Game.Tests
 				CharacterManager.Instance.ResetState();
 				RewardManager.Instance.ResetState();
 				PlayerData.Instance.ResetState();
+				ClearFreeStats(PlayerData.Instance.Stats);
 				ChallengeManager.Instance.ResetState();
 				BettingManager.Instance.ResetState();
 				RateUs.Instance.ResetState();
 				TimerManager.Instance.ResetTimers();
 				TournamentManager.Instance.Reset();
 			}
+		}
+
+		// GameStats.Clear zeroes only its named counters; the free keys (category counts) would carry one test's purchases into the next.
+		static void ClearFreeStats(GameStats stats)
+		{
+			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			var values = (Dictionary<string, int>)typeof(GameStats).GetField("_stats", flags).GetValue(stats);
+			var named = new HashSet<string>((string[])typeof(GameStats).GetField("_statsList", flags).GetValue(stats));
+			foreach (string key in new List<string>(values.Keys))
+				if (!named.Contains(key)) values.Remove(key);
 		}
 
 		void OnLog(string text, string stackTrace, LogType type)

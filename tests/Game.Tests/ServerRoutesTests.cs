@@ -272,16 +272,23 @@ namespace Game.Tests
 
 			AsyncCommand failed = null;
 			ShopItemBuy buy = BuyEnergy(bar, boxer, c => failed = c);
-
-			Assert.Same(buy, failed);
-			Assert.Equal((int)RemoteResult.MARKET_NO_PRODUCT, buy.Status);
-			Assert.Empty(f.ServerErrors);
-			// EnergyShop.HandleBuyFailure: the product takes the reply's status, then the list is rebuilt.
-			bar.UpdateItemStatusFromJSON(buy.GetJsonObject());
-			Assert.True(bar.Removed);
-			bar.UpdateItemStatus(ChallengeClient.Now);
-			Assert.Equal(price, bar.price.gems);
-			Assert.Equal(gems, PlayerData.Instance.Credits.Gems);
+			try
+			{
+				Assert.Same(buy, failed);
+				Assert.Equal((int)RemoteResult.MARKET_NO_PRODUCT, buy.Status);
+				Assert.Empty(f.ServerErrors);
+				// EnergyShop.HandleBuyFailure: the product takes the reply's status, then the list is rebuilt.
+				bar.UpdateItemStatusFromJSON(buy.GetJsonObject());
+				Assert.True(bar.Removed);
+				bar.UpdateItemStatus(ChallengeClient.Now);
+				Assert.Equal(price, bar.price.gems);
+				Assert.Equal(gems, PlayerData.Instance.Credits.Gems);
+			}
+			finally
+			{
+				// The shop catalogue is loaded once per process: later tests must find the product again.
+				bar.UpdateItemStatusFromJSON(("{\"remove\":false,\"coins\":[0],\"gems\":[" + price + "]}").ObjectFromJson());
+			}
 		}
 
 		[Theory]
