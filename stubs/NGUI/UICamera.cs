@@ -23,6 +23,8 @@ public class UICamera : MonoBehaviour
 
 	public int eventReceiverMask = -1;
 
+	static UICamera() { PlayerLoop.Resetting += () => { inputEnabled = true; currentTouch = null; hoveredObject = null; }; }
+
 	void OnEnable() { if (!mList.Contains(this)) mList.Add(this); }
 	void OnDisable() { mList.Remove(this); }
 

@@ -17,6 +17,9 @@ namespace UnityEngine
 		public static bool LogToConsole = true;
 		public static bool QuitRequested { get; internal set; }
 
+		// Raised by Reset: the stand-ins outside the engine clear their own statics with the world.
+		public static event Action Resetting;
+
 		public static string DataPath
 		{
 			get
@@ -107,6 +110,7 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 			Time.Reset();
 			QuitRequested = false;
+			if (Resetting != null) Resetting();
 		}
 	}
 }

@@ -231,7 +231,7 @@ namespace Game.Tests
 
 		public string Expect(Func<string, bool> match, string what, int seconds = Seconds, Action poll = null)
 		{
-			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds), nextPoll = DateTime.UtcNow;
 			while (true)
 			{
 				bool exited = _process.HasExited;
@@ -244,7 +244,11 @@ namespace Game.Tests
 						Assert.Fail("no line with " + what + " from the host:\n" + string.Join("\n", _lines));
 					Monitor.Wait(_lines, 200);
 				}
-				if (poll != null) poll();
+				if (poll != null && DateTime.UtcNow >= nextPoll)
+				{
+					poll();
+					nextPoll = DateTime.UtcNow.AddMilliseconds(200);
+				}
 			}
 		}
 

@@ -117,7 +117,18 @@ namespace Game.Tests
 				RateUs.Instance.ResetState();
 				TimerManager.Instance.ResetTimers();
 				TournamentManager.Instance.Reset();
+				ResetPurchaseFlow(InAppPurchase.Instance);
+				GameActivities.ResetConversion();
 			}
+		}
+
+		// A purchase flow left running (its plugin callback went with the player loop) refuses the next; the store holds no purchase at a start.
+		static void ResetPurchaseFlow(InAppPurchase store)
+		{
+			typeof(InAppPurchase).GetMethod("ResetFlowData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(store, null);
+			if (store.Inventory != null)
+				foreach (OnePF.Purchase purchase in store.GetPurchasedSkus())
+					store.Inventory.ErasePurchase(purchase.Sku, purchase.OrderId);
 		}
 
 		// GameStats.Clear zeroes only its named counters; the free keys (category counts) would carry one test's purchases into the next.

@@ -227,7 +227,7 @@ namespace Game.Tests
 			try
 			{
 				InAppPurchase.Instance.Purchase("OFFER_STARTER", "welcomepack", new Offers());
-				Assert.True(f.RunUntil(() => PlayerData.Instance.HasBougthOffer("OFFER_STARTER")));
+				Assert.True(f.RunUntil(() => PlayerData.Instance.HasBougthOffer("OFFER_STARTER") && InAppPurchase.Instance.GetPurchasedSkus().Count == 0));
 			}
 			finally
 			{
