@@ -102,7 +102,7 @@ public class ShopProductProxy: CSVImport
     }    
 		
 	/// <summary>
-	/// Resets the price to level 0; call this before SetCostMultiplier. currentTime is not used.
+	/// Resets the price to level 0 and updates whether the product is available at currentTime; call this before SetCostMultiplier.
 	/// </summary>
 	public void UpdateItemStatus(DateTime currentTime)
 	{

@@ -15,23 +15,10 @@ namespace Game.Tests
 	public class BattleTests : IDisposable
 	{
 		readonly ServerFixture f = new ServerFixture();
-		readonly List<string> exceptions = new List<string>();
-
-		public BattleTests()
-		{
-			Application.logMessageReceived += OnLog;
-		}
 
 		public void Dispose()
 		{
-			Application.logMessageReceived -= OnLog;
 			f.Dispose();
-		}
-
-		void OnLog(string text, string stack, LogType type)
-		{
-			if (type == LogType.Exception)
-				exceptions.Add(text + "\n" + stack);
 		}
 
 		static Character Boxer(string id, int statXp)
@@ -492,7 +479,7 @@ namespace Game.Tests
 			Assert.Equal(hp + player.hp.max * item.actions[0].updgradeValues[0] / 100, player.hp.current);
 			Assert.Empty(player.koRestoreItems);
 			Assert.Null(player.Items[0]);
-			Assert.Empty(exceptions);
+			Assert.Empty(f.Exceptions);
 		}
 
 		[Fact]
@@ -540,7 +527,7 @@ namespace Game.Tests
 			var stored = current.GetList("results")[challenge.CurrentMatch] as JsonObject;
 			Assert.Equal(results.winner, stored.ParseInt("winner"));
 			Assert.True(stored.ParseBool("skip2"));
-			Assert.Empty(exceptions);
+			Assert.Empty(f.Exceptions);
 		}
 	}
 }

@@ -13,23 +13,10 @@ namespace Game.Tests
 	public class MinigameTests : IDisposable
 	{
 		readonly ServerFixture f = new ServerFixture();
-		readonly List<string> exceptions = new List<string>();
-
-		public MinigameTests()
-		{
-			Application.logMessageReceived += OnLog;
-		}
 
 		public void Dispose()
 		{
-			Application.logMessageReceived -= OnLog;
 			f.Dispose();
-		}
-
-		void OnLog(string text, string stack, LogType type)
-		{
-			if (type == LogType.Exception)
-				exceptions.Add(text + "\n" + stack);
 		}
 
 		static GameObject Child(GameObject parent, string name)
@@ -119,7 +106,7 @@ namespace Game.Tests
 			Assert.Equal(bag.gains.Keys, results.statsGains.Keys);
 			foreach (KeyValuePair<string, int> gain in bag.gains)
 				Assert.Equal(gain.Value * multiplier * (100 + bag.miniParams.normalMultiplier) / 10000, results.statsGains[gain.Key]);
-			Assert.Empty(exceptions);
+			Assert.Empty(f.Exceptions);
 		}
 	}
 }

@@ -13,22 +13,10 @@ namespace Game.Tests
 	public class ProfileScreenTests : IDisposable
 	{
 		readonly ServerFixture f = new ServerFixture();
-		readonly List<string> log = new List<string>();
-
-		public ProfileScreenTests()
-		{
-			Application.logMessageReceived += OnLog;
-		}
 
 		public void Dispose()
 		{
-			Application.logMessageReceived -= OnLog;
 			f.Dispose();
-		}
-
-		void OnLog(string text, string stackTrace, LogType type)
-		{
-			log.Add(text);
 		}
 
 		static void FinishMainTutorial()
@@ -323,8 +311,8 @@ namespace Game.Tests
 			Assert.True(UICamera.Click(go));
 
 			Assert.False(SocialServices.Authenticated);
-			Assert.Contains("SocialServices: no games service available", log);
-			Assert.DoesNotContain(log, line => line.StartsWith("SocialServices: leaderboard"));
+			Assert.Contains("SocialServices: no games service available", f.Log);
+			Assert.DoesNotContain(f.Log, line => line.StartsWith("SocialServices: leaderboard"));
 		}
 
 		// One trophy per tier: one won twice shows its count, the one just won plays its animation (its sound starts)
@@ -425,24 +413,24 @@ namespace Game.Tests
 			Assert.Equal(end.AddMinutes(-conf.tournamentPushFirst), Scheduled("TNM_Remainder1"));
 			Assert.Equal(end.AddMinutes(-conf.tournamentPushSecond), Scheduled("TNM_Remainder2"));
 			Assert.Equal(end.AddMinutes(1), Scheduled("TNM_Remainder3"));
-			Assert.True(log.IndexOf("Local notification TNM_Remainder1 cancelled") < log.FindIndex(l => l.StartsWith("Local notification TNM_Remainder1 scheduled")));
+			Assert.True(f.Log.IndexOf("Local notification TNM_Remainder1 cancelled") < f.Log.FindIndex(l => l.StartsWith("Local notification TNM_Remainder1 scheduled")));
 
 			DateTime now = ChallengeClient.Now;
 			DateTime recovery = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond)).AddHours(2);
 			boxer.SetInjury("INJ_LIGHT", recovery, ChallengeClient.Now);
 			Assert.Equal(recovery, Scheduled("INJ_" + boxer.id));
-			string message = log.Last(l => l.StartsWith("Local notification INJ_"));
+			string message = f.Log.Last(l => l.StartsWith("Local notification INJ_"));
 			Assert.EndsWith(TextManager.GetText("TXT_local_notif_title") + " - " + TextManager.GetText("TXT_push_recovered"), message);
 			Assert.DoesNotContain("{0}", message);
 			boxer.Heal();
-			Assert.Contains("Local notification INJ_" + boxer.id + " cancelled", log);
+			Assert.Contains("Local notification INJ_" + boxer.id + " cancelled", f.Log);
 		}
 
 		// The due time (UTC) of a notification's last scheduling, from the plugin's log line (local time, 10 s late).
 		DateTime Scheduled(string id)
 		{
 			string prefix = "Local notification " + id + " scheduled for ";
-			string line = log.Last(l => l.StartsWith(prefix));
+			string line = f.Log.Last(l => l.StartsWith(prefix));
 			string time = line.Substring(prefix.Length, "yyyy-MM-dd HH:mm:ssZ".Length);
 			DateTime local = DateTime.ParseExact(time, "yyyy-MM-dd HH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture,
 				System.Globalization.DateTimeStyles.AdjustToUniversal);

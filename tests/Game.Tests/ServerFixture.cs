@@ -22,6 +22,7 @@ namespace Game.Tests
 		public readonly string DataPath;
 		public readonly List<int> ServerErrors = new List<int>();
 		public readonly List<string> Exceptions = new List<string>();
+		public readonly List<string> Log = new List<string>(); // the lines logged after the setup
 		public int Completed;
 
 		public ServerFixture()
@@ -49,6 +50,7 @@ namespace Game.Tests
 			Client.CommandCompletion += command => Completed++;
 			PlayerLoop.Frame();
 			AdsManager.Instance.LoadConf();
+			Log.Clear();
 		}
 
 		static int FreePort()
@@ -143,6 +145,7 @@ namespace Game.Tests
 
 		void OnLog(string text, string stackTrace, LogType type)
 		{
+			Log.Add(text);
 			if (type == LogType.Exception) Exceptions.Add(text + "\n" + stackTrace);
 		}
 

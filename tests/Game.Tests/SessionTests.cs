@@ -10,22 +10,10 @@ namespace Game.Tests
 	public class SessionTests : IDisposable
 	{
 		readonly ServerFixture f = new ServerFixture();
-		readonly List<string> log = new List<string>();
-
-		public SessionTests()
-		{
-			Application.logMessageReceived += OnLog;
-		}
 
 		public void Dispose()
 		{
-			Application.logMessageReceived -= OnLog;
 			f.Dispose();
-		}
-
-		void OnLog(string text, string stackTrace, LogType type)
-		{
-			log.Add(text);
 		}
 
 		// The menubar as the main menu scene holds it: toggle tab buttons whose press NGUI delivers, each tab
@@ -191,17 +179,17 @@ namespace Game.Tests
 		public void Session_AnalyticsReportTheLoginAndANewPlayersStartingBalance()
 		{
 			f.SignIn();
-			Assert.Contains("GameAnalytics: design LOGIN:New:Guest", log);
-			Assert.Contains("GameAnalytics: resource Source " + f.Server.Data.Conf("START_COINS", 500) + " coins NewUserStart:StartingCoins", log);
-			Assert.Contains("GameAnalytics: resource Source " + f.Server.Data.Conf("START_GEMS", 10) + " bucks NewUserStart:StartingBucks", log);
+			Assert.Contains("GameAnalytics: design LOGIN:New:Guest", f.Log);
+			Assert.Contains("GameAnalytics: resource Source " + f.Server.Data.Conf("START_COINS", 500) + " coins NewUserStart:StartingCoins", f.Log);
+			Assert.Contains("GameAnalytics: resource Source " + f.Server.Data.Conf("START_GEMS", 10) + " bucks NewUserStart:StartingBucks", f.Log);
 
-			log.Clear();
+			f.Log.Clear();
 			UserProfile player = PlayerData.Instance.Player;
 			f.Client.CloseSession();
 			f.Client.LoginWithUserId(player.userID, player.nonce);
 			Assert.True(f.RunUntil(() => f.Client.LoggedIn));
-			Assert.Contains("GameAnalytics: design LOGIN:Existing:Guest", log);
-			Assert.DoesNotContain(log, line => line.Contains("NewUserStart"));
+			Assert.Contains("GameAnalytics: design LOGIN:Existing:Guest", f.Log);
+			Assert.DoesNotContain(f.Log, line => line.Contains("NewUserStart"));
 		}
 	}
 }

@@ -11,22 +11,10 @@ namespace Game.Tests
 	public class SocialTests : IDisposable
 	{
 		readonly ServerFixture f = new ServerFixture();
-		readonly List<string> log = new List<string>();
-
-		public SocialTests()
-		{
-			Application.logMessageReceived += OnLog;
-		}
 
 		public void Dispose()
 		{
-			Application.logMessageReceived -= OnLog;
 			f.Dispose();
-		}
-
-		void OnLog(string text, string stackTrace, LogType type)
-		{
-			log.Add(text);
 		}
 
 		// The boot scene's UI as the host builds it: the manager on the UI_Main layer with its camera, the top root
@@ -398,7 +386,7 @@ namespace Game.Tests
 
 			Assert.True(due);
 			Assert.False(AdsManager.CanShowTag(AdsManager.TAG_PREMATCH));
-			Assert.Contains("Precaching tag: " + AdsManager.TAG_PREMATCH, log);
+			Assert.Contains("Precaching tag: " + AdsManager.TAG_PREMATCH, f.Log);
 		}
 	}
 }
