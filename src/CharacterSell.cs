@@ -218,7 +218,7 @@ public class CharacterSell : MonoBehaviour
 		}
 	}
 
-	void OnGotoBoxerAction(GameObject dlg)
+	public void OnGotoBoxerAction(GameObject dlg)
 	{
 		Analytics.SendDesignEvent(Analytics.EventArea.GP, "HINT", new object[] {"BuySlot", "Use"});
 		UIManager.Instance.GetMenuBar().ActivateTab("tab_boxers");

@@ -36,14 +36,14 @@ public class GymSlotCheck : MonoBehaviour
         return true;
 	}
 
-	private void OnGotoBoxerAction(GameObject go)
+	public void OnGotoBoxerAction(GameObject go)
 	{
 		Analytics.SendDesignEvent(Analytics.EventArea.GP, "HINT", new object[] {"BuySlot", "Use"});
 		UIManager.Context.SetBool("BoxerSelFreeSlotMode", true);
 		UIManager.Instance.GetMenuBar().ActivateTab("tab_boxers");
 	}
 	
-	private void OnGotoSellAction(GameObject go)
+	public void OnGotoSellAction(GameObject go)
 	{
 		Analytics.SendDesignEvent(Analytics.EventArea.GP, "HINT", new object[] {"BuyBoxerSlotsFull", "Use"});
 			UIManager.ShowView(sellMarket, UIManager.OpenMode.SubPanel);
