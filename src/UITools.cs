@@ -692,6 +692,21 @@ public class UITools
 		}
 	}
 
+	/// <summary>
+	/// One child per stat, named as the stat: its label shows the gain, and a stat with no gain is
+	/// hidden.
+	/// </summary>
+	public static void FillStatsGains(GameObject go, IDictionary<string, int> gains)
+	{
+		foreach (string stat in CharacterAttributes.stats)
+		{
+			int gain;
+			gains.TryGetValue(stat, out gain);
+			SetLabelIncrement(go.transform, stat, gain);
+			SetActive(go.transform, stat, gain > 0);
+		}
+	}
+
     /// <summary>
     /// A null parent or a missing child is ignored.
     /// </summary>

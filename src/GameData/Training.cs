@@ -4,7 +4,8 @@ using BC_Json;
 
 /// <summary>
 /// A training or a minigame a boxer can do. Both take energy (and the price) and give the stat XP
-/// in gains; a minigame also has miniParams.
+/// in gains; a minigame also has miniParams. quick is the bucks its whole wait costs to skip (a
+/// running training, a minigame's rest), scaled as the other quick skips are.
 /// </summary>
 public class TrainingActivity : CSVImport
 {
@@ -17,6 +18,7 @@ public class TrainingActivity : CSVImport
 	public int energy;
 	public VirtualCurrency.Credits price;
 	public SortedList<string, int> gains;
+	public int quick;
 	public MiniGameParameters miniParams;
 
 	public void FromCSV(CSVImporter importer)
@@ -31,6 +33,7 @@ public class TrainingActivity : CSVImport
 		price.coins = importer.TryGetInt(VirtualCurrency.COINS);
 		price.gems = importer.TryGetInt(VirtualCurrency.GEMS);
 		gains = importer.GetSortedList("gains", int.Parse) ?? new SortedList<string, int>();
+		quick = importer.TryGetInt("quick");
 	}
 
 	public int GetEnergyCost(Character character)
@@ -389,10 +392,20 @@ public class TrainingManager : Singleton<TrainingManager>
 		TrainingTask task = (cmd as ActivityCommand).task;
 		Character character = task.character;
 		TrainingActivity activity = task.subActivity;
-		SortedList<string, int> realGains;
-		GameActivities.ApplyActivityGains(activity.gains, character.GetTrainingBoost(activity.id), character, out realGains);
+		TrainingBoost boost = character.GetTrainingBoost(activity.id);
 		character.ConsumeTrainingBoost(activity.id);
 		RemoveTask(task);
+		ApplyGains(activity, activity.gains, boost, character);
+	}
+
+	/// <summary>
+	/// Gives a finished training's or minigame's gains (with the boost, if any) to the boxer and
+	/// counts it in the player's stats.
+	/// </summary>
+	public void ApplyGains(TrainingActivity activity, SortedList<string, int> gains, TrainingBoost boost, Character character)
+	{
+		SortedList<string, int> realGains;
+		GameActivities.ApplyActivityGains(gains, boost, character, out realGains);
 		Singleton<PlayerData>.Instance.Stats.IncrementTrainings(activity.category);
 		Singleton<EventPublisher>.Instance.notifyEvent(GameEvent.CHARACTER_STATS_CHANGED);
 		Singleton<EventPublisher>.Instance.notifyEvent(GameEvent.TRAINING_CONSUMED, activity.category, realGains);

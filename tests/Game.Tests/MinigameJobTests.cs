@@ -9,16 +9,15 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Training minigames from the training screen's play button: the start paid on the server, the minigame scene
-	// loaded and played with the taps NGUI delivers, the return to the main menu and its results; quitting early,
-	// and the rest after the allowed plays, ended early for a price.
+	// Training minigames from the training details' start button: the start paid on the server, the minigame scene
+	// loaded and played with the taps NGUI delivers, the return to the main menu and its results screen; quitting
+	// early, and the rest after the allowed plays, ended early for a price from the details.
 	public class MinigameJobTests : IDisposable
 	{
 		readonly ServerFixture f = new ServerFixture();
 
 		public void Dispose()
 		{
-			MiniGameManager.Instance.OnMiniStarted = null;
 			f.Dispose();
 		}
 
@@ -60,36 +59,41 @@ namespace Game.Tests
 			return GameDatabase.Instance.TrainingActivities.minigames.Single(t => t.weight_category == boxer.Weight && t.activity_id == activity);
 		}
 
-		// The training details screen's play button: the price through the purchase flow, the manager's start, and
-		// once the server has started it, the minigame's scene.
+		// The details' start button: the play paid on the server, then the minigame's scene.
 		MinigameConfiguration Play(Character boxer, TrainingActivity mini)
 		{
-			MinigameConfiguration config = null;
-			MiniGameManager.Instance.OnMiniStarted = info =>
-			{
-				config = new MinigameConfiguration { gameInfo = info, boxer = boxer };
-				MiniGameManager.Instance.SetMinigame(config);
-				GameManager.Instance.LoadMinigame(config);
-			};
-			GameActivities.BeginPurchase(mini.price, () => MiniGameManager.Instance.StartMinigame(mini, boxer));
+			GymScene.Tap(f, GymScene.OpenDetails(f, boxer, mini).btnStart);
 			Assert.True(f.RunUntil(() => SceneManager.GetActiveScene().name == mini.miniParams.minigameType), "the minigame did not load");
-			return config;
+			return MiniGameManager.Instance.MiniConfig;
 		}
 
-		// The pads minigame's scene: controller with its beat tracker, cameras and pads, the HUD with its target and
-		// popup spawners, the boxer's fighter control with its voice.
-		static MiniGame01Controller PadsScene()
+		// The minigame's scene: controller with its beat tracker, the HUD with its target and popup spawners, the
+		// boxer's fighter control with its voice; the pads' cameras and pads, or the bag.
+		static MiniGameController Scene(TrainingActivity mini)
 		{
-			var game = new GameObject("Minigame").AddComponent<MiniGame01Controller>();
-			game.gameObject.AddComponent<MinigameTracker>();
-			game.uiCamera = new GameObject("UICamera").AddComponent<Camera>();
-			game.worldCamera = new GameObject("Camera").AddComponent<Camera>();
-			game.shield = new GameObject("Pads").AddComponent<ShieldTarget>();
-			game.heightLowThr = 0.5f;
-			game.heightHighThr = 1.5f;
-			game.validLow = new[] { AttackID.SWORD_SWING_LOW_LEFT };
-			game.validMid = new[] { AttackID.SWORD_THRUST_MID };
-			game.validHigh = new[] { AttackID.SWORD_THRUST_HIGH };
+			var go = new GameObject("Minigame");
+			MiniGameController game;
+			if (mini.activity_id == "MINI_PADS")
+			{
+				MiniGame01Controller pads = go.AddComponent<MiniGame01Controller>();
+				pads.uiCamera = new GameObject("UICamera").AddComponent<Camera>();
+				pads.worldCamera = new GameObject("Camera").AddComponent<Camera>();
+				pads.shield = new GameObject("Pads").AddComponent<ShieldTarget>();
+				pads.heightLowThr = 0.5f;
+				pads.heightHighThr = 1.5f;
+				pads.validLow = new[] { AttackID.SWORD_SWING_LOW_LEFT };
+				pads.validMid = new[] { AttackID.SWORD_THRUST_MID };
+				pads.validHigh = new[] { AttackID.SWORD_THRUST_HIGH };
+				game = pads;
+			}
+			else
+			{
+				MiniGame02Controller bag = go.AddComponent<MiniGame02Controller>();
+				bag.boxingBag = new GameObject("Bag").AddComponent<BoxingBag>();
+				bag.validAttacks = new[] { AttackID.SWORD_SMASH, AttackID.SWORD_THRUST_MID };
+				game = bag;
+			}
+			go.AddComponent<MinigameTracker>();
 			game.audioEvents = new GameObject("Audio").AddComponent<MiniAudioEvents>();
 			GameObject hud = GymScene.Go("HUD", null);
 			game.gameHud = hud.AddComponent<Mini_HUD>();
@@ -109,8 +113,8 @@ namespace Game.Tests
 			return game;
 		}
 
-		// The main menu scene as far as the return from a minigame reaches: the menu with its bar's boxers tab, and
-		// the gym and training screens it opens.
+		// The main menu scene as far as the return from a minigame reaches: the menu with its bar's boxers tab, the
+		// gym screen and the training screens.
 		static GameObject MenuScene()
 		{
 			GameObject root = GymScene.Go("UIRoot", null);
@@ -124,9 +128,7 @@ namespace Game.Tests
 			GameObject tab = GymScene.Go("tab_boxers", main.menubar.menu1);
 			GymScene.Button(tab, "btn").AddComponent<UIImageButtonEx>().target = GymScene.Go("bg", tab).AddComponent<UISprite>();
 			GymScene.Go("BoxerSelection", GymScene.Go("main", root), false);
-			GameObject training = GymScene.Go("training", root);
-			foreach (string view in new[] { "Trainings", "TrainingDetails", "MinigameResults" })
-				GymScene.Go(view, training, false);
+			GymScene.TrainingScreens(root);
 			menu.SetActive(true);
 			return root;
 		}
@@ -147,18 +149,20 @@ namespace Game.Tests
 			return tapped.Count;
 		}
 
-		[Fact]
-		public void Minigame_PlayedFromTheTrainingScreen_EveryTargetHitInTime_GivesThePerfectGainsBackInTheMenu()
+		[Theory]
+		[InlineData("MINI_PADS")]
+		[InlineData("MINI_BAG")]
+		public void Minigame_PlayedFromItsDetails_EveryTargetHitInTime_ItsResultsScreenShowsThePerfectGains_ProceedingGivesThem(string activity)
 		{
 			Character boxer = Start();
-			TrainingActivity pads = Minigame(boxer, "MINI_PADS");
+			TrainingActivity mini = Minigame(boxer, activity);
 			int energy = boxer.energy.value;
-			MinigameConfiguration config = Play(boxer, pads);
-			MiniGame01Controller game = PadsScene();
-			Assert.Equal(energy - pads.GetEnergyCost(boxer), boxer.energy.value);
+			MinigameConfiguration config = Play(boxer, mini);
+			MiniGameController game = Scene(mini);
+			Assert.Equal(energy - mini.GetEnergyCost(boxer), boxer.energy.value);
 			Assert.True(f.RunUntil(() => game.gameHud.timeLabel.text != ""), "the minigame did not start");
 			Assert.Equal("Minigame", GameManager.Instance.FSM.CurrentStateID);
-			Assert.Equal(pads.duration.ToString(), game.gameHud.timeLabel.text);
+			Assert.Equal(mini.duration.ToString(), game.gameHud.timeLabel.text);
 
 			int taps = TapTargetsToTheEnd(game);
 			GameObject menu = MenuScene();
@@ -169,26 +173,31 @@ namespace Game.Tests
 			Assert.Equal(0, results.misses);
 			Assert.Equal(QTERank.Perfect, results.performance);
 			int multiplier = GameDatabase.Instance.TrainingMultipliers.GetGainMultiplier(boxer.Weight, boxer.trainingLevel);
-			foreach (KeyValuePair<string, int> gain in pads.gains)
-				Assert.Equal(gain.Value * multiplier * (100 + pads.miniParams.perfectMultiplier) / 10000, results.statsGains[gain.Key]);
+			foreach (KeyValuePair<string, int> gain in mini.gains)
+				Assert.Equal(gain.Value * multiplier * (100 + mini.miniParams.perfectMultiplier) / 10000, results.statsGains[gain.Key]);
 			Assert.False(config.skipped);
 
-			Assert.True(f.RunUntil(() => menu.transform.FindChild("training/MinigameResults").gameObject.activeSelf
-				&& GameManager.Instance.FSM.CurrentStateID == "MainMenu"), "no results in the main menu");
+			GameObject screen = menu.transform.FindChild("training/MinigameResults").gameObject;
+			Assert.True(f.RunUntil(() => screen.activeSelf && GameManager.Instance.FSM.CurrentStateID == "MainMenu"), "no results in the main menu");
 			Assert.Equal("Minigame", GameManager.Instance.LastState);
-			f.Run(MiniGameManager.Instance.Synchronize());
-			Assert.Equal(1, MiniGameManager.Instance.GetMiniStatus(boxer.id, pads.id).counter);
+			MinigameResults view = screen.GetComponent<MinigameResults>();
+			foreach (KeyValuePair<string, int> gain in results.statsGains)
+				Assert.Equal("+" + gain.Value, GymScene.Gain(view.gains, gain.Key));
 
-			// The results screen reports the gains.
 			int[] before = GymScene.ServerBoxer(f, boxer).GetList("stats.xp").Select(Convert.ToInt32).ToArray();
-			Assert.True(f.Run(new MiniGameCompleted(pads, results, boxer)).IsSuccess);
+			int[] stats = CharacterAttributes.stats.Select(s => boxer.GetStat(s).baseXp).ToArray();
+			GymScene.Tap(f, view.btnProceed);
+			f.RunCommands(1);
 			int[] after = GymScene.ServerBoxer(f, boxer).GetList("stats.xp").Select(Convert.ToInt32).ToArray();
 			for (int i = 0; i < CharacterAttributes.numStats; i++)
 			{
 				int gain;
 				results.statsGains.TryGetValue(CharacterAttributes.stats[i], out gain);
 				Assert.Equal(before[i] + gain, after[i]);
+				Assert.Equal(stats[i] + gain, boxer.GetStat(CharacterAttributes.stats[i]).baseXp);
 			}
+			Assert.Equal(1, MiniGameManager.Instance.GetMiniStatus(boxer.id, mini.id).counter);
+			Assert.True(f.RunUntil(() => menu.transform.FindChild("training/TrainingDetails").gameObject.activeSelf && !screen.activeSelf), "not back to the details");
 		}
 
 		[Fact]
@@ -197,7 +206,7 @@ namespace Game.Tests
 			Character boxer = Start();
 			TrainingActivity pads = Minigame(boxer, "MINI_PADS");
 			MinigameConfiguration config = Play(boxer, pads);
-			MiniGame01Controller game = PadsScene();
+			MiniGameController game = Scene(pads);
 			Transform target = null;
 			Assert.True(f.RunUntil(() => (target = game.gameHud.transform.Cast<Transform>().FirstOrDefault(t => t.GetComponent<BoxCollider>() != null)) != null), "no target");
 			Assert.True(UICamera.Click(target.gameObject));
@@ -219,7 +228,7 @@ namespace Game.Tests
 			Assert.Equal(1, MiniGameManager.Instance.GetMiniStatus(boxer.id, pads.id).counter);
 		}
 
-		// The training screen's start without the scene: the play is paid and counted on the server.
+		// A play started as the details start it, with no scene to load: paid and counted on the server.
 		void StartPlay(Character boxer, TrainingActivity mini)
 		{
 			GameActivities.BeginPurchase(mini.price, () => MiniGameManager.Instance.StartMinigame(mini, boxer));
@@ -227,29 +236,37 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Minigame_RestsAfterItsAllowedPlays_PayingUnlocksItAtOnce()
+		public void Minigame_RestingAfterItsAllowedPlays_TheDetailsOfferTheUnlockAtItsPrice_PayingLetsItBePlayed()
 		{
 			Character boxer = Start();
 			TrainingActivity bag = Minigame(boxer, "MINI_BAG");
 			for (int i = 0; i < bag.miniParams.limit_counter; i++)
 				StartPlay(boxer, bag);
-			f.Run(MiniGameManager.Instance.Synchronize());
+			// The list brings the server's play counts.
+			TrainingDetails details = GymScene.OpenDetails(f, boxer, bag);
 			MinigameStatus status = MiniGameManager.Instance.GetMiniStatus(boxer.id, bag.id);
 			Assert.Equal(bag.miniParams.limit_counter, status.counter);
 			Assert.InRange((status.nextAvailableDate - ChallengeClient.Now).TotalSeconds, bag.miniParams.recovery_time - 5, bag.miniParams.recovery_time);
-			int energy = boxer.energy.value;
-			StartPlay(boxer, bag);
-			Assert.Equal(energy, boxer.energy.value);
+			int energy = boxer.energy.value, gems = PlayerData.Instance.Credits.Gems, requests = f.Server.Requests;
 
-			// The training screen's unlock, at the price it asks.
-			var price = new VirtualCurrency.Credits(0, 2);
-			int gems = PlayerData.Instance.Credits.Gems;
-			GameActivities.BeginPurchase(price, () => MiniGameManager.Instance.QuickSkipMinigame(boxer, bag, 100, ChallengeClient.Now));
+			// The whole rest left: the quick bucks by the boxer's level, in full.
+			GymScene.Tap(f, details.btnStart);
+			CompleteActivityDialog dialog = Shorcuts.GetQuickActionDialog().GetComponent<CompleteActivityDialog>();
+			Assert.True(f.RunUntil(() => dialog.gameObject.activeInHierarchy && dialog.txtMessage.text != ""), "no unlock offered");
+			PlayerLoop.Frame();
+			int cost = MathUtils.CeilIntDiv(bag.quick * GameDatabase.Instance.QuickSkipMultipliers.GetChallengeMultiplier(boxer.Weight, boxer.level), 100, 1);
+			Assert.Equal(TextManager.GetFormattedText("TXT_challenge_quick_unlock", cost, TextManager.GetText("TXT_gems")), dialog.txtMessage.text);
+			Assert.Equal(UITools.FormatDecString(cost), dialog.price.transform.FindChild("txt_coins").GetComponent<UILabel>().text);
+			Assert.Equal(requests, f.Server.Requests);
+
+			GymScene.Tap(f, dialog.btnConfirm);
 			f.RunCommands(1);
-			Assert.Equal(gems - price.gems, PlayerData.Instance.Credits.Gems);
+			Assert.Equal(gems - cost, PlayerData.Instance.Credits.Gems);
 			Assert.Equal(0, status.counter);
 			Assert.Equal(DateTime.MinValue, status.nextAvailableDate);
-			StartPlay(boxer, bag);
+			Assert.Equal(energy, boxer.energy.value);
+			GymScene.Tap(f, details.btnStart);
+			Assert.True(f.RunUntil(() => SceneManager.GetActiveScene().name == bag.miniParams.minigameType), "the minigame did not load");
 			Assert.Equal(energy - bag.GetEnergyCost(boxer), boxer.energy.value);
 		}
 	}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BC_Json;
@@ -132,6 +133,113 @@ namespace Game.Tests
 			f.Server.TimeShift += TimeSpan.FromSeconds(seconds);
 			f.Run(new TrainingsActivitiesFetch());
 		}
+
+		// The training screens under the UI root as their prefabs hold them: the list with its row prefab (name,
+		// energy, price, running mark), the details (title, energy, time, a gain per stat, price, start, boost,
+		// finish-now and collect buttons), the minigame results (title, rank, gains, proceed), and the quick action
+		// dialog the details ask to pay in.
+		public static Trainings TrainingScreens(GameObject root)
+		{
+			GameObject training = Go("training", root);
+			Trainings list = Go("Trainings", training, false).AddComponent<Trainings>();
+			GameObject row = Button(null, "training_item");
+			row.SetActive(false);
+			Label(row, "txt_name");
+			Label(row, "txt_energy");
+			MarketTests.Screens.Price(row);
+			Go("running", row, false);
+			list.scrollList = Go("list", Go("scroll", list.gameObject)).AddComponent<BasicList>();
+			list.scrollList.itemPrefab = row;
+
+			TrainingDetails details = Go("TrainingDetails", training, false).AddComponent<TrainingDetails>();
+			list.detailsView = details.gameObject;
+			foreach (string label in new[] { "txt_title", "txt_energy", "txt_time" })
+				Label(details.gameObject, label);
+			details.gains = Gains(details.gameObject);
+			details.price = MarketTests.Screens.Price(details.gameObject);
+			details.btnStart = Button(details.gameObject, "ibtn_start");
+			details.btnBoost = Button(details.gameObject, "ibtn_boost");
+			details.btnComplete = Button(details.gameObject, "ibtn_complete");
+			details.btnCollect = Button(details.gameObject, "ibtn_collect");
+
+			MinigameResults results = Go("MinigameResults", training, false).AddComponent<MinigameResults>();
+			Label(results.gameObject, "txt_title");
+			Label(results.gameObject, "txt_rank");
+			results.gains = Gains(results.gameObject);
+			results.btnProceed = Button(results.gameObject, "ibtn_proceed");
+
+			GameObject dialogs = Go("dialogs", root);
+			dialogs.layer = LayerMask.NameToLayer("UI_Top");
+			CompleteActivityDialog dialog = Go("QuickActionDialog", dialogs, false).AddComponent<CompleteActivityDialog>();
+			dialog.txtMessage = Label(dialog.gameObject, "txt_message");
+			dialog.price = MarketTests.Screens.Price(dialog.gameObject);
+			dialog.btnConfirm = Button(dialog.gameObject, "ibtn_confirm");
+			dialog.btnCancel = Button(dialog.gameObject, "ibtn_cancel");
+			return list;
+		}
+
+		static GameObject Gains(GameObject parent)
+		{
+			GameObject gains = Go("gains", parent);
+			foreach (string stat in CharacterAttributes.stats)
+				Label(Go(stat, gains), "txt_value");
+			return gains;
+		}
+
+		// The gym screen as far as the train button reaches (its Start and page are the roster's, left out) and the
+		// current boxer's slot under it, opening the given training list.
+		public static GameObject TrainButton(Character boxer, GameObject trainings)
+		{
+			GameObject screen = Go("BoxerSelection", Root, false);
+			BoxerSelection selection = screen.AddComponent<BoxerSelection>();
+			selection.boxerItemPrefab = Go("boxer_item", null, false);
+			selection.trainingView = trainings;
+			selection.enabled = false;
+			screen.SetActive(true);
+			GameObject slot = Go("slot0", screen);
+			CharacterSelectionItem item = slot.AddComponent<CharacterSelectionItem>();
+			GameObject full = Go("BC_FullSlot", slot), empty = Go("BC_EmptySlot", slot);
+			foreach (string button in new[] { "ibtn_equip", "ibtn_stat", "ibtn_train" })
+				Button(full, button);
+			Go("boxer_info", full);
+			Button(empty, "ibtn_action");
+			Go("price", empty);
+			item.fullSlot = full.transform;
+			item.emptySlot = empty.transform;
+			PlayerLoop.Frame();
+			item.data = new BoxerData(0, false, 0, 0) { character = boxer, current = true };
+			return full.transform.FindChild("ibtn_train").gameObject;
+		}
+
+		// Taps a button once the screens let it be reached (no spinner, no screen change under way).
+		public static void Tap(ServerFixture f, GameObject button)
+		{
+			Assert.True(f.RunUntil(() => UICamera.IsReachable(button)), button.name + " can't be reached");
+			Assert.True(UICamera.Click(button));
+		}
+
+		// From the gym: the Train button of the boxer's slot opens the list, the activity's row its details.
+		public static TrainingDetails OpenDetails(ServerFixture f, Character boxer, TrainingActivity activity)
+		{
+			Trainings list = TrainingScreens(Root);
+			Tap(f, TrainButton(boxer, list.gameObject));
+			string name = TextManager.GetText(activity.activity_id);
+			Transform row = null;
+			Assert.True(f.RunUntil(() => (row = list.scrollList.transform.Cast<Transform>()
+				.FirstOrDefault(r => r.gameObject.activeSelf && r.FindChild("txt_name").GetComponent<UILabel>().text == name)) != null), "no row for " + name);
+			Tap(f, row.gameObject);
+			TrainingDetails details = list.detailsView.GetComponent<TrainingDetails>();
+			Assert.True(f.RunUntil(() => details.gameObject.activeInHierarchy && details.btnStart.activeSelf), "no details");
+			PlayerLoop.Frame();
+			return details;
+		}
+
+		// A stat's gain as a details or results screen shows it.
+		public static string Gain(GameObject gains, string stat)
+		{
+			Transform label = gains.transform.FindChild(stat);
+			return label.gameObject.activeSelf ? label.GetComponentInChildren<UILabel>().text : null;
+		}
 	}
 
 	// Timed trainings, energy and its shop, training boosts, injuries and their healing, through the game's own
@@ -150,7 +258,7 @@ namespace Game.Tests
 			return GameDatabase.Instance.TrainingActivities.trainings.Single(t => t.weight_category == boxer.Weight && t.activity_id == activity);
 		}
 
-		// The training details screen's start: the price through the purchase flow, then the manager's command.
+		// A training started as the details screen starts it, for the jobs that only need one running.
 		void StartTraining(TrainingActivity training, Character boxer)
 		{
 			GameActivities.BeginPurchase(training.price, () => TrainingManager.Instance.StartTraining(training, boxer));
@@ -165,41 +273,110 @@ namespace Game.Tests
 			return go.AddComponent<TrainingCompletedAdv>();
 		}
 
-		[Fact]
-		public void Training_TimedTrainingTakesEnergyAndCoins_CompletesOnTheClock_AndItsGainsAreCollected()
+		// The stats' XP as the server keeps them, in CharacterAttributes.stats' order.
+		int[] ServerStats(Character boxer)
+		{
+			return GymScene.ServerBoxer(f, boxer).GetList("stats.xp").Select(Convert.ToInt32).ToArray();
+		}
+
+		[Theory]
+		[InlineData("TRA_WEIGHTS")]
+		[InlineData("TRA_RUN")]
+		public void Training_StartedFromItsDetails_TakesEnergyAndCoins_RunsOnTheClock_ItsCollectionGivesTheTablesGains(string activity)
 		{
 			Character boxer = GymScene.Start(f);
+			TrainingActivity training = Training(boxer, activity);
+			TrainingDetails details = GymScene.OpenDetails(f, boxer, training);
 			TrainingCompletedAdv badge = Badge();
-			TrainingActivity training = Training(boxer, "TRA_WEIGHTS");
-			int energy = boxer.energy.value, coins = PlayerData.Instance.Credits.Coins;
-			int strength = boxer.GetStat("strength").baseXp, trainingXp = boxer.GetTrainingLevel().baseXp;
+			foreach (KeyValuePair<string, int> gain in training.gains)
+				Assert.Equal("+" + gain.Value, GymScene.Gain(details.gains, gain.Key));
+			int energy = boxer.energy.value, coins = PlayerData.Instance.Credits.Coins, trainingXp = boxer.GetTrainingLevel().baseXp;
+			int[] stats = CharacterAttributes.stats.Select(s => boxer.GetStat(s).baseXp).ToArray();
 			PlayerLoop.Frame();
 			Assert.False(badge.transform.GetChild(0).gameObject.activeSelf);
 
-			StartTraining(training, boxer);
+			GymScene.Tap(f, details.btnStart);
+			f.RunCommands(1);
 			Assert.Equal(energy - training.energy, boxer.energy.value);
 			Assert.Equal(coins - training.price.coins, PlayerData.Instance.Credits.Coins);
 			Assert.True(boxer.IsTraining());
 			Assert.Equal(boxer.energy.value, GymScene.ServerBoxer(f, boxer).ParseInt("energy"));
+			PlayerLoop.Frame();
+			Assert.False(details.btnStart.activeSelf);
+			Assert.True(details.btnComplete.activeSelf);
 
 			GymScene.Wait(f, training.duration - 10);
 			PlayerLoop.Run(3);
 			Assert.True(boxer.IsTraining());
+			Assert.False(details.btnCollect.activeSelf);
 			GymScene.Wait(f, 11);
-			Assert.True(f.RunUntil(() => !boxer.IsTraining()), "the training did not complete");
-			Assert.True(badge.transform.GetChild(0).gameObject.activeSelf);
+			Assert.True(f.RunUntil(() => details.btnCollect.activeSelf), "the training did not complete");
+			Assert.False(boxer.IsTraining());
 			Assert.Equal("1", badge.GetComponentInChildren<UILabel>().text);
 
-			TrainingTask task = boxer.RunningTasks().Single();
-			TrainingManager.Instance.Consume(task);
+			GymScene.Tap(f, details.btnCollect);
 			f.RunCommands(1);
-			int gain = training.gains["strength"];
-			Assert.Equal(strength + gain, boxer.GetStat("strength").baseXp);
+			int[] server = ServerStats(boxer);
+			for (int i = 0; i < stats.Length; i++)
+			{
+				int gain;
+				training.gains.TryGetValue(CharacterAttributes.stats[i], out gain);
+				Assert.Equal(stats[i] + gain, boxer.GetStat(CharacterAttributes.stats[i]).baseXp);
+				Assert.Equal(stats[i] + gain, server[i]);
+			}
 			Assert.Equal(trainingXp + training.gains.Values.Sum(), boxer.GetTrainingLevel().baseXp);
 			Assert.False(boxer.HasRunningTraining());
 			Assert.False(badge.transform.GetChild(0).gameObject.activeSelf);
-			JsonObject server = GymScene.ServerBoxer(f, boxer);
-			Assert.Equal(boxer.GetStat("strength").baseXp, Convert.ToInt32(server.GetList("stats.xp")[0]));
+			PlayerLoop.Frame();
+			Assert.True(details.btnStart.activeSelf);
+			Assert.False(details.btnCollect.activeSelf);
+		}
+
+		[Fact]
+		public void Training_FinishedNowFromItsDetails_CostsTheQuickBucksForTheShareOfTimeLeft_ThenIsCollected()
+		{
+			Character boxer = GymScene.Start(f);
+			TrainingActivity training = Training(boxer, "TRA_SPARRING");
+			TrainingDetails details = GymScene.OpenDetails(f, boxer, training);
+			GymScene.Tap(f, details.btnStart);
+			f.RunCommands(1);
+			GymScene.Wait(f, training.duration / 2);
+			int gems = PlayerData.Instance.Credits.Gems;
+
+			GymScene.Tap(f, details.btnComplete);
+			CompleteActivityDialog dialog = Shorcuts.GetQuickActionDialog().GetComponent<CompleteActivityDialog>();
+			Assert.True(f.RunUntil(() => dialog.gameObject.activeInHierarchy && dialog.txtMessage.text != ""), "no offer to finish now");
+			PlayerLoop.Frame();
+			int multiplier = GameDatabase.Instance.QuickSkipMultipliers.GetChallengeMultiplier(boxer.Weight, boxer.level);
+			int cost = MathUtils.CeilIntDiv(training.quick * multiplier * GameDatabase.Instance.QuickSkipReduction.GetChallengeReduction(boxer.Weight, 50), 100 * 100, 1);
+			Assert.Equal(TextManager.GetFormattedText("TXT_training_quick_complete", cost, TextManager.GetText("TXT_gems")), dialog.txtMessage.text);
+			GymScene.Tap(f, dialog.btnConfirm);
+			f.RunCommands(1);
+			Assert.Equal(gems - cost, PlayerData.Instance.Credits.Gems);
+			Assert.True(f.RunUntil(() => details.btnCollect.activeSelf), "the training was not finished");
+			GymScene.Tap(f, details.btnCollect);
+			f.RunCommands(1);
+			Assert.False(boxer.HasRunningTraining());
+			Assert.Equal(boxer.GetStat("attack").baseXp, ServerStats(boxer)[3]);
+		}
+
+		[Fact]
+		public void Training_ShortOfEnergy_TheStartIsRefusedWithTheGamesDialog_AndNothingIsSent()
+		{
+			Character boxer = GymScene.Start(f);
+			TrainingActivity training = Training(boxer, "TRA_SPARRING");
+			TrainingDetails details = GymScene.OpenDetails(f, boxer, training);
+			boxer.UseEnergy(boxer.energy.value - training.energy + 1);
+			int energy = boxer.energy.value, coins = PlayerData.Instance.Credits.Coins, requests = f.Server.Requests;
+
+			GymScene.Tap(f, details.btnStart);
+			Assert.True(f.RunUntil(() => GymScene.Alert != null), "no alert");
+			Assert.Equal(TextManager.GetText("TXT_alert_no_energy"), GymScene.Alert);
+			PlayerLoop.Run(5);
+			Assert.Equal(requests, f.Server.Requests);
+			Assert.Equal(energy, boxer.energy.value);
+			Assert.Equal(coins, PlayerData.Instance.Credits.Coins);
+			Assert.False(boxer.HasRunningTraining());
 		}
 
 		// The status bar's energy bar as its prefab holds it: icon with its colour tween, fill, value, regeneration
@@ -360,12 +537,10 @@ namespace Game.Tests
 			return shop;
 		}
 
-		// The training details screen's boost button: the training in the context, then the shortcut.
-		ShopTrainingBoost OpenBoosts(TrainingActivity training, BoostShopController shop)
+		// The details' boost button opens the boosts for their training.
+		ShopTrainingBoost OpenBoosts(TrainingDetails details, BoostShopController shop)
 		{
-			UIManager.Context.SetString("Training/Activity/TrainingCat", training.category);
-			UIManager.Context.SetString("Training/Activity/TrainingId", training.id);
-			Shorcuts.GoToTrainingBoost();
+			GymScene.Tap(f, details.btnBoost);
 			ShopTrainingBoost row = null;
 			Assert.True(f.RunUntil(() => (row = shop.GetComponentInChildren<ShopTrainingBoost>()) != null && row.product != null), "no boosts shown");
 			PlayerLoop.Frame();
@@ -373,12 +548,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Boost_BoughtForATraining_RaisesThatTrainingsGainsOnce()
+		public void Boost_BoughtFromATrainingsDetails_RaisesThatTrainingsGainsOnce()
 		{
 			Character boxer = GymScene.Start(f);
 			BoostShopController shop = BoostShop();
 			TrainingActivity training = Training(boxer, "TRA_WEIGHTS");
-			ShopTrainingBoost row = OpenBoosts(training, shop);
+			TrainingDetails details = GymScene.OpenDetails(f, boxer, training);
+			ShopTrainingBoost row = OpenBoosts(details, shop);
 			Assert.Equal(training.category, row.item.train_cat);
 			Assert.True(row.btnBuy.GetComponent<UIImageButtonEx>().isEnabled);
 			int coins = PlayerData.Instance.Credits.Coins, price = row.product.price.coins;
@@ -388,19 +564,26 @@ namespace Game.Tests
 			f.RunCommands(1);
 			Assert.Equal(coins - price, PlayerData.Instance.Credits.Coins);
 			Assert.Equal(boost, boxer.GetTrainingBoost(training.id).GetBoost("strength"));
-			Assert.True(f.RunUntil(() => !shop.gameObject.activeSelf), "the shop did not close");
-			row = OpenBoosts(training, shop);
+			Assert.True(f.RunUntil(() => !shop.gameObject.activeSelf && details.gameObject.activeSelf), "the shop did not go back to the details");
+			int boosted = TrainingActivity.GetGainValue(training.gains["strength"], boost);
+			Assert.Equal("+" + boosted, GymScene.Gain(details.gains, "strength"));
+			row = OpenBoosts(details, shop);
 			Assert.False(row.btnBuy.GetComponent<UIImageButtonEx>().isEnabled);
+			UIManager.Instance.Back(1);
+			Assert.True(f.RunUntil(() => details.gameObject.activeSelf), "no details");
 
 			int strength = boxer.GetStat("strength").baseXp;
-			StartTraining(training, boxer);
-			GymScene.Wait(f, training.duration + 1);
-			Assert.True(f.RunUntil(() => !boxer.IsTraining()), "the training did not complete");
-			TrainingManager.Instance.Consume(boxer.RunningTasks().Single());
+			GymScene.Tap(f, details.btnStart);
 			f.RunCommands(1);
-			Assert.Equal(strength + training.gains["strength"] * (100 + boost) / 100, boxer.GetStat("strength").baseXp);
+			GymScene.Wait(f, training.duration + 1);
+			Assert.True(f.RunUntil(() => details.btnCollect.activeSelf), "the training did not complete");
+			GymScene.Tap(f, details.btnCollect);
+			f.RunCommands(1);
+			Assert.Equal(strength + boosted, boxer.GetStat("strength").baseXp);
 			Assert.Null(boxer.GetTrainingBoost(training.id));
-			Assert.Equal(boxer.GetStat("strength").baseXp, Convert.ToInt32(GymScene.ServerBoxer(f, boxer).GetList("stats.xp")[0]));
+			Assert.Equal(boxer.GetStat("strength").baseXp, ServerStats(boxer)[0]);
+			PlayerLoop.Frame();
+			Assert.Equal("+" + training.gains["strength"], GymScene.Gain(details.gains, "strength"));
 		}
 
 		// An injury as a lost match's result sets it.
@@ -547,38 +730,13 @@ namespace Game.Tests
 			Assert.True(f.RunUntil(() => !boxer.Injured && boxer.energy.value == boxer.energy.maxValue), "the boxer back in the gym did not recover");
 		}
 
-		// The gym screen as far as the train button reaches (its Start and page are the roster's, left out) and the
-		// current boxer's slot under it, with the training list it opens.
-		static GameObject TrainButton(Character boxer, out GameObject trainings)
-		{
-			GameObject screen = GymScene.Go("BoxerSelection", GymScene.Root, false);
-			BoxerSelection selection = screen.AddComponent<BoxerSelection>();
-			selection.boxerItemPrefab = GymScene.Go("boxer_item", null, false);
-			selection.trainingView = trainings = GymScene.Go("Trainings", GymScene.Root, false);
-			selection.enabled = false;
-			screen.SetActive(true);
-			GameObject slot = GymScene.Go("slot0", screen);
-			CharacterSelectionItem item = slot.AddComponent<CharacterSelectionItem>();
-			GameObject full = GymScene.Go("BC_FullSlot", slot), empty = GymScene.Go("BC_EmptySlot", slot);
-			foreach (string button in new[] { "ibtn_equip", "ibtn_stat", "ibtn_train" })
-				GymScene.Button(full, button);
-			GymScene.Go("boxer_info", full);
-			GymScene.Button(empty, "ibtn_action");
-			GymScene.Go("price", empty);
-			item.fullSlot = full.transform;
-			item.emptySlot = empty.transform;
-			PlayerLoop.Frame();
-			item.data = new BoxerData(0, false, 0, 0) { character = boxer, current = true };
-			return full.transform.FindChild("ibtn_train").gameObject;
-		}
-
 		[Fact]
 		public void Training_TrainButtonOpensTheTrainings_NotWhenTrainingRunsTooFarAheadOrAChallengeRuns()
 		{
 			Character boxer = GymScene.Start(f);
-			GameObject trainings;
-			GameObject train = TrainButton(boxer, out trainings);
-			Assert.True(UICamera.Click(train));
+			GameObject trainings = GymScene.TrainingScreens(GymScene.Root).gameObject;
+			GameObject train = GymScene.TrainButton(boxer, trainings);
+			GymScene.Tap(f, train);
 			Assert.True(f.RunUntil(() => trainings.activeSelf), "the trainings did not open");
 			Assert.Null(GymScene.Alert);
 			trainings.SetActive(false);
@@ -586,7 +744,7 @@ namespace Game.Tests
 			// The training level run ahead of the boxer's level by the lock's delta.
 			int xp = boxer.GetTrainingLevel().baseXp;
 			boxer.GetTrainingLevel().SetCurrentXp(boxer.GetTrainingLevel().GetXpChart().GetXpForLevel(boxer.level + GameDatabase.Instance.Configuration.trainingLockLevelDelta));
-			Assert.True(UICamera.Click(train));
+			GymScene.Tap(f, train);
 			Assert.True(f.RunUntil(() => GymScene.Alert != null), "no alert");
 			Assert.Equal(TextManager.GetText("TXT_training_locked"), GymScene.Alert);
 			UICamera.Click(GymScene.AlertClose);
@@ -599,7 +757,7 @@ namespace Game.Tests
 			ChallengeManager.Instance.StartChallenge(challenge);
 			f.RunCommands(1);
 			Assert.True(f.RunUntil(() => GymScene.Alert == null), "the alert stayed");
-			Assert.True(UICamera.Click(train));
+			GymScene.Tap(f, train);
 			Assert.True(f.RunUntil(() => GymScene.Alert != null), "no alert");
 			Assert.Equal(TextManager.GetText("TXT_alert_training_disabled"), GymScene.Alert);
 			PlayerLoop.Run(10);
