@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// Closes a tournament that is over: fetches its final results when missing, shows the reward
-/// popup and redeems the reward, then calls onDone.
+/// Closes a tournament that is over: fetches its final results when missing, then shows the reward
+/// popup, which redeems the reward, or redeems it at once when there is no popup; then calls onDone.
 /// </summary>
 public class TournamentCompletedEvent : GameEventAction
 {
@@ -46,9 +46,19 @@ public class TournamentCompletedEvent : GameEventAction
 		}
 		if (tournaments.tournamentRewardPrefab != null)
 		{
+			// The popup redeems; the event ends with the redemption.
+			tournaments.tournamentRedempt.RegisterHandler(OnRedeemed, true);
 			tournaments.ShowTournamentReward();
+			return;
 		}
 		tournaments.Redeem(Finish);
+	}
+
+	private bool OnRedeemed()
+	{
+		Singleton<TournamentManager>.Instance.tournamentRedempt.UnRegisterHandler(OnRedeemed);
+		Finish();
+		return false;
 	}
 
 	private void Finish()

@@ -96,6 +96,7 @@ public class TournamentView : MonoBehaviour {
 		this.forceRebuild = false;
 
 		this.tournamentMng = Singleton<TournamentManager>.Instance;
+		this.tournamentMng.tournamentRewardPrefab = this.tournamentCompletedDlg;
 		this.tournamentMng.tournamentOver.RegisterHandler(this.OnTournamentOverHandler, true);
 		this.tournamentMng.tournamentRedempt.RegisterHandler(this.OnTournamentRedempt, false);
 	}

@@ -77,7 +77,7 @@ namespace Game.Tests
 
 		// The main menu's object and its tab bar (the bar's buttons hidden, as in the first access) with the gym tab.
 		// The menu's own start-of-session flow is not part of these jobs: its component stays disabled.
-		static void MainMenuWithGymTab(global::Gym gym)
+		static MainMenu MainMenuWithGymTab(global::Gym gym)
 		{
 			var menu = new GameObject("MainMenu").AddComponent<MainMenu>();
 			menu.enabled = false;
@@ -90,6 +90,7 @@ namespace Game.Tests
 			Tab<FeatureLockCondition>(menubar.menu1, "tab_market").feature = GameFeature.MARKET;
 			Tab<FeatureLockCondition>(menubar.menu1, "tab_betting").feature = GameFeature.BETTING;
 			menu.menubar = menubar;
+			return menu;
 		}
 
 		// A tab of the bar: its button, the screen it opens and the condition that enables it.
@@ -252,22 +253,44 @@ namespace Game.Tests
 			Assert.True(gym.gymPanel.transform.FindChild("LoginFB").gameObject.activeSelf);
 		}
 
-		// The end of the main tutorial: after the mission is redeemed the gym shows the closing tutor; tapping it
-		// completes the tutorial, starts the fight tutorial and gives back the Facebook login panel. A help page shows
+		// The end of the main tutorial: back in the gym after the tutorial fight's reward, the gym congratulates and points
+		// at the missions; the missions view redeems the first win's mission, then the gym shows the closing tutor; tapping
+		// it completes the tutorial, starts the fight tutorial and gives back the Facebook login panel. A help page shows
 		// the first time only.
 		[Fact]
-		public void Tutorials_ClosingTutorCompletesTheMainTutorial_HelpPagesShowOnce()
+		public void Tutorials_TheFirstWinsMissionIsRedeemedInTheMissionsView_TheClosingTutorCompletesTheMainTutorial_HelpPagesShowOnce()
 		{
 			f.SignIn();
 			f.Sync();
+			f.Hire();
 			UiKit.Manager();
 			Tutorial tutorial = TutorialObject();
 			global::Gym gym = GymScreen();
-			MainMenuWithGymTab(gym);
+			MainMenu menu = MainMenuWithGymTab(gym);
+			new GameObject("GameManager").AddComponent<UiKit.GameManagerObject>();
+			UiKit.Wallet();
+			MissionListController missions = RewardTests.MissionsView(UiKit.Root);
+			typeof(MainMenu).GetField("missionGoto", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(menu, new MenuGoTo { tab = "tab_gym", view = missions.gameObject });
 			PlayerLoop.Frame();
-			tutorial.MainTutorial.SetStep((int)TutorialPhase.Step19_RedeemMission);
+			// The tutorial fight won (ChallengeManager's match completion: the stats, then the event the missions follow).
+			PlayerData.Instance.Stats.ParseFromJSON("{\"totalArenaWins\":1}".ObjectFromJson());
+			EventPublisher.Instance.notifyEvent(GameEvent.CHALLENGE_MATCH_COMPLETED);
+			tutorial.MainTutorial.SetStep((int)TutorialPhase.Step16_Reward);
 
 			UIManager.ShowView(gym.gameObject, UIManager.OpenMode.Panel);
+			Assert.True(f.RunUntil(() => Shown(tutorial) != null));
+			Assert.Equal(TextManager.GetText("TUTOR_GYM_STEP_17"), Shown(tutorial));
+			Assert.True(UICamera.Click(tutorial.tutorPanel));
+			Assert.True(tutorial.arrows.FindChild("SmallLeftArrow").gameObject.activeSelf);
+
+			menu.GoToMissions();
+			Assert.True(f.RunUntil(() => missions.gameObject.activeSelf && missions.listView.Contents != null));
+			PlayerLoop.Frame();
+			Assert.False(gym.gameObject.activeSelf);
+			Assert.True(UICamera.Click(RewardTests.MissionRow(missions, "MIS_WIN_1").btnRedeem.gameObject));
+			Assert.True(f.RunUntil(() => tutorial.MainTutorial.IsPhase(TutorialPhase.Step19_RedeemMission)));
+			UIManager.Instance.Back(1);
 			Assert.True(f.RunUntil(() => Shown(tutorial) != null));
 			PlayerLoop.Frame();
 			Assert.Equal(TextManager.GetText("TUTOR_GYM_STEP_20"), Shown(tutorial));

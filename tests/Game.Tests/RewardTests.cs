@@ -167,7 +167,7 @@ namespace Game.Tests
 		}
 	}
 
-	// The reward jobs through their screens: the daily bonus of the start-of-session flow, bucks bought with
+	// The reward jobs through their screens: the install and daily bonuses of the start-of-session flow, bucks bought with
 	// real money in the credits shop, missions redeemed from their list, the announcements and the offer at the
 	// end of the flow.
 	public class RewardTests : IDisposable
@@ -185,6 +185,7 @@ namespace Game.Tests
 		{
 			public MainMenu menu;
 			public DailyBonusController daily;
+			public FirstInstallBonusController install;
 			public GameObject friends, placement;
 		}
 
@@ -218,19 +219,15 @@ namespace Game.Tests
 			GameObject daily = MenuScene.Hide(MenuScene.Node("DailyBonus", root));
 			s.daily = daily.AddComponent<DailyBonusController>();
 			s.daily.receiver = menuObject;
-			s.daily.scrollList = MenuScene.Node("list", daily).AddComponent<BasicList>();
-			GameObject item = MenuScene.Hide(MenuScene.Node("DailyBonusItem", null));
-			var bonus = item.AddComponent<DailyBonusItem>();
-			bonus.txtTitle = MenuScene.Label(item, "txt_title");
-			bonus.icon = MenuScene.Node("img_icon", item).AddComponent<UISprite>();
-			bonus.gain = MenuScene.Gain(item, "gain");
-			bonus.achieved = MenuScene.Node("achieved", item);
-			bonus.btnRedeem = MenuScene.Button(item, "ibtn_redeem");
-			s.daily.scrollList.itemPrefab = item;
+			s.daily.scrollList = BonusList<DailyBonusItem>(daily);
 			s.menu.dailyReward = daily;
 			s.friends = MenuScene.Hide(MenuScene.Node("FriendsBonus", root));
 			s.menu.friendReward = s.friends;
-			s.menu.firstInstallReward = MenuScene.Hide(MenuScene.Node("InstallBonus", root));
+			GameObject install = MenuScene.Hide(MenuScene.Node("InstallBonus", root));
+			s.install = install.AddComponent<FirstInstallBonusController>();
+			s.install.receiver = menuObject;
+			s.install.scrollList = BonusList<FirstInstallBonusItem>(install);
+			s.menu.firstInstallReward = install;
 			s.menu.firstAccess = MenuScene.Hide(MenuScene.Node("FirstAccess", root));
 			GameObject dialogs = MenuScene.Dialogs();
 			s.placement = MenuScene.Hide(MenuScene.Node("PlacementDialog", dialogs));
@@ -239,6 +236,21 @@ namespace Game.Tests
 			MenuScene.Button(s.placement, "btn_link");
 			menuObject.SetActive(true);
 			return s;
+		}
+
+		// A bonus popup's list and the bonus its items are made from: title, icon, gain, achieved mark and redeem button.
+		static BasicList BonusList<T>(GameObject popup) where T : BonusItem
+		{
+			var list = MenuScene.Node("list", popup).AddComponent<BasicList>();
+			GameObject item = MenuScene.Hide(MenuScene.Node(typeof(T).Name, null));
+			var bonus = item.AddComponent<T>();
+			bonus.txtTitle = MenuScene.Label(item, "txt_title");
+			bonus.icon = MenuScene.Node("img_icon", item).AddComponent<UISprite>();
+			bonus.gain = MenuScene.Gain(item, "gain");
+			bonus.achieved = MenuScene.Node("achieved", item);
+			bonus.btnRedeem = MenuScene.Button(item, "ibtn_redeem");
+			list.itemPrefab = item;
+			return list;
 		}
 
 		static DailyBonusItem DayItem(MainMenuScene s, int day)
@@ -270,6 +282,39 @@ namespace Game.Tests
 			Assert.Null(RewardManager.Instance.DailyReward);
 			Assert.False(redeem.activeSelf);
 			Assert.True(f.RunUntil(() => MenuScene.Cash.coinsFx.label.text == PlayerData.Instance.Credits.Coins.ToString()));
+		}
+
+		// The install reward comes with the session's rewards when the player installed from a friend's invitation:
+		// the referral a Facebook deep link carries, which the start screen passes on registering (the stand-in
+		// has no deep link, so the test passes one). The start flow shows it first; its redeem claims it on the server.
+		[Fact]
+		public void InstallBonus_TheStartFlowShowsItFirst_RedeemCreditsItOnce_TheFlowGoesOn()
+		{
+			f.Client.RegisterNewUser(null, null, "4242");
+			Assert.True(f.RunUntil(() => f.Client.LoggedIn));
+			f.Sync();
+			MenuScene.TutorialDone();
+			Assert.Equal("4242", RewardManager.Instance.FbReward.rewardUser);
+			RewardManager.Bonus bonus = RewardManager.Instance.FriendInstallBonus;
+			int coins = PlayerData.Instance.Credits.Coins, gems = PlayerData.Instance.Credits.Gems;
+			MainMenuScene s = Menu();
+
+			Assert.True(f.RunUntil(() => s.install.gameObject.activeSelf && s.install.scrollList.Count > 0));
+			PlayerLoop.Run(2);
+			Assert.False(s.daily.gameObject.activeSelf);
+			var item = s.install.scrollList.GetItem(0).GetComponent<FirstInstallBonusItem>();
+			Assert.Equal(TextManager.GetText("TXT_fb_bonus"), item.txtTitle.text);
+			Assert.Equal(UITools.FormatIncString(bonus.coins), item.gain.transform.FindChild("txt_coins").GetComponent<UILabel>().text);
+
+			Assert.True(UICamera.Click(item.btnRedeem));
+			Assert.False(item.btnRedeem.activeSelf);
+			Assert.True(f.RunUntil(() => !s.install.gameObject.activeSelf && s.daily.gameObject.activeSelf));
+			Assert.Null(RewardManager.Instance.FbReward);
+			Assert.Equal(coins + bonus.coins, PlayerData.Instance.Credits.Coins);
+			Assert.Equal(gems + bonus.gems, PlayerData.Instance.Credits.Gems);
+			f.Run(PlayerData.Instance.Syncronize());
+			Assert.Equal(coins + bonus.coins, PlayerData.Instance.Credits.Coins);
+			Assert.Equal(gems + bonus.gems, PlayerData.Instance.Credits.Gems);
 		}
 
 		[Fact]
@@ -429,21 +474,31 @@ namespace Game.Tests
 			Assert.Equal(gems + quantity, PlayerData.Instance.Credits.Gems);
 		}
 
-		// A row of the mission list as its screen lays it out.
-		static MissionListItem MissionRow(GameObject parent, Mission mission)
+		// The gym's missions view: a row per mission, each with its title, description, reward, icon and redeem button.
+		internal static MissionListController MissionsView(GameObject parent)
 		{
-			GameObject row = MenuScene.Node("mission_" + mission.desc.id, parent);
-			var item = row.AddComponent<MissionListItem>();
-			GameObject redeem = MenuScene.Button(row, "btn_redeem");
-			redeem.AddComponent<UIEventListener>();
-			item.btnRedeem = redeem.GetComponent<UIImageButtonEx>();
-			item.txtMission = MenuScene.Label(row, "txt_mission");
-			item.txtDesc = MenuScene.Label(row, "txt_desc");
-			item.reward = MenuScene.Gain(row, "reward");
-			item.icon = MenuScene.Node("img_icon", row);
-			item.icon.AddComponent<UISprite>();
-			item.RefreshData(mission);
-			return item;
+			GameObject view = MenuScene.Hide(MenuScene.Node("Missions", parent));
+			var missions = view.AddComponent<MissionListController>();
+			missions.listView = MenuScene.Node("list", view).AddComponent<UIArrayListWrapped>();
+			for (int i = 0; i < MissionManager.Instance.TotalMissions; i++)
+			{
+				GameObject row = MenuScene.Node("row" + i, missions.listView.gameObject);
+				var item = row.AddComponent<MissionListItem>();
+				GameObject redeem = MenuScene.Button(row, "btn_redeem");
+				redeem.AddComponent<UIEventListener>();
+				item.btnRedeem = redeem.GetComponent<UIImageButtonEx>();
+				item.txtMission = MenuScene.Label(row, "txt_mission");
+				item.txtDesc = MenuScene.Label(row, "txt_desc");
+				item.reward = MenuScene.Gain(row, "reward");
+				item.icon = MenuScene.Node("img_icon", row);
+				item.icon.AddComponent<UISprite>();
+			}
+			return missions;
+		}
+
+		internal static MissionListItem MissionRow(MissionListController view, string id)
+		{
+			return view.listView.GetComponentsInChildren<MissionListItem>().Single(r => r.mission.desc.id == id);
 		}
 
 		[Fact]
@@ -464,12 +519,15 @@ namespace Game.Tests
 			Assert.Equal(MissionStatus.COMPLETED, hire.status);
 			Assert.Equal(1, MissionManager.Instance.GetNumMissionToRedeem());
 
-			GameObject list = MenuScene.Node("MissionList", root);
-			MissionListItem row = MissionRow(list, hire);
-			MissionListItem running = MissionRow(list, win);
+			MissionListController view = MissionsView(root);
+			UIManager.ShowView(view.gameObject, UIManager.OpenMode.SubPanel);
+			Assert.True(f.RunUntil(() => view.gameObject.activeSelf && view.listView.Contents != null));
 			PlayerLoop.Frame();
-			Assert.True(row.btnRedeem.gameObject.activeSelf);
-			Assert.False(running.btnRedeem.gameObject.activeSelf);
+			MissionListItem[] rows = view.listView.GetComponentsInChildren<MissionListItem>();
+			Assert.Equal(GameDatabase.Instance.Missions.Select(m => m.id), rows.Select(r => r.mission.desc.id));
+			Assert.Equal(new[] { hire.desc.id }, rows.Where(r => r.btnRedeem.gameObject.activeSelf).Select(r => r.mission.desc.id));
+			MissionListItem row = MissionRow(view, hire.desc.id);
+			Assert.Equal(TextManager.GetSubText(hire.desc.id, 1), row.txtMission.text);
 			int coins = PlayerData.Instance.Credits.Coins, gems = PlayerData.Instance.Credits.Gems;
 
 			Assert.True(UICamera.Click(row.btnRedeem.gameObject));

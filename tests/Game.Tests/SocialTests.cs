@@ -214,40 +214,6 @@ namespace Game.Tests
 			return item;
 		}
 
-		// The install reward comes with the session's rewards when the player installed from a friend's invitation:
-		// the referral a Facebook deep link carries, which the start screen passes on registering (the stand-in
-		// has no deep link, so the test passes one). The popup's redeem claims it on the server.
-		[Fact]
-		public void FirstInstallBonus_InvitedPlayerRedeemsItFromThePopup()
-		{
-			f.Client.RegisterNewUser(null, null, "4242");
-			Assert.True(f.RunUntil(() => f.Client.LoggedIn));
-			f.Sync();
-			UserReward install = RewardManager.Instance.FbReward;
-			Assert.Equal(UserReward.FRIEND_INSTALL, install.rewardType);
-			Assert.Equal("4242", install.rewardUser);
-			Ui.Manager();
-			Ui.Wallet();
-			var item = BonusRow<FirstInstallBonusItem>(Ui.Child(Ui.Root, "FirstInstallBonus"), "bonus");
-			item.RefreshData(RewardManager.Instance.FriendInstallBonus, install);
-			PlayerLoop.Frame();
-			Assert.Equal(TextManager.GetText("TXT_fb_bonus"), item.txtTitle.text);
-			Assert.True(item.btnRedeem.activeSelf);
-			RewardManager.Bonus bonus = RewardManager.Instance.FriendInstallBonus;
-			int coins = PlayerData.Instance.Credits.Coins, gems = PlayerData.Instance.Credits.Gems;
-
-			Assert.True(UICamera.Click(item.btnRedeem));
-			f.RunCommands(1);
-
-			Assert.Equal(coins + bonus.coins, PlayerData.Instance.Credits.Coins);
-			Assert.Equal(gems + bonus.gems, PlayerData.Instance.Credits.Gems);
-			Assert.Null(RewardManager.Instance.FbReward);
-			Assert.False(item.btnRedeem.activeSelf);
-			Assert.True(item.achieved.activeSelf);
-			Assert.Empty(f.ServerErrors);
-			Assert.True(f.RunUntil(() => !BonusAnimations.Instance.HasActiveAnimations));
-		}
-
 		// Stands in for the main menu the friends bonus popup reports to.
 		public class MenuReceiver : MonoBehaviour
 		{
@@ -296,39 +262,39 @@ namespace Game.Tests
 			Assert.Equal(new[] { "GoToFriends", "FriendBonusClosed" }, menu.Messages);
 		}
 
-		// The invite dialog is Facebook's own: the stand-in cancels it, and the screen comes back without an error.
+		// The friends tab asks Facebook for the player's friends who play: the friends query first asks for the friends
+		// permission, which the stand-in's login cancels, so no friend is listed. The invite dialog is Facebook's own:
+		// the stand-in cancels it, and the screen comes back without an error.
 		[Fact]
-		public void InviteFriends_InviteIsCancelled_ScreenIsFreedWithoutAnError()
+		public void FriendsTab_NoFriendIsListed_TheInviteIsCancelledWithoutAnError()
 		{
 			f.SignIn();
 			Ui.Manager();
-			PlayerLoop.Frame();
-			var selector = new GameObject("Friends").AddComponent<FacebookFriendSelector>();
+			GameObject view = Ui.Child(Ui.Root, "Friends");
+			view.SetActive(false);
+			var friends = view.AddComponent<FriendsListController>();
+			friends.listView = Ui.Child(view, "list").AddComponent<UIArrayListWrapped>();
+			for (int i = 0; i < 3; i++)
+				Ui.Child(friends.listView.gameObject, "row" + i).AddComponent<FriendsListInviteItemFb>();
+			friends.btnInvite = Ui.Button(view, "ibtn_invite");
+			friends.friendSelector = view.AddComponent<FacebookFriendSelector>();
 			var shown = new List<bool>();
-			selector.onSelectorShow = show => shown.Add(show);
+			friends.friendSelector.onSelectorShow = show => shown.Add(show);
 
-			selector.ShowFriendSelector();
+			UIManager.ShowView(view, UIManager.OpenMode.Panel);
+			Assert.True(f.RunUntil(() => friends.listView.Contents != null));
+			Assert.Empty(friends.listView.Contents);
+			Assert.All(friends.listView.GetComponentsInChildren<FriendsListInviteItemFb>(true), row => Assert.False(row.gameObject.activeSelf));
+			Assert.False(Singleton<FacebookWrapper>.Instance.hasReRequestPermission("user_friends"));
+			Assert.True(f.RunUntil(() => Ui.InputFree));
+
+			Assert.True(UICamera.Click(friends.btnInvite));
 			Assert.False(Ui.InputFree);
 			PlayerLoop.Run(5);
 
 			Assert.Equal(new[] { true, false }, shown);
 			Assert.True(Ui.InputFree);
 			Assert.Null(Ui.DialogText);
-		}
-
-		// A friend's gym is picked from the Facebook friends who play; the friends query first asks for the
-		// friends permission, which the stand-in's login cancels, so there is no friend to visit.
-		[Fact]
-		public void FriendsGym_FriendsPermissionIsCancelled_NoFriendToVisit()
-		{
-			f.SignIn();
-			bool answered = false;
-
-			Singleton<FacebookWrapper>.Instance.getFriends(() => answered = true);
-			Assert.True(f.RunUntil(() => answered));
-
-			Assert.Empty(FacebookWrapper.FriendsCache.Friends);
-			Assert.False(Singleton<FacebookWrapper>.Instance.hasReRequestPermission("user_friends"));
 		}
 
 		// The bucks shop lists the free pack only when the offer wall can show; with no offer ever available it is

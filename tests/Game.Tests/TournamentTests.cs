@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// A tournament season through its leaderboard screen, the global ranking, and the gym of another player
-	// opened from a ranking or leaderboard row.
+	// A tournament season through the tier list, its leaderboard screen and the final placing popup, the global
+	// ranking, and the gym of another player opened from a ranking or leaderboard row.
 	public class TournamentTests : IDisposable
 	{
 		readonly ServerFixture f = new ServerFixture();
@@ -93,7 +93,35 @@ namespace Game.Tests
 			view.rowPoolSize = 10;
 			view.rowGroupSize = 3;
 			view.participantGymView = gym.gameObject;
+			GameObject popup = MenuScene.Hide(MenuScene.Node("TournamentReward", null));
+			var reward = popup.AddComponent<TournamentRewardPopup>();
+			reward.txtGroup = MenuScene.Label(popup, "txt_group");
+			reward.reward = MenuScene.Gain(popup, "reward");
+			reward.buttonRedeem = MenuScene.Button(popup, "ibtn_redeem").GetComponent<UIImageButtonEx>();
+			view.tournamentCompletedDlg = popup;
 			return view;
+		}
+
+		// The fight tab's tournament list, a row per tier, under the fight screens' controller with the leaderboard.
+		static TournamentListController TournamentList(GameObject fight, TournamentView leaderboard)
+		{
+			var controller = fight.AddComponent<TournamentChallengesController>();
+			controller.tournamentView = leaderboard.gameObject;
+			controller.tournamentListView = MenuScene.Hide(MenuScene.Node("TournamentList", fight));
+			var list = controller.tournamentListView.AddComponent<TournamentListController>();
+			list.listView = MenuScene.Node("grid", list.gameObject).AddComponent<UIGrid>();
+			GameObject row = MenuScene.Hide(MenuScene.Node("TournamentItem", null));
+			row.AddComponent<GrayWidgets>();
+			var item = row.AddComponent<TournamentItem>();
+			item.categoryName = MenuScene.Label(row, "txt_name");
+			item.timerText = MenuScene.Node("timer", row).AddComponent<TournamentTimer>();
+			item.icoLocked = MenuScene.Node("img_lock", row).AddComponent<UISprite>();
+			item.icoBelt = MenuScene.Node("img_belt", row).AddComponent<UISprite>();
+			item.lockedText = MenuScene.Label(row, "txt_locked");
+			item.btnSelect = MenuScene.Button(row, "ibtn_select");
+			item.note = MenuScene.Node("note", row);
+			list.itemPrefab = row;
+			return list;
 		}
 
 		static PartecipantRow[] Rows(TournamentView view)
@@ -102,7 +130,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Tournament_JoinedTheBoardShowsTheGroup_AtTheEndTheLastPlaceIsDroppedAndRedeemsItsGroupReward()
+		public void Tournament_TheListJoinsThePlayersTier_TheBoardShowsTheGroup_AtTheEndThePopupRedeemsTheLastPlacesGroupReward()
 		{
 			f.SignIn();
 			f.Sync();
@@ -111,16 +139,29 @@ namespace Game.Tests
 			boxer.FightItemSlots = 3;
 			GameObject root = MenuScene.Menu();
 			ParticipantGym gym = GymView(root);
-			TournamentView view = Leaderboard(root, gym);
+			GameObject fight = MenuScene.Node("TournamentChallenges", root);
+			TournamentView view = Leaderboard(fight, gym);
+			TournamentListController list = TournamentList(fight, view);
 
-			// The tournament list's selection: join, then the leaderboard.
-			TournamentManager.Instance.Join(null);
-			f.RunCommands(1);
-			UserTournament tournament = TournamentManager.Instance.activeTournament;
-			Assert.True(tournament.isRunning);
-			Assert.True(TournamentManager.Instance.TimeLeft() > 0);
-			UIManager.ShowView(view.gameObject, UIManager.OpenMode.SubPanel);
+			// The list shows the tiers: the player's first, the ones above locked.
+			UIManager.ShowView(list.gameObject, UIManager.OpenMode.Panel);
+			TournamentCategory[] tiers = TournamentManager.Instance.categories;
+			Assert.True(f.RunUntil(() => list.listView.transform.childCount == tiers.Length));
+			PlayerLoop.Frame();
+			TournamentItem[] items = list.listView.GetComponentsInChildren<TournamentItem>();
+			Assert.Equal(tiers.Select(t => TextManager.GetText(t.id)), items.Select(i => i.categoryName.text));
+			Assert.Equal(new[] { false, true, true }, items.Select(i => i.icoLocked.gameObject.activeSelf));
+			Assert.Equal(TextManager.GetFormattedText("TXT_category_lock", TextManager.GetText(tiers[0].id)), items[1].lockedText.text);
+			Assert.False(UICamera.Click(items[1].btnSelect));
+			Assert.Null(TournamentManager.Instance.activeTournament);
+
+			// Selecting the player's tier joins its tournament and opens the leaderboard.
+			Assert.True(UICamera.Click(items[0].btnSelect));
 			Assert.True(f.RunUntil(() => view.grid.gameObject.activeInHierarchy && Rows(view).Length > 0));
+			Assert.False(list.gameObject.activeSelf);
+			UserTournament tournament = TournamentManager.Instance.activeTournament;
+			Assert.Equal(tiers[0].id, tournament.tier);
+			Assert.True(TournamentManager.Instance.TimeLeft() > 0);
 			PlayerLoop.Frame();
 			Assert.Equal(TextManager.GetFormattedText("HELP_TOURNAMENTS_LDB", tournament.getMaxPositionForPromotion()),
 				UIManager.Instance.Top_UI.transform.FindChild("HelpPanel").GetComponentInChildren<UILabel>().text);
@@ -148,27 +189,38 @@ namespace Game.Tests
 			TournamentGroup drop = tournament.groups[tournament.getGroupIndex()];
 			f.Server.TimeShift = tournament.endDate - DateTime.UtcNow + TimeSpan.FromMinutes(1);
 			f.Run(PlayerData.Instance.Syncronize());
-			Assert.True(f.RunUntil(() => TournamentManager.Instance.activeTournament == null));
+			Assert.True(f.RunUntil(() => MenuScene.Root.GetComponentsInChildren<TournamentRewardPopup>().Length == 1));
+			PlayerLoop.Frame();
+			TournamentRewardPopup popup = MenuScene.Root.GetComponentInChildren<TournamentRewardPopup>();
 			Assert.False(view.playMatch.isEnabled);
 			Assert.Equal(tournament.groups.Length - 1, tournament.finalGroup);
+			Assert.Equal(TextManager.GetText(drop.id), popup.txtGroup.text);
+			Assert.Equal(UITools.FormatIncString(drop.reward.coins), popup.reward.transform.FindChild("txt_coins").GetComponent<UILabel>().text);
+			Assert.Same(tournament, TournamentManager.Instance.activeTournament);
+			Assert.True(UICamera.Click(popup.buttonRedeem.gameObject));
+			Assert.True(f.RunUntil(() => MenuScene.Root.GetComponentInChildren<TournamentRewardPopup>() == null));
+			Assert.Null(TournamentManager.Instance.activeTournament);
 			Assert.Equal(coins + drop.reward.coins, PlayerData.Instance.Credits.Coins);
 			Assert.Equal(1, boxer.FightItemSlots);
 			Assert.Equal(tournament.tier, PlayerData.Instance.CurrentTier);
 
-			// The next season is a new one.
-			TournamentManager.Instance.Join(null);
-			f.RunCommands(1);
+			// The next season is a new one, joined from the list again.
+			UIManager.ShowView(list.gameObject, UIManager.OpenMode.Panel);
+			Assert.True(f.RunUntil(() => list.gameObject.activeSelf));
+			PlayerLoop.Frame();
+			Assert.True(UICamera.Click(items[0].btnSelect));
+			Assert.True(f.RunUntil(() => view.gameObject.activeSelf && TournamentManager.Instance.activeTournament != null));
 			Assert.True(TournamentManager.Instance.activeTournament.isRunning);
 			Assert.True(TournamentManager.Instance.activeTournament.endDate > tournament.endDate);
 		}
 
 		[Fact]
-		public void Tournament_JoinIsSkippedWhileOneIsHeld_TheRankingIsFetchedAtMostEvery20s_ALockedTierCannotBeSelected()
+		public void Tournament_JoinIsSkippedWhileOneIsHeld_TheRankingIsFetchedAtMostEvery20s()
 		{
 			f.SignIn();
 			f.Sync();
 			MenuScene.TutorialDone();
-			GameObject root = MenuScene.Menu();
+			MenuScene.Menu();
 			TournamentManager.Instance.Join(null);
 			f.RunCommands(1);
 			UserTournament tournament = TournamentManager.Instance.activeTournament;
@@ -183,28 +235,6 @@ namespace Game.Tests
 			TournamentManager.Instance.Rankings(null);
 			f.RunCommands(1);
 			Assert.Equal(requests + 1, f.Server.Requests);
-
-			// A row of the tournament list for a tier above the player's.
-			GameObject row = MenuScene.Node("TournamentItem", root);
-			row.AddComponent<GrayWidgets>();
-			var item = row.AddComponent<TournamentItem>();
-			item.categoryName = MenuScene.Label(row, "txt_name");
-			item.timerText = MenuScene.Node("timer", row).AddComponent<TournamentTimer>();
-			item.icoLocked = MenuScene.Node("img_lock", row).AddComponent<UISprite>();
-			item.icoBelt = MenuScene.Node("img_belt", row).AddComponent<UISprite>();
-			item.lockedText = MenuScene.Label(row, "txt_locked");
-			item.btnSelect = MenuScene.Button(row, "ibtn_select");
-			item.note = MenuScene.Node("note", row);
-			TournamentCategory[] tiers = TournamentManager.Instance.categories;
-			item.SetLocked(tiers[1], tiers[0]);
-			PlayerLoop.Frame();
-			Assert.True(item.icoLocked.gameObject.activeSelf);
-			Assert.Equal(TextManager.GetFormattedText("TXT_category_lock", TextManager.GetText(tiers[0].id)), item.lockedText.text);
-			Assert.False(UICamera.Click(item.btnSelect));
-			item.SetCurrent(tiers[0], null);
-			Assert.True(item.btnSelect.GetComponent<Collider>().enabled);
-			Assert.False(item.icoLocked.gameObject.activeSelf);
-			Assert.Same(tournament, TournamentManager.Instance.activeTournament);
 		}
 
 		// The global ranking screen: category tabs, the pooled leaderboard rows and the player's own row.
