@@ -290,10 +290,9 @@ namespace Game.Tests
 
 			Assert.True(UICamera.Click(friends.btnInvite));
 			Assert.False(Ui.InputFree);
-			PlayerLoop.Run(5);
+			Assert.True(f.RunUntil(() => Ui.InputFree));
 
 			Assert.Equal(new[] { true, false }, shown);
-			Assert.True(Ui.InputFree);
 			Assert.Null(Ui.DialogText);
 		}
 
