@@ -484,6 +484,7 @@ public class BoxingSimulation : MonoBehaviour
                 if (battleLogic.koHit)
                 {
                     battleLogic.HpRecoveryAfterKO(defenseFighter);
+                    battleLogic.koHit = false;
                 }
                 else
                 {
@@ -551,6 +552,8 @@ public class BoxingSimulation : MonoBehaviour
             {
                 battleLogic.AdvanceTime(battleLogic.fighterKO.defenseData.koRecovery.recoveryTime);
             }
+
+            battleLogic.koHit = false;
         }
     }
 

@@ -597,9 +597,7 @@ namespace BoxingRules
 			int maxBase = GetDerivateStatValue("DamageBaseMax", f);
 			int	minBase = GetDerivateStatValue("DamageBaseMin", f);
 			int guardBase = GetDerivateStatValue("GuardingBase", f);
-			// The bonus uses fighter 0's sign of deltaLvl for both fighters, unlike
-			// ComputeTotalAttack.
-			int bonusLvl = GetDerivateStatValue("BonusDiffLevel", f.maxLevel + deltaLvl);
+			int bonusLvl = GetDerivateStatValue("BonusDiffLevel", f.index == 0 ? f.maxLevel + deltaLvl : f.maxLevel - deltaLvl);
 
 			int attSuperBonus = GetDerivateStatValue("SuperAttBonus", f);
 			int defSuperBonus = GetDerivateStatValue("SuperDefBonus", f);

@@ -237,6 +237,36 @@ namespace Game.Tests
 			Assert.True(strongWins >= 8, "the stronger boxer won " + strongWins + " of 10");
 		}
 
+		// The same two boxers swapped between the sides: each keeps its own hit range, and a KO ends the match only
+		// for a boxer below its KO threshold, also when the match is simulated on from a knockdown being got up from.
+		[Fact]
+		public void Sides_ABoxerHasItsOwnHitRangeOnEitherSide_AndIsKnockedOutOnlyBelowItsKoThreshold()
+		{
+			Character strong = Boxer("p1", 700), weak = Boxer("o1", 0);
+			Fighter.DamageData left = Match(1, weak, strong).Logic.GetFighter(0).damageInfo;
+			Fighter.DamageData right = Match(1, strong, weak).Logic.GetFighter(1).damageInfo;
+			Assert.Equal(new[] { left.minAttack, left.maxAttack, left.maxDefense }, new[] { right.minAttack, right.maxAttack, right.maxDefense });
+
+			for (long seed = 1; seed <= 8; seed++)
+				foreach (bool knockedDown in new[] { false, true })
+					foreach (Character first in new[] { strong, weak })
+					{
+						BoxingSimulation sim = Match(seed, first, first == strong ? weak : strong);
+						BattleLogic logic = sim.Logic;
+						if (knockedDown)
+						{
+							logic.InitNewRound();
+							logic.fighterKO = logic.GetFighter(first == weak ? 0 : 1);
+							logic.fighterKO.ApplyDamage(logic.fighterKO.hp.max * 8 / 10);
+							logic.koHit = true;
+						}
+						sim.ContinueMatchSimulation();
+						Fighter loser = logic.GetFighter(sim.Results.winner ^ 1);
+						Assert.True(!sim.Results.ko || loser.hp.current == 0 || loser.hp.percentace < logic.GetDerivateStatValue("KoHpThreshold", loser),
+							"seed " + seed + ": " + loser.id + " knocked out at " + loser.hp.percentace + "% hp");
+					}
+		}
+
 		[Fact]
 		public void Hits_TakeTheDefencePercentOffTheAttack_AtLeastMinDamage_DodgedOrMissedOnesDealNothing()
 		{
