@@ -260,6 +260,7 @@ public class Challenge {
 			_status.ParseFromJSON( rawChallenge.GetObject( "status" ) );
 			
 			_unlockDate = rawChallenge.ParseTime( "unlock_date" );
+			_unlockStart = rawChallenge.ParseTime( "unlock_start" );
 			_matchResults.Clear();
 			
 			SetRawFights( rawChallenge.GetList( "fights" ) );			

@@ -26,7 +26,7 @@ public class QuickSkipBetting : MonoBehaviour, QuickSkipDelegate
 
 	public void OnReduce()
 	{
-		AdsManager.ShowTag("AD_TAG_PLACEHOLDER", null);
+		AdsManager.ShowTag(AdsManager.TAG_QUICKSKIP, null);
 		SingletonMonobehavior<AdsManager>.Instance.onAdClosed += AdsClosed;
 	}
 
@@ -85,7 +85,7 @@ public class QuickSkipBetting : MonoBehaviour, QuickSkipDelegate
 			var reduceCmd = new ChallengeCommand(HttpVerb.Post, "/betting/reduce");
 			reduceCmd.SetArg("reduce_time", timeReduction);
 			reduceCmd.Send();
-			AdsManager.Prefetch("AD_TAG_PLACEHOLDER");
+			AdsManager.Prefetch(AdsManager.TAG_QUICKSKIP);
 			Analytics.SendValueEvent(Analytics.EventArea.GP , "BET_QUICK" , "BuyAds");
 			Analytics.SendDesignEvent(Analytics.EventArea.GP, "MONEY_ADS", "Vungle" , "QuickSkip");
 			if (onClosed != null)

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 public class QuickSkipChallenge : MonoBehaviour, QuickSkipDelegate {
-	private const string QuickSkipAdTag = "QUICKSKIP_AD_TAG_ID";
+	private const string QuickSkipAdTag = AdsManager.TAG_QUICKSKIP;
 
 	private Challenge toUnlock;
 	private int completePercent;

@@ -5,7 +5,7 @@ using UnityEngine;
 public class QuickSkipHealing : MonoBehaviour, QuickSkipDelegate
 {
     // ad placement tag for quick skip videos
-    private const string QuickSkipAdTag = "YOUR_QUICKSKIP_AD_TAG";
+    private const string QuickSkipAdTag = AdsManager.TAG_QUICKSKIP;
 
     /// <summary>
     /// Boxer being healed; the state below is computed for it in QuickHeal.

@@ -9,7 +9,7 @@ public class Reachability : Singleton<Reachability>
 	{
 		foreach (NetworkInterface network in NetworkInterface.GetAllNetworkInterfaces())
 		{
-			if (network.OperationalStatus == OperationalStatus.Up || network.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+			if (network.OperationalStatus == OperationalStatus.Up && network.NetworkInterfaceType != NetworkInterfaceType.Loopback)
 			{
 				return true;
 			}

@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Platform games service (leaderboard, achievements). Game achievement keys map to platform ids
-/// through ZALRINEX_Constants.achievemnts. No games service is available on this platform, so
-/// sign-in fails, and reports and screens need a signed-in player.
+/// The game's wrapper over the platform's games service (Social: leaderboard, achievements). Game
+/// achievement keys map to platform ids through ZALRINEX_Constants.achievemnts; reports and screens
+/// need a signed-in player.
 /// </summary>
 public static class SocialServices
 {
 	private static Dictionary<string, string> _achievements;
 
-	public static bool Authenticated { get; private set; }
+	public static bool Authenticated
+	{
+		get { return Social.localUser.authenticated; }
+	}
 
 	public static void Init()
 	{
@@ -25,12 +28,13 @@ public static class SocialServices
 
 	public static void Authenticate(Action<bool> onDone)
 	{
-		Authenticated = false;
-		Debug.Log("SocialServices: no games service available");
-		if (onDone != null)
+		Social.localUser.Authenticate(success =>
 		{
-			onDone(false);
-		}
+			if (onDone != null)
+			{
+				onDone(success);
+			}
+		});
 	}
 
 	public static void ReportAchievement(string key)
@@ -42,7 +46,7 @@ public static class SocialServices
 		}
 		if (Authenticated)
 		{
-			Debug.Log("SocialServices: achievement " + id);
+			Social.ReportProgress(id, 100.0, OnReported);
 		}
 	}
 
@@ -50,7 +54,7 @@ public static class SocialServices
 	{
 		if (Authenticated)
 		{
-			Debug.Log("SocialServices: score " + score + " on " + ZALRINEX_Constants.LEAD_GLOBAL_AND);
+			Social.ReportScore(score, ZALRINEX_Constants.LEAD_GLOBAL_AND, OnReported);
 		}
 	}
 
@@ -58,7 +62,7 @@ public static class SocialServices
 	{
 		if (Authenticated)
 		{
-			Debug.Log("SocialServices: leaderboard " + ZALRINEX_Constants.LEAD_GLOBAL_AND);
+			Social.ShowLeaderboardUI();
 		}
 	}
 
@@ -66,7 +70,15 @@ public static class SocialServices
 	{
 		if (Authenticated)
 		{
-			Debug.Log("SocialServices: achievements");
+			Social.ShowAchievementsUI();
+		}
+	}
+
+	static void OnReported(bool success)
+	{
+		if (!success)
+		{
+			Debug.LogWarning("SocialServices: report not delivered");
 		}
 	}
 }

@@ -55,7 +55,7 @@ public class UIToast : MonoBehaviour, EventPublisher.Listener {
         }
 
         EventPublisher.Register(this, GameEvent.TRAINING_COMPLETED,
-            GameEvent.MISSION_COMPLETED);
+            GameEvent.MISSION_COMPLETED, GameEvent.CHARACTER_HEALED);
 
         if (Singleton<GameDatabase>.Instance != null) {
             messages = Singleton<GameDatabase>.Instance.ToastMessages;

@@ -235,7 +235,7 @@ public class URLCache {
             }
         }
             
-        value = responseHeader.Get("CACHE-EXPIRES");
+        value = responseHeader.Get("EXPIRES");
 
         if(!string.IsNullOrEmpty(value)) {
             return ParseHTTPDate(responseHeader["EXPIRES"]);

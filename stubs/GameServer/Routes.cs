@@ -425,9 +425,11 @@ namespace GameServer
 			var row = t.Find(t.Headers.FirstOrDefault() ?? "id", r.Seg[3]);
 			if (row == null) throw new Fail(2003);
 			Pay(r);
+			var reply = Bal(r.P); // the balance the cost leaves: the client adds the pack to it itself
 			Earn(r.P, t.Int(row, "quantity"), 0);
+			r.P.EarnCoins = 0;
 			r.P.Add(r.P.Stats, "totalMoneyPacks", 1);
-			return Bal(r.P);
+			return reply;
 		}
 
 		object Purchase(Req r, bool offer)

@@ -699,14 +699,17 @@ namespace Game.Tests
 			return quickSkip.GetComponent<QuickSkipDialog>();
 		}
 
+		// Just locked, nearly the whole wait is left (the lock's start and end as the server sent them), so the
+		// unlock costs the full quick price.
 		[Fact]
 		public void Career_LockedChallengeIsUnlockedNowForBucks()
 		{
+			Category("quick", "5");
 			Challenge challenge;
 			ChallengeListItem item;
 			QuickSkipDialog dialog = QuickUnlockDialog(out challenge, out item);
 			int cost = -int.Parse(dialog.cost.text), gems = PlayerData.Instance.Credits.Gems;
-			Assert.True(cost > 0);
+			Assert.Equal(5, cost);
 			Assert.False(dialog.btnReduce.activeSelf);
 
 			Assert.True(UICamera.Click(dialog.btnSkip));

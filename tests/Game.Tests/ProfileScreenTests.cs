@@ -201,7 +201,7 @@ namespace Game.Tests
 			Assert.True(UICamera.Click(change.btnConfirm.gameObject));
 			PlayerLoop.Run(5);
 			Assert.Equal(requests, f.Server.Requests);
-			Assert.Equal(TextManager.GetText("TXT_error_boxer_name_length"), change.txtError.text);
+			Assert.Equal(TextManager.GetFormattedText("TXT_error_boxer_name_length", ChangeUsername.MIN_USER_NICK_CHARS), change.txtError.text);
 
 			Retype(change.inputField, new string('W', 30));
 			Assert.Equal(new string('W', 19), change.inputField.text);
@@ -311,8 +311,8 @@ namespace Game.Tests
 			Assert.True(UICamera.Click(go));
 
 			Assert.False(SocialServices.Authenticated);
-			Assert.Contains("SocialServices: no games service available", f.Log);
-			Assert.DoesNotContain(f.Log, line => line.StartsWith("SocialServices: leaderboard"));
+			Assert.Contains("Social: no games service here, sign-in refused", f.Log);
+			Assert.DoesNotContain(f.Log, line => line.Contains("GYM_RANKING"));
 		}
 
 		// One trophy per tier: one won twice shows its count, the one just won plays its animation (its sound starts)

@@ -58,32 +58,56 @@ namespace Game.Tests
 			return PlayerData.Instance.Inventory.AddProduct(product, product.Quantity);
 		}
 
+		// The "+" on the next match's fight items opens the fight-item categories less those the boxer already has;
+		// a category's product bought for the current boxer goes into its slots and the shop goes back to the match.
 		[Fact]
-		public void FightItem_BoughtForTheCurrentBoxerGoesIntoItsSlotsAndTheShopGoesBack()
+		public void FightItems_OfTwoCategoriesAreBoughtThroughTheCategoriesScreen()
 		{
 			Start();
+			GameObject matches = Screens.Go("MatchSelection", ui.Root, false);
+			GameObject match = Screens.Go("MatchRow", matches);
+			match.AddComponent<ChallengeMatchListItem>();
 			GameObject categories = Screens.Go("ShopCategories", ui.Root, false);
-			GameObject page = Screens.Go("ShopProductList", ui.Root, false);
+			ShopCategoriesController controller = categories.AddComponent<ShopCategoriesController>();
+			controller.listView = Screens.Go("list", categories);
+			BasicList list = Screens.Add<BasicList>(controller.listView, "grid");
+			list.itemPrefab = Screens.Go("CategoryRow", null, false);
+			list.itemPrefab.AddComponent<BoxCollider>();
+			Screens.Label(list.itemPrefab, "txt_name");
+			Screens.Add<UISprite>(list.itemPrefab, "img_icon");
+			ui.MainMenu.AddComponent<ShopShortcut>().shopCategories = categories;
+			GameObject page = controller.productList = Screens.Go("ShopProductList", ui.Root, false);
 			ShopProductListController shop = page.AddComponent<ShopProductListController>();
 			shop.collectEnergyRestore = shop.collectTechnique = shop.collectStatsBoost = Item(null, "CollectItem").gameObject;
 			shop.txtPageTitle = Screens.Label(page, "txt_title").gameObject;
 			shop.desc = Screens.Label(page, "txt_desc");
 			shop.listView = Screens.Go("list", page);
 			Screens.Add<BasicList>(shop.listView, "grid").gameObject.AddComponent<UICenterOnChild>();
-			UIManager.Context.SetString("Shop/Category", "ICC_KOLETHAL");
-			UIManager.ShowView(categories, UIManager.OpenMode.Panel);
-			UIManager.ShowView(page, UIManager.OpenMode.SubPanel);
-			ui.Shown(() => page.GetComponentInChildren<ShopBaseItem>() != null);
-			ShopBaseItem row = page.GetComponentInChildren<ShopBaseItem>();
-			ShopProductProxy product = row.product;
+			UIManager.ShowView(matches, UIManager.OpenMode.Panel);
+			ui.Shown(() => matches.activeSelf);
+			var bought = new System.Collections.Generic.List<ShopProductProxy>();
 			int coins = PlayerData.Instance.Credits.Coins;
 
-			Assert.True(UICamera.Click(row.btnBuy));
-			Assert.True(f.RunUntil(() => !page.activeSelf && !categories.activeSelf));
-			Assert.Equal(new[] { product.ID }, boxer.fightItems);
-			Assert.Equal(new[] { product.ID }, Player.Boxer(boxer.id).FightItems);
-			Assert.True(product.price.coins > 0);
-			Assert.Equal(coins - product.price.coins, PlayerData.Instance.Credits.Coins);
+			for (int i = 0; i < 2; i++)
+			{
+				match.SendMessage("OnBuyFightItem", match);
+				ui.Shown(() => categories.activeSelf && list.Count > 0);
+				string[] shown = list.Cast<GameObject>().Where(r => r.activeSelf).Select(r => r.name).ToArray();
+				Assert.Equal(GameDatabase.Instance.ShopDB.FilterCategories("COLLECT").Select(c => c.id).Except(bought.Select(p => p.Category)), shown);
+				Assert.Equal(TextManager.GetText(shown[0]), list.GetItem(0).GetComponentInChildren<UILabel>().text);
+				Assert.True(UICamera.Click(list.GetItem(0)));
+				ui.Shown(() => page.GetComponentInChildren<ShopBaseItem>() != null);
+				ShopBaseItem row = page.GetComponentInChildren<ShopBaseItem>();
+				Assert.Equal(shown[0], row.product.Category);
+				bought.Add(row.product);
+				Assert.True(UICamera.Click(row.btnBuy));
+				Assert.True(f.RunUntil(() => !page.activeSelf && !categories.activeSelf && matches.activeSelf));
+			}
+			string[] ids = bought.Select(p => p.ID).ToArray();
+			Assert.Equal(ids, boxer.fightItems);
+			Assert.Equal(ids, Player.Boxer(boxer.id).FightItems);
+			Assert.True(bought.All(p => p.price.coins > 0));
+			Assert.Equal(coins - bought.Sum(p => p.price.coins), PlayerData.Instance.Credits.Coins);
 		}
 
 		// The visual shop page on a category of the boxer's weight.
@@ -326,19 +350,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void CoinsPack_IsPaidInBucksAndTheShopCloses()
+		public void CoinsPacks_ArePaidInBucks_TheClientsCoinsFollowTheServers()
 		{
 			Start();
 			CreditsShop shop = Credits(VirtualCurrency.COINS);
-			VirtualCreditsSku pack = Pack(shop, "COINS_01");
-			int coins = PlayerData.Instance.Credits.Coins, gems = PlayerData.Instance.Credits.Gems;
+			for (int i = 0; i < 2; i++)
+			{
+				if (i > 0)
+				{
+					Shorcuts.GoToCreditsShop(VirtualCurrency.COINS);
+					ui.Shown(() => shop.gameObject.activeSelf);
+				}
+				VirtualCreditsSku pack = Pack(shop, "COINS_01");
+				int coins = PlayerData.Instance.Credits.Coins, gems = PlayerData.Instance.Credits.Gems;
 
-			Assert.True(UICamera.Click(pack.transform.FindChild("ibtn_redeem").gameObject));
-			Assert.True(f.RunUntil(() => !shop.gameObject.activeSelf));
-			Assert.Equal(new[] { coins + pack.sku.quantity, gems - pack.sku.value }, new[] { Player.Coins, Player.Gems });
-			Assert.Equal(gems - pack.sku.value, PlayerData.Instance.Credits.Gems);
-			// The shop adds the pack again on top of the server balance it has applied.
-			Assert.Equal(coins + 2 * pack.sku.quantity, PlayerData.Instance.Credits.Coins);
+				Assert.True(UICamera.Click(pack.transform.FindChild("ibtn_redeem").gameObject));
+				Assert.True(f.RunUntil(() => !shop.gameObject.activeSelf));
+				Assert.Equal(new[] { coins + pack.sku.quantity, gems - pack.sku.value }, new[] { Player.Coins, Player.Gems });
+				Assert.Equal(new[] { Player.Coins, Player.Gems }, new[] { PlayerData.Instance.Credits.Coins, PlayerData.Instance.Credits.Gems });
+			}
 		}
 
 		[Fact]

@@ -16,12 +16,14 @@ namespace Game.Tests
 			return headers;
 		}
 
-		[Fact]
-		public void Cache_ReturnsAResponseWithinItsMaxAge()
+		[Theory]
+		[InlineData("Cache-Control: public, max-age=60")]
+		[InlineData("Expires: Thu, 01 Jan 2099 00:00:00 GMT")]
+		public void Cache_ReturnsAResponseWithinItsMaxAgeOrExpiry(string headers)
 		{
 			URLCache cache = new URLCache(3 << 20, "ChallengeCache", null);
 
-			cache.CacheRequest("/app_data/db.dat", "payload", 7, Headers("Cache-Control: public, max-age=60"));
+			cache.CacheRequest("/app_data/db.dat", "payload", 7, Headers(headers));
 
 			URLCacheMemoryInfo hit = cache.GetCachedDataForRequest("/app_data/db.dat");
 			Assert.NotNull(hit);
