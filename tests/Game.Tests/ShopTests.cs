@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -85,7 +86,7 @@ namespace Game.Tests
 			Screens.Add<BasicList>(shop.listView, "grid").gameObject.AddComponent<UICenterOnChild>();
 			UIManager.ShowView(matches, UIManager.OpenMode.Panel);
 			ui.Shown(() => matches.activeSelf);
-			var bought = new System.Collections.Generic.List<ShopProductProxy>();
+			var bought = new List<ShopProductProxy>();
 			int coins = PlayerData.Instance.Credits.Coins;
 
 			for (int i = 0; i < 2; i++)
