@@ -39,7 +39,7 @@ public class TrainingDetails : MonoBehaviour
 		activity = Singleton<TrainingManager>.Instance.GetSubActivityById(UIManager.Context.GetString("Training/Activity/TrainingId"));
 
 		UITools.SetLocalizedText(transform, "txt_title", activity.activity_id);
-		UITools.SetLocalizedFormattedText(transform, "txt_energy", "TXT_energy_cost", activity.GetEnergyCost(boxer));
+		UITools.SetLabelDecrement(transform, "txt_energy", activity.GetEnergyCost(boxer));
 		UITools.FillPrice(price, activity.price);
 
 		TrainingBoost boost = boxer.GetTrainingBoost(activity.id);
@@ -84,7 +84,7 @@ public class TrainingDetails : MonoBehaviour
 			// A minigame rests after its allowed plays; the rest left can be skipped, priced by its share.
 			DateTime unlockTime = ChallengeClient.Now;
 			int percent = Mathf.CeilToInt(100f * DateTimeUtils.DeltaSeconds(status.nextAvailableDate, unlockTime) / activity.miniParams.recovery_time);
-			ShowQuickAction("TXT_challenge_quick_unlock", boxer, percent,
+			ShowQuickAction("TXT_minigame_quick_unlock", boxer, percent,
 				() => Singleton<MiniGameManager>.Instance.QuickSkipMinigame(boxer, activity, percent, unlockTime));
 		}
 		else if (boxer.energy.value < activity.GetEnergyCost(boxer))

@@ -32,7 +32,7 @@ public class Trainings : MonoBehaviour
 	{
 		GameObject row = scrollList.Add();
 		UITools.SetLocalizedText(row.transform, "txt_name", activity.activity_id);
-		UITools.SetLocalizedFormattedText(row.transform, "txt_energy", "TXT_energy_cost", activity.GetEnergyCost(boxer));
+		UITools.SetLabelDecrement(row.transform, "txt_energy", activity.GetEnergyCost(boxer));
 		UITools.FillPrice(row.transform.FindChild("price").gameObject, activity.price);
 		UITools.SetActive(row.transform, "running", boxer.RunningTasks().Exists(t => t.subActivity == activity));
 		UIEventListener.Get(row).onClick = (GameObject go) => OnTrainingSelected(activity);

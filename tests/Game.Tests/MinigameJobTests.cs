@@ -255,7 +255,7 @@ namespace Game.Tests
 			Assert.True(f.RunUntil(() => dialog.gameObject.activeInHierarchy && dialog.txtMessage.text != ""), "no unlock offered");
 			PlayerLoop.Frame();
 			int cost = MathUtils.CeilIntDiv(bag.quick * GameDatabase.Instance.QuickSkipMultipliers.GetChallengeMultiplier(boxer.Weight, boxer.level), 100, 1);
-			Assert.Equal(TextManager.GetFormattedText("TXT_challenge_quick_unlock", cost, TextManager.GetText("TXT_gems")), dialog.txtMessage.text);
+			Assert.Equal(TextManager.GetFormattedText("TXT_minigame_quick_unlock", cost, TextManager.GetText("TXT_gems")), dialog.txtMessage.text);
 			Assert.Equal(UITools.FormatDecString(cost), dialog.price.transform.FindChild("txt_coins").GetComponent<UILabel>().text);
 			Assert.Equal(requests, f.Server.Requests);
 
