@@ -71,7 +71,8 @@ static class Program
 		client.AddComponent<RemoteClock>();
 		client.AddComponent<ChallengeClient>();
 		GameObject game = new GameObject("GameManager");
-		game.AddComponent<GameManager>();
+		// The atlas catalogue the scene's GameManager holds (its atlases are art: none here).
+		game.AddComponent<GameManager>().AtlasDB = ScriptableObject.CreateInstance<AtlasDatabase>();
 		// A scene object: AdsManager.CreateInstance makes none while one exists, and its Start instantiates
 		// the prefab set in its field.
 		GameObject fuse = Resources.Load<GameObject>("FuseSDK");

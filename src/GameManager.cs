@@ -945,8 +945,7 @@ public class GameManager : MonoBehaviour {
 		// The state is set after the scene load finishes. The wait on levelLoaded then covers the
 		// OnLevelWasLoaded callback, which may run later.
 		yield return Application.LoadLevelAsync ("Arena");
-		// "Arena" is never added in BuildStateMachine, which only registers "Simulation".
-		_gameFsm.SetState ("Arena");
+		_gameFsm.SetState ("Simulation");
 		while (!levelLoaded) yield return null;
 	}
 	

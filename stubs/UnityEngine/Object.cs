@@ -138,27 +138,46 @@ namespace UnityEngine
 			foreach (FieldInfo f in InstanceFields(o.GetType()))
 			{
 				object v = f.GetValue(o);
-				if (v == null) continue;
-				Object found;
-				if (v is Object)
-				{
-					if (map.TryGetValue((Object)v, out found)) f.SetValue(o, found);
-				}
-				else if (v is Array)
-				{
-					var arr = (Array)((Array)v).Clone();
-					for (int i = 0; i < arr.Length; i++)
-						if (arr.GetValue(i) is Object && map.TryGetValue((Object)arr.GetValue(i), out found)) arr.SetValue(found, i);
-					f.SetValue(o, arr);
-				}
-				else if (v is IList && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
-				{
-					var list = (IList)Activator.CreateInstance(v.GetType(), v);
-					for (int i = 0; i < list.Count; i++)
-						if (list[i] is Object && map.TryGetValue((Object)list[i], out found)) list[i] = found;
-					f.SetValue(o, list);
-				}
+				if (v != null) f.SetValue(o, Copy(v, map, Serialized(f), 0));
 			}
+		}
+
+		static bool Serialized(FieldInfo f) { return (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)); }
+
+		static readonly MethodInfo s_MemberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+		// A field's value in the copy: references into the copied tree point at their copies, arrays and lists are new, and
+		// the [Serializable] classes of a serialized field are copied with their own fields, as the engine copies serialized data.
+		static object Copy(object v, Dictionary<Object, Object> map, bool serialized, int depth)
+		{
+			Object found;
+			if (v is Object) return map.TryGetValue((Object)v, out found) ? found : v;
+			Type t = v.GetType();
+			if (v is Array)
+			{
+				var arr = (Array)((Array)v).Clone();
+				if (!t.GetElementType().IsValueType)
+					for (int i = 0; i < arr.Length; i++)
+						if (arr.GetValue(i) != null) arr.SetValue(Copy(arr.GetValue(i), map, serialized, depth + 1), i);
+				return arr;
+			}
+			if (v is IList && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				var list = (IList)Activator.CreateInstance(t, v);
+				if (!t.GetGenericArguments()[0].IsValueType)
+					for (int i = 0; i < list.Count; i++)
+						if (list[i] != null) list[i] = Copy(list[i], map, serialized, depth + 1);
+				return list;
+			}
+			if (!serialized || depth > 7 || !t.IsClass || !t.IsDefined(typeof(SerializableAttribute), false) || v is Delegate || (t.Namespace ?? "").StartsWith("System"))
+				return v;
+			object copy = s_MemberwiseClone.Invoke(v, null);
+			foreach (FieldInfo f in InstanceFields(t))
+			{
+				object fv = f.GetValue(copy);
+				if (fv != null && Serialized(f)) f.SetValue(copy, Copy(fv, map, true, depth + 1));
+			}
+			return copy;
 		}
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }

@@ -47,6 +47,7 @@ namespace UnityEngine
 			Send("Update");
 			Coroutine.Resume(false);
 			MonoBehaviour.RunInvokes();
+			Animator.UpdateAll();
 			Send("LateUpdate");
 			Coroutine.Resume(true);
 			foreach (KeyValuePair<Object, float> d in s_Destroys.ToArray())
@@ -103,6 +104,7 @@ namespace UnityEngine
 			GameObject.s_All.Clear();
 			Coroutine.s_Running.Clear();
 			MonoBehaviour.ResetAll();
+			Animator.Reset();
 			s_PendingStarts.Clear();
 			s_Destroys.Clear();
 			SceneManager.Reset();

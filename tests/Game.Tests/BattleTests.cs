@@ -62,6 +62,17 @@ namespace Game.Tests
 		// The arena scene's objects, then BoxingSimulation.Init on the challenge's current battle.
 		static BoxingSimulation Arena(Challenge challenge)
 		{
+			BoxingSimulation sim = ArenaScene();
+			var config = new SimulationConfig();
+			config.currentChallenge = challenge;
+			config.mode = SimulationConfig.SimulationMode.ChallengeMode;
+			sim.Init(config, Gladiator("Player"), Gladiator("Opponent"));
+			return sim;
+		}
+
+		// The arena scene's objects: simulation, cameras, crowd, the two fighters, the HUD.
+		internal static BoxingSimulation ArenaScene()
+		{
 			var sim = new GameObject("Simulation").AddComponent<BoxingSimulation>();
 			sim.simParams = ScriptableObject.CreateInstance<SimulationParams>();
 			sim.data = sim.simParams;
@@ -141,11 +152,6 @@ namespace Game.Tests
 			typeof(BoxingSimulation).GetField("fighters", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sim, fighters);
 			sim.playerNAV = Nav("PlayerNAV");
 			sim.opponentNAV = Nav("OpponentNAV");
-
-			var config = new SimulationConfig();
-			config.currentChallenge = challenge;
-			config.mode = SimulationConfig.SimulationMode.ChallengeMode;
-			sim.Init(config, Gladiator("Player"), Gladiator("Opponent"));
 			return sim;
 		}
 
@@ -487,13 +493,7 @@ namespace Game.Tests
 		{
 			f.SignIn();
 			f.Sync();
-			Character boxer = f.Hire();
-			ChallengeManager.Instance.LoadMatches(boxer);
-			Assert.True(f.RunUntil(() => ChallengeManager.Instance.GetChallengesArray(boxer) != null), "no challenges");
-			Challenge challenge = ChallengeManager.Instance.GetChallengesArray(boxer)[0];
-			GameActivities.LastPrice = challenge.Cost;
-			ChallengeManager.Instance.StartChallenge(challenge);
-			Assert.True(f.RunUntil(() => challenge.is_active), "the challenge did not start");
+			Challenge challenge = f.StartChallenge(f.Hire());
 			ChallengeManager.Instance.StartMatch(challenge, false);
 			Assert.True(f.RunUntil(() => challenge.CurrentBattle != null), "the match did not start");
 

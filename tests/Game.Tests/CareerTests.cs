@@ -292,7 +292,7 @@ namespace Game.Tests
 			return view;
 		}
 
-		static GameObject MatchResultsView(Transform parent)
+		internal static GameObject MatchResultsView(Transform parent)
 		{
 			GameObject view = Node("MatchResults", parent, false);
 			Title(view);

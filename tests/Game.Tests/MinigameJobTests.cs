@@ -31,28 +31,12 @@ namespace Game.Tests
 			return boxer;
 		}
 
-		// The art is not written (a missing asset is a blank placeholder): the boxer's gladiator model in its combat
-		// idle, with a mount point per equipment slot, and each item model with its mount handle.
+		// The boxer's gladiator model, which the loader mounts its items on, standing in its combat idle (the minigame's animator
+		// controller is not held).
 		static void Art(Character boxer)
 		{
-			GladiatorLoader loader = GladiatorLoader.Instance;
 			var body = (GameObject)Resources.Load((boxer.Model.StartsWith("M") ? "Models/Gladiators/Male/" : "Models/Gladiators/Female/") + boxer.Model);
-			body.AddComponent<Animator>().Play("Combat");
-			GladiatorAvatar avatar = body.AddComponent<GladiatorAvatar>();
-			foreach (string slot in new[] { "WEAPON", "SHIELD", "HELMET", "ARMOUR", "GAUNTLETS", "GREAVES" })
-				avatar.AddMountPoint(slot);
-			body.AddComponent<FighterAnimEvents>();
-			for (EquipmentClass slot = EquipmentClass.FIRST; slot < EquipmentClass.NUMCLASSES; slot++)
-			{
-				string model = boxer.visualItems.GetByItemClass(slot).item.model;
-				if (string.IsNullOrEmpty(model))
-					continue;
-				bool armour = slot == EquipmentClass.ARMOUR || slot == EquipmentClass.GAUNTLET || slot == EquipmentClass.GREAVE;
-				var item = (GameObject)Resources.Load(loader.GetAssetPath(armour ? loader.GetArmourName(model, boxer) : model, slot));
-				item.AddComponent<MountHandle>();
-				if (slot == EquipmentClass.WEAPON)
-					item.AddComponent<ItemProperties>();
-			}
+			body.GetComponent<Animator>().Play("Combat");
 		}
 
 		static TrainingActivity Minigame(Character boxer, string activity)

@@ -221,6 +221,18 @@ namespace Game.Tests
 			return boxer;
 		}
 
+		// The boxer's first challenge in its list, started as the list's play button starts it.
+		public Challenge StartChallenge(Character boxer)
+		{
+			ChallengeManager.Instance.LoadMatches(boxer);
+			Assert.True(RunUntil(() => ChallengeManager.Instance.GetChallengesArray(boxer) != null), "no challenges");
+			Challenge challenge = ChallengeManager.Instance.GetChallengesArray(boxer)[0];
+			GameActivities.LastPrice = challenge.Cost;
+			ChallengeManager.Instance.StartChallenge(challenge);
+			Assert.True(RunUntil(() => challenge.is_active), "the challenge did not start");
+			return challenge;
+		}
+
 		// The boot's IAPInit: the store starts once a process (its handlers stay subscribed).
 		public void StartStore()
 		{
