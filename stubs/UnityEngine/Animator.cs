@@ -24,14 +24,16 @@ namespace UnityEngine
 			public float time;
 		}
 
-		// Setting a controller gives this animator its own copies of the controller's behaviours; each layer enters its
-		// default state at the next update.
+		// Setting another controller gives this animator its own copies of the controller's behaviours and fresh
+		// parameters; each layer enters its default state at the next update.
 		public RuntimeAnimatorController runtimeAnimatorController
 		{
 			get { return mController; }
 			set
 			{
+				if (value == mController) return;
 				mController = value;
+				mParams = null;
 				mSlots = null;
 				mBehaviours = new Dictionary<object, StateMachineBehaviour[]>();
 				s_Playing.Remove(this);

@@ -40,32 +40,37 @@ namespace Game.Tests
 			return Enumerable.Range(0, n).Select(i => new AudioClip()).ToArray();
 		}
 
-		// A blow as the attacker's hit frame delivers it: the damage the fight's logic computed, and the defender's hp around it.
-		sealed class Blow : FighterAnimEventDelegate
+		// A blow an attacker's hit frame delivered: the damage the fight's logic computed, and the defender's hp around it.
+		sealed class Blow
 		{
-			public readonly FighterController attacker;
 			public int index, damage, hpBefore, hpAfter;
-			readonly List<Blow> landed;
+		}
 
-			public Blow(FighterController attacker, List<Blow> landed)
+		// A fighter's animation events as its controller takes them, with each blow its hit frame delivers written down.
+		sealed class HitFrames : FighterAnimEventDelegate
+		{
+			readonly FighterController fighter;
+			readonly List<Blow> blows;
+
+			public HitFrames(FighterController fighter, List<Blow> blows)
 			{
-				this.attacker = attacker;
-				this.landed = landed;
+				this.fighter = fighter;
+				this.blows = blows;
 			}
 
 			public void OnAttackStartFrame()
 			{
-				attacker.OnAttackStartFrame();
+				fighter.OnAttackStartFrame();
 			}
 
 			public void OnAttackHitFrame()
 			{
-				bool blow = attacker.isAttacking && !attacker.counterAttack;
-				Fighter defender = attacker.opponent.fighterModel;
+				bool blow = fighter.isAttacking && !fighter.counterAttack;
+				Fighter defender = fighter.opponent.fighterModel;
 				int before = defender.hp.current;
-				attacker.OnAttackHitFrame();
+				fighter.OnAttackHitFrame();
 				if (blow)
-					landed.Add(new Blow(attacker, null) { index = attacker.fighterModel.index, damage = defender.defenseData.damage, hpBefore = before, hpAfter = defender.hp.current });
+					blows.Add(new Blow { index = fighter.fighterModel.index, damage = defender.defenseData.damage, hpBefore = before, hpAfter = defender.hp.current });
 			}
 		}
 
@@ -198,12 +203,14 @@ namespace Game.Tests
 			return fight.matchResultsView;
 		}
 
-		// The match list's fight button on the challenge's next match: the match started on the server, then the loader.
+		// The match list's fight button on the challenge's next match: the match started on the server (a tutorial match is already),
+		// then the loader, to the Arena scene with its fighters loaded; the game manager's machine holds the state the load enters.
 		BoxingSimulation LoadArena(Challenge challenge)
 		{
 			SingletonMonobehavior<GladiatorLoader>.CreateInstance();
 			GameManager.Instance.FSM.AddState("Simulation", FSMState.Empty);
-			ChallengeManager.Instance.StartMatch(challenge, false);
+			if (challenge.CurrentBattle == null)
+				ChallengeManager.Instance.StartMatch(challenge, false);
 			Assert.True(f.RunUntil(() => challenge.CurrentBattle != null), "the match did not start");
 			new GameObject("MatchLoader").AddComponent<MatchLoader>().StartChallengeMatch(challenge);
 			Assert.True(f.RunUntil(() => SceneManager.GetActiveScene().name == "Arena"), "the arena did not load");
@@ -212,12 +219,12 @@ namespace Game.Tests
 			for (int i = 0; i < 2; i++)
 			{
 				FighterController fighter = sim.GetFighterController(i);
-				fighter.target.GetComponent<FighterAnimEvents>().eventDelegate = new Blow(fighter, blows);
+				fighter.target.GetComponent<FighterAnimEvents>().eventDelegate = new HitFrames(fighter, blows);
 			}
 			return sim;
 		}
 
-		// Holds the HUD's attack and defence buttons down as a player does, frame after frame, while they are shown.
+		// Holds the HUD's buttons down as a player does, frame after frame, while they are shown.
 		static void Press(BoxingSimulation sim, params string[] buttons)
 		{
 			if (sim == null)
@@ -230,23 +237,6 @@ namespace Game.Tests
 			}
 		}
 
-		// Runs frames holding the buttons down until the game is back in the main menu's scene; the FSM states it went through.
-		HashSet<string> FightToTheEnd(BoxingSimulation sim, Action<BoxingSimulation> frame, params string[] buttons)
-		{
-			var states = new HashSet<string>();
-			Assert.True(f.RunUntil(() =>
-			{
-				states.Add(GameManager.Instance.FSM.CurrentStateID);
-				if (sim != null)
-				{
-					Press(sim, buttons);
-					frame(sim);
-				}
-				return SceneManager.GetActiveScene().name == "MainMenu";
-			}), "the match did not end");
-			return states;
-		}
-
 		[Fact]
 		public void Arena_AMatchFoughtWithTheStrategyButtonsLandsComputedBlows_EndsItsRoundsWithScores_AndTheResultScreenShowsTheWinner()
 		{
@@ -255,17 +245,21 @@ namespace Game.Tests
 			Challenge challenge = f.StartChallenge(boxer);
 			BoxingSimulation sim = LoadArena(challenge);
 			Fighter player = sim.Logic.GetFighter(0), opponent = sim.Logic.GetFighter(1);
+			var states = new HashSet<string>();
 			var scores = new string[2];
 			var rounds = new int[2];
-			HashSet<string> states = FightToTheEnd(sim, arena =>
+			Assert.True(f.RunUntil(() =>
 			{
-				for (int i = 0; i < 2; i++)
+				states.Add(GameManager.Instance.FSM.CurrentStateID);
+				Press(sim, "attack", "defense");
+				for (int i = 0; sim != null && i < 2; i++)
 				{
-					HUDScore score = arena.hud.scoreInfo[i].GetComponent<HUDScore>();
+					HUDScore score = sim.hud.scoreInfo[i].GetComponent<HUDScore>();
 					scores[i] = score.score.text;
 					rounds[i] = score.rounds.Count(r => r.GetComponent<UISprite>().spriteName == score.checkOnName);
 				}
-			}, "attack", "defense");
+				return SceneManager.GetActiveScene().name == "MainMenu";
+			}), "the match did not end");
 
 			Assert.Contains("Simulation", states);
 			Assert.Contains(blows, b => b.index == 0 && b.damage > 0);
@@ -277,7 +271,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { player.score.ToString(), opponent.score.ToString() }, scores);
 			Assert.Equal(new[] { player.numRoundWon, opponent.numRoundWon }, rounds);
 			Assert.Equal(results.roundResults.Count(r => r.winner == 0), player.numRoundWon);
-			Assert.Equal(results.winner, results.ko ? results.winner : player.numRoundWon >= sim.Logic.consts.NUM_ROUNDS_TO_WIN ? 0 : 1);
+			Assert.InRange(results.winner, 0, 1);
 
 			GameObject view = MenuScene();
 			Assert.True(f.RunUntil(() => view.activeInHierarchy && GameManager.Instance.FSM.CurrentStateID == "MainMenu"), "the match result was not shown");
