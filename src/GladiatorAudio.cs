@@ -106,7 +106,7 @@ public class GladiatorAudio : MonoBehaviour
 			AudioClip c = swordFx.swingsSmall[UnityEngine.Random.Range(0, swordFx.swingsSmall.Length)];
 			attacks.PlayOneShot(c);
 		}
-		else if(swordSize == ItemProperties.Dimension.Small)
+		else if(swordSize == ItemProperties.Dimension.Normal)
 		{
 			AudioClip c = swordFx.swingsNormal[UnityEngine.Random.Range(0, swordFx.swingsNormal.Length)];
 			attacks.PlayOneShot(c);			

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: the Animator plays the controller asset it is given (states, transitions on the parameters the
-// code sets, state behaviours, clip events sent by name at their times; no posing); with none it keeps plain state.
+// Stand-in for the Unity engine: the Animator plays the controller asset it is given (states, transitions, behaviours, clip events; no posing).
 using System;
 using System.Collections.Generic;
 
