@@ -244,7 +244,8 @@ namespace GameServer
 			bc.Current = null;
 			bool newSet = false;
 			if (c.Category.StartsWith("TUTORIAL")) p.TutorialDone = true;
-			if (c.Won || c.Category.StartsWith("TUTORIAL")) bc.Offered.Remove(c);
+			if (c.Category.StartsWith("TUTORIAL")) bc.Offered.Remove(c);
+			else if (c.Won) c.Bits = c.Bits & ~Active | NewBit;
 			else
 			{
 				c.Bits = Available;
@@ -260,7 +261,7 @@ namespace GameServer
 			var d = Bal(p, "scores", new Dictionary<string, int>(p.Scores), "earn_belts", belts, "earnedXp", xp,
 				"new_challenge_set", newSet, "rewards", J.Obj("coins", coins, "gems", gems));
 			if (injury != null) d["injury"] = injury;
-			if (bc.Offered.Contains(c)) d["next_challenge"] = c.ToJson();
+			if (!c.Won && bc.Offered.Contains(c)) d["next_challenge"] = c.ToJson();
 			return d;
 		}
 

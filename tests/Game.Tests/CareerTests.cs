@@ -497,13 +497,18 @@ namespace Game.Tests
 			f.Run(new ChallengeSetResults(challenge.ChallengeId, challenge.CurrentCharacter.id, challenge.CurrentMatch, op.Serialize(results.ToJSON())));
 		}
 
-		// A whole challenge played without its screens: started, its match fought and confirmed, then completed.
+		// A whole challenge played without its screens: started, its matches fought and confirmed until it is won or
+		// lost, then completed.
 		void Played(Challenge challenge, bool won)
 		{
 			Begin(challenge);
-			Fought(challenge, won);
-			ChallengeManager.Instance.CompleteMatch(challenge);
-			f.RunCommands(1);
+			do
+			{
+				Fought(challenge, won);
+				ChallengeManager.Instance.CompleteMatch(challenge);
+				f.RunCommands(1);
+			}
+			while (won && !challenge.is_won);
 			ChallengeManager.Instance.CompleteChallenge(challenge);
 			f.RunCommands(1);
 		}
@@ -697,6 +702,29 @@ namespace Game.Tests
 			Until(() => quickSkip.activeSelf, "the quick unlock dialog did not open");
 			PlayerLoop.Frame();
 			return quickSkip.GetComponent<QuickSkipDialog>();
+		}
+
+		[Fact]
+		public void Career_WonChallengesStayInTheirRows_EveryRowShownThenStartsOnTheServer()
+		{
+			Category("energy", "0");
+			Character boxer = Player();
+			IList<Challenge> challenges = Load(boxer);
+			Played(challenges[0], true);
+			Played(challenges[1], true);
+			Assert.Equal(1, boxer.level);
+			Scene();
+			OpenList();
+
+			foreach (Transform row in rows.transform)
+			{
+				ChallengeListItem item = row.GetComponent<ChallengeListItem>();
+				Assert.True(item.btnPlay.GetComponent<UIImageButtonEx>().isEnabled);
+				Played(item.Descriptor, false);
+				Assert.True(item.Descriptor.IsLocked(ChallengeClient.Now));
+			}
+			Assert.Equal(3, rows.transform.childCount);
+			Assert.Empty(f.ServerErrors);
 		}
 
 		// Just locked, nearly the whole wait is left (the lock's start and end as the server sent them), so the
