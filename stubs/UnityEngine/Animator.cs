@@ -166,7 +166,7 @@ namespace UnityEngine
 			}
 			RuntimeAnimatorController.State state = slot.state;
 			float from = slot.time;
-			slot.time += Time.deltaTime;
+			slot.time += Time.deltaTime * (state.speedParameter != null ? GetFloat(state.speedParameter) : 1f);
 			SendEvents(state, from, slot.time);
 			if (mController != controller || slot.pending != null || slot.state != state) return;
 			RuntimeAnimatorController.Transition taken = Take(data.anyState, slot) ?? Take(state.transitions, slot);
@@ -342,7 +342,7 @@ namespace UnityEngine
 		[Serializable]
 		public class State
 		{
-			public string name, tag, machine;
+			public string name, tag, machine, speedParameter;
 			public float length = 1f;
 			public bool loop;
 			public Event[] events;

@@ -21,21 +21,12 @@ namespace Game.Tests
 			f.Dispose();
 		}
 
-		// The player's boxer, with the art the gladiator loader mounts on it.
+		// The player's boxer, with the gladiator loader that mounts its model.
 		Character Start()
 		{
 			Character boxer = GymScene.Start(f);
 			SingletonMonobehavior<GladiatorLoader>.CreateInstance();
-			Art(boxer);
 			return boxer;
-		}
-
-		// The boxer's gladiator model, which the loader mounts its items on, standing in its combat idle (the minigame's animator
-		// controller is not held).
-		static void Art(Character boxer)
-		{
-			var body = (GameObject)Resources.Load((boxer.Model.StartsWith("M") ? "Models/Gladiators/Male/" : "Models/Gladiators/Female/") + boxer.Model);
-			body.GetComponent<Animator>().Play("Combat");
 		}
 
 		static TrainingActivity Minigame(Character boxer, string activity)
@@ -52,7 +43,8 @@ namespace Game.Tests
 		}
 
 		// The minigame's scene: controller with its beat tracker, the HUD with its target and popup spawners, the
-		// boxer's fighter control with its voice; the pads' cameras and pads, or the bag.
+		// boxer's fighter control with its voice, swings and animator controller; the pads' cameras and pads, or the bag, each with
+		// its animator.
 		static MiniGameController Scene(TrainingActivity mini)
 		{
 			var go = new GameObject("Minigame");
@@ -63,6 +55,7 @@ namespace Game.Tests
 				pads.uiCamera = new GameObject("UICamera").AddComponent<Camera>();
 				pads.worldCamera = new GameObject("Camera").AddComponent<Camera>();
 				pads.shield = new GameObject("Pads").AddComponent<ShieldTarget>();
+				pads.shield.gameObject.AddComponent<Animator>();
 				pads.heightLowThr = 0.5f;
 				pads.heightHighThr = 1.5f;
 				pads.validLow = new[] { AttackID.SWORD_SWING_LOW_LEFT };
@@ -74,6 +67,9 @@ namespace Game.Tests
 			{
 				MiniGame02Controller bag = go.AddComponent<MiniGame02Controller>();
 				bag.boxingBag = new GameObject("Bag").AddComponent<BoxingBag>();
+				bag.boxingBag.gameObject.AddComponent<Animator>();
+				bag.boxingBag.hitParticles = new GameObject("Hit").AddComponent<ParticleSystem>();
+				bag.boxingBag.hitOffsets = new Vector3[Enum.GetValues(typeof(AttackID)).Length];
 				bag.validAttacks = new[] { AttackID.SWORD_SMASH, AttackID.SWORD_THRUST_MID };
 				game = bag;
 			}
@@ -89,11 +85,15 @@ namespace Game.Tests
 			hud.AddComponent<PopupSpawner>();
 
 			game.boxer = new GameObject("Boxer").AddComponent<MiniFighterControl>();
+			game.boxer.animController = Resources.Load<RuntimeAnimatorController>("Arena/MiniFighterAnimator");
 			game.boxer.gameObject.AddComponent<AudioSource>();
 			game.boxer.fx = game.boxer.gameObject.AddComponent<GladiatorAudio>();
 			var voice = ScriptableObject.CreateInstance<GladiatorFx>();
 			voice.attacks = new AudioClip[0];
 			typeof(GladiatorAudio).GetField("maleData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, voice);
+			var swings = ScriptableObject.CreateInstance<SwordFx>();
+			swings.swingsSmall = swings.swingsNormal = swings.swingsLarge = new[] { new AudioClip() };
+			typeof(GladiatorAudio).GetField("swordFx", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, swings);
 			return game;
 		}
 
@@ -148,9 +148,11 @@ namespace Game.Tests
 			Assert.Equal("Minigame", GameManager.Instance.FSM.CurrentStateID);
 			Assert.Equal(mini.duration.ToString(), game.gameHud.timeLabel.text);
 
+			Animator target = game.GetComponent<MiniGame01Controller>() != null ? ((MiniGame01Controller)game).shield.GetComponent<Animator>() : ((MiniGame02Controller)game).boxingBag.GetComponent<Animator>();
 			int taps = TapTargetsToTheEnd(game);
 			GameObject menu = MenuScene();
 			Assert.True(taps > 10, taps + " targets");
+			Assert.True(target.GetBool("hit"), "no punch reached the target");
 			MiniResults results = config.results;
 			Assert.Equal(taps, results.hits);
 			Assert.Equal(taps, results.perfectShots);

@@ -36,21 +36,28 @@ namespace Game.Tests
 			game.gameHud.gameObject.AddComponent<PopupSpawner>();
 			game.audioEvents = new GameObject("Audio").AddComponent<MiniAudioEvents>();
 			game.boxingBag = new GameObject("Bag").AddComponent<BoxingBag>();
+			game.boxingBag.gameObject.AddComponent<Animator>();
+			game.boxingBag.hitParticles = new GameObject("Hit").AddComponent<ParticleSystem>();
+			game.boxingBag.hitOffsets = new Vector3[Enum.GetValues(typeof(AttackID)).Length];
 
 			game.boxer = new GameObject("Boxer").AddComponent<MiniFighterControl>();
+			game.boxer.animController = Resources.Load<RuntimeAnimatorController>("Arena/MiniFighterAnimator");
 			game.boxer.gameObject.AddComponent<AudioSource>();
 			game.boxer.fx = game.boxer.gameObject.AddComponent<GladiatorAudio>();
 			var voices = ScriptableObject.CreateInstance<GladiatorFx>();
 			voices.attacks = new AudioClip[0];
 			typeof(GladiatorAudio).GetField("maleData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, voices);
+			var swings = ScriptableObject.CreateInstance<SwordFx>();
+			swings.swingsSmall = swings.swingsNormal = swings.swingsLarge = new[] { new AudioClip() };
+			typeof(GladiatorAudio).GetField("swordFx", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, swings);
 			return game;
 		}
 
-		// The gladiator model the loader delivers, standing in its combat idle.
+		// The gladiator model the loader delivers.
 		static GameObject Gladiator()
 		{
 			var go = new GameObject("M_LIGHT_01");
-			go.AddComponent<Animator>().Play("Combat");
+			go.AddComponent<Animator>();
 			var avatar = go.AddComponent<GladiatorAvatar>();
 			avatar.AddMountPoint("WEAPON");
 			var weapon = new GameObject("weapon");
