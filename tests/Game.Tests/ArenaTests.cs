@@ -337,5 +337,21 @@ namespace Game.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void BoxerModels_EveryModelTheServersTemplatesNameLoadsAsAGladiator()
+		{
+			SingletonMonobehavior<GladiatorLoader>.CreateInstance();
+			GladiatorLoader loader = SingletonMonobehavior<GladiatorLoader>.Instance;
+			loader.SetGladiatorBin(new RecycleBin<GameObject>(10, "Gladiators"));
+			GameServer.Table templates = f.Server.Data.Templates;
+			Assert.NotEmpty(templates.Rows);
+			foreach (string model in templates.Rows.Select(t => templates.Get(t, "model")))
+			{
+				LoadAssetRequest request = loader.LoadGladiatorAsync(model);
+				Assert.True(f.RunUntil(() => request.isDone), model + " did not load");
+				Assert.True(request.asset.GetComponent<GladiatorAvatar>() != null, model + " has no gladiator prefab");
+			}
+		}
 	}
 }
