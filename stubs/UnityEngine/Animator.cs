@@ -166,7 +166,7 @@ namespace UnityEngine
 			}
 			RuntimeAnimatorController.State state = slot.state;
 			float from = slot.time;
-			slot.time += Time.deltaTime * (state.speedParameter != null ? GetFloat(state.speedParameter) : 1f);
+			slot.time += Time.deltaTime * (string.IsNullOrEmpty(state.speedParameter) ? 1f : GetFloat(state.speedParameter));
 			SendEvents(state, from, slot.time);
 			if (mController != controller || slot.pending != null || slot.state != state) return;
 			RuntimeAnimatorController.Transition taken = Take(data.anyState, slot) ?? Take(state.transitions, slot);
