@@ -148,7 +148,7 @@ namespace Game.Tests
 			Assert.Equal("Minigame", GameManager.Instance.FSM.CurrentStateID);
 			Assert.Equal(mini.duration.ToString(), game.gameHud.timeLabel.text);
 
-			Animator target = game.GetComponent<MiniGame01Controller>() != null ? ((MiniGame01Controller)game).shield.GetComponent<Animator>() : ((MiniGame02Controller)game).boxingBag.GetComponent<Animator>();
+			Animator target = UnityEngine.Object.FindObjectOfType<HitReceiver>().GetComponent<Animator>();
 			int taps = TapTargetsToTheEnd(game);
 			GameObject menu = MenuScene();
 			Assert.True(taps > 10, taps + " targets");
