@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using BC_Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -66,10 +65,7 @@ namespace Game.Tests
 			else
 			{
 				MiniGame02Controller bag = go.AddComponent<MiniGame02Controller>();
-				bag.boxingBag = new GameObject("Bag").AddComponent<BoxingBag>();
-				bag.boxingBag.gameObject.AddComponent<Animator>();
-				bag.boxingBag.hitParticles = new GameObject("Hit").AddComponent<ParticleSystem>();
-				bag.boxingBag.hitOffsets = new Vector3[Enum.GetValues(typeof(AttackID)).Length];
+				bag.boxingBag = MinigameTests.Bag();
 				bag.validAttacks = new[] { AttackID.SWORD_SMASH, AttackID.SWORD_THRUST_MID };
 				game = bag;
 			}
@@ -84,16 +80,7 @@ namespace Game.Tests
 			hud.AddComponent<HitTargetSpawner>().targetPrefab = target;
 			hud.AddComponent<PopupSpawner>();
 
-			game.boxer = new GameObject("Boxer").AddComponent<MiniFighterControl>();
-			game.boxer.animController = Resources.Load<RuntimeAnimatorController>("Arena/MiniFighterAnimator");
-			game.boxer.gameObject.AddComponent<AudioSource>();
-			game.boxer.fx = game.boxer.gameObject.AddComponent<GladiatorAudio>();
-			var voice = ScriptableObject.CreateInstance<GladiatorFx>();
-			voice.attacks = new AudioClip[0];
-			typeof(GladiatorAudio).GetField("maleData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, voice);
-			var swings = ScriptableObject.CreateInstance<SwordFx>();
-			swings.swingsSmall = swings.swingsNormal = swings.swingsLarge = new[] { new AudioClip() };
-			typeof(GladiatorAudio).GetField("swordFx", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, swings);
+			game.boxer = MinigameTests.Boxer();
 			return game;
 		}
 

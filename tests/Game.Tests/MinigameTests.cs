@@ -35,22 +35,35 @@ namespace Game.Tests
 			game.gameHud.gameObject.AddComponent<HitTargetSpawner>().targetPrefab = new GameObject("target");
 			game.gameHud.gameObject.AddComponent<PopupSpawner>();
 			game.audioEvents = new GameObject("Audio").AddComponent<MiniAudioEvents>();
-			game.boxingBag = new GameObject("Bag").AddComponent<BoxingBag>();
-			game.boxingBag.gameObject.AddComponent<Animator>();
-			game.boxingBag.hitParticles = new GameObject("Hit").AddComponent<ParticleSystem>();
-			game.boxingBag.hitOffsets = new Vector3[Enum.GetValues(typeof(AttackID)).Length];
+			game.boxingBag = Bag();
+			game.boxer = Boxer();
+			return game;
+		}
 
-			game.boxer = new GameObject("Boxer").AddComponent<MiniFighterControl>();
-			game.boxer.animController = Resources.Load<RuntimeAnimatorController>("Arena/MiniFighterAnimator");
-			game.boxer.gameObject.AddComponent<AudioSource>();
-			game.boxer.fx = game.boxer.gameObject.AddComponent<GladiatorAudio>();
+		// The bag with its animator and hit particles.
+		internal static BoxingBag Bag()
+		{
+			BoxingBag bag = new GameObject("Bag").AddComponent<BoxingBag>();
+			bag.gameObject.AddComponent<Animator>();
+			bag.hitParticles = new GameObject("Hit").AddComponent<ParticleSystem>();
+			bag.hitOffsets = new Vector3[Enum.GetValues(typeof(AttackID)).Length];
+			return bag;
+		}
+
+		// The boxer's fighter control with its animator controller, voice and swings.
+		internal static MiniFighterControl Boxer()
+		{
+			MiniFighterControl boxer = new GameObject("Boxer").AddComponent<MiniFighterControl>();
+			boxer.animController = Resources.Load<RuntimeAnimatorController>("Arena/MiniFighterAnimator");
+			boxer.gameObject.AddComponent<AudioSource>();
+			boxer.fx = boxer.gameObject.AddComponent<GladiatorAudio>();
 			var voices = ScriptableObject.CreateInstance<GladiatorFx>();
 			voices.attacks = new AudioClip[0];
-			typeof(GladiatorAudio).GetField("maleData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, voices);
+			typeof(GladiatorAudio).GetField("maleData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boxer.fx, voices);
 			var swings = ScriptableObject.CreateInstance<SwordFx>();
 			swings.swingsSmall = swings.swingsNormal = swings.swingsLarge = new[] { new AudioClip() };
-			typeof(GladiatorAudio).GetField("swordFx", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.boxer.fx, swings);
-			return game;
+			typeof(GladiatorAudio).GetField("swordFx", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(boxer.fx, swings);
+			return boxer;
 		}
 
 		// The gladiator model the loader delivers.
