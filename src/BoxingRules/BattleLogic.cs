@@ -683,11 +683,12 @@ namespace BoxingRules
 			if (totalDamage > 0)
 				CheckInjuries(defenseFighter, totalDamage);
 
-			// KO check and stats run for misses as well as hits, as long as the defender did not
-			// dodge; a miss deals zero damage here.
+			// Stats run for misses as well as hits, as long as the defender did not dodge; a miss
+			// deals zero damage here and knocks nobody down, so the KO check runs only for a hit.
 			if (!defenseData.dodge.dodged)
 			{
-				KOCheck(defenseFighter, defenseData, attackData, totalDamage);
+				if (!attackData.missed)
+					KOCheck(defenseFighter, defenseData, attackData, totalDamage);
 
 				//RecordStats
 				UpdateStats(attackData.totalAttackBonus, totalDamage, defenseFighter.index);

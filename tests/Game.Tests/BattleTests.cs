@@ -357,6 +357,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Ko_AnAttackThatMissesKnocksNobodyDown_TheSameAttackThatLandsDoes()
+		{
+			var rolls = new Rolls();
+			BattleLogic logic = Match(1, Boxer("p", 250), Boxer("o", 250), rolls).Logic;
+			Fighter player = logic.GetFighter(0), opponent = logic.GetFighter(1);
+			logic.InitNewRound();
+			opponent.ApplyDamage(opponent.hp.current - 10);
+			player.attackData.totalAttackBonus = 1;
+			rolls.Next.Enqueue(1);
+			rolls.Next.Enqueue(99);
+
+			player.attackData.missed = true;
+			logic.DamageAndKo(opponent, player.attackData, opponent.defenseData);
+			Assert.False(logic.koHit);
+			Assert.False(logic.ko);
+			Assert.Null(logic.fighterKO);
+
+			player.attackData.missed = false;
+			logic.DamageAndKo(opponent, player.attackData, opponent.defenseData);
+			Assert.True(logic.ko);
+			Assert.Same(opponent, logic.fighterKO);
+		}
+
+		[Fact]
 		public void Points_HitsScoreByDamageClass_ARoundGoesToTheHigherTotal_TheMatchToWhoWinsEnoughRounds_TimesGymPower()
 		{
 			BoxingSimulation sim = Match(1, Boxer("p", 250), Boxer("o", 250), new Rolls());
