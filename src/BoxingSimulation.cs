@@ -690,7 +690,7 @@ public class BoxingSimulation : MonoBehaviour
         AttackData attackData = attackController.fighterModel.attackData;
         Fighter defenseFighter = defenseController.fighterModel;
 
-        // DamageAndKo is computed before the missed check, so even a miss goes through the KO
+        // DamageAndKo is computed before the missed check; a miss deals no damage and gets no KO
         // evaluation.
         int damage = battleLogic.DamageAndKo(defenseFighter, attackData, defenseData);
 
