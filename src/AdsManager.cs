@@ -390,7 +390,8 @@ public class AdsManager : SingletonMonobehavior<AdsManager> {
 			AdsTag tag = GetTag(currentTag);
 			// The allowance is consumed only when an ad closes; a failed ad leaves it untouched.
 			tag.consume();
-			lastVideoCompleted = true;
+			if (!tag.rewarded)
+				lastVideoCompleted = true;
 			lastAdFailed = false;
 			if (onAdClosed != null)
 				onAdClosed();
