@@ -30,6 +30,7 @@ public class AdsRewardPopup : MonoBehaviour
 
 	void OnRedeem(GameObject go)
 	{
+		buttonRedeem.isEnabled = false;
 		// The handler is attached after Send; a completion that fires synchronously would be
 		// missed.
 		ChallengeCommand reqCmd = new ChallengeCommand(HttpVerb.Post, "/rewards/me/ads");
