@@ -60,6 +60,10 @@ public class BarAnimation : MonoBehaviour
 			if (Mathf.Abs(newValue - levelBar.fillAmount) > 0.005f)
 			{
 				deltaEnergy -= energyVelocity * Time.deltaTime;
+				if (deltaEnergy * energyVelocity < 0)
+				{
+					deltaEnergy = 0;
+				}
 				float newLevelValue = newValue - deltaEnergy;
 				if (newLevelValue < 0)
 				{
