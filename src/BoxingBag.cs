@@ -68,7 +68,7 @@ public class BoxingBag : HitReceiver
                 animator.SetInteger("direction", -1);
                 break;
             case AttackID.SWORD_SWING_LOW_RIGHT:
-                animator.SetInteger("direction", -1);
+                animator.SetInteger("direction", +1);
                 break;
             case AttackID.SWORD_THRUST_HIGH:
                 animator.SetInteger("direction", 0);
