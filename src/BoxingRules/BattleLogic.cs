@@ -749,11 +749,11 @@ namespace BoxingRules
 			}
 
 			// A KO awards the winner RoundScore for each round left after this one. Example:
-			// NUM_ROUNDS 5 and round 2 give 2 rounds of points.
+			// NUM_ROUNDS 5 and round 2 give 3 rounds of points.
 			if (roundResults[1].ko)
-				fighters[0].score += ((consts.NUM_ROUNDS -  round - 1) * scores.RoundScore);
+				fighters[0].score += ((consts.NUM_ROUNDS -  round) * scores.RoundScore);
 			if (roundResults[0].ko)
-				fighters[1].score += ((consts.NUM_ROUNDS -  round - 1) * scores.RoundScore);
+				fighters[1].score += ((consts.NUM_ROUNDS -  round) * scores.RoundScore);
 
 		}
 

@@ -354,6 +354,11 @@ namespace Game.Tests
 			logic.DamageAndKo(opponent, logic.GetFighter(0).attackData, opponent.defenseData);
 			Assert.True(logic.ko);
 			Assert.Same(opponent, logic.fighterKO);
+
+			// A KO in the first round gives the winner RoundScore for each round left after it.
+			int before = logic.GetFighter(0).score;
+			logic.EndRound();
+			Assert.Equal(before + (logic.consts.NUM_ROUNDS - 1) * scores.RoundScore, logic.GetFighter(0).score);
 		}
 
 		[Fact]
