@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Object = System.Object;
 using CsvHelper;
 
@@ -336,7 +337,7 @@ public class CSVImporter
     }
 
     /// <summary>
-    /// Get a float from a <see cref="index"/> contain in <see cref="rowData"/>, the value will be parsed using the current culture info.
+    /// Get a float from a <see cref="index"/> contain in <see cref="rowData"/>, the value will be parsed using the invariant culture info.
     /// </summary>
     /// <param name="index">index to get the value</param>
     /// <returns></returns>
@@ -344,9 +345,9 @@ public class CSVImporter
     {
         if (rowData[index] != null && rowData[index] != string.Empty)
         {
-            // Because the current culture is used, the same file can give different numbers, or
-            // throw, depending on the machine's decimal separator.
-            return float.Parse(rowData[index]);
+            // The invariant culture is used, so the same file gives the same numbers on every
+            // machine, whatever its decimal separator.
+            return float.Parse(rowData[index], CultureInfo.InvariantCulture);
         }
 
         return 0.0f;
