@@ -134,6 +134,7 @@ public class ChallengeMatchResults : JsonParsable {
 			playerScore = jo.ParseInt("matchScore", 0);
 			playerScoreBase = jo.ParseInt("matchScoreBase", 0);
 			numRoundsWon = jo.ParseInt("numRoundsWon", 0);
+			numKO = jo.ParseInt("numKO", 0);
 			numAttack = jo.ParseInt("numAttack", 0);
 			numDefense = jo.ParseInt("numDefense", 0);
 			koBonus = jo.ParseInt("koBonus", 0);
@@ -142,6 +143,7 @@ public class ChallengeMatchResults : JsonParsable {
 			roundWinScore = jo.ParseInt("roundWinScore", 0);
 			humanIndex = jo.ParseInt("humanIndex", 0);
 			match_id = jo.ParseInt("match_id", -1);
+			match_seed = jo.ParseLong("match_seed", 0L);
 			// A missing winner parses as 0, not the -1 "tbd" value set by the constructor.
 			winner = jo.ParseInt("winner", 0);
 			ko = jo.ParseBool("ko", false);
