@@ -256,6 +256,7 @@ public class Challenge {
 			JsonObject rawChallenge			= status.next_challenge;
 			_bits 							= rawChallenge.ParseInt( "bits" );
 			_descriptor.ParseFromJSON( rawChallenge.GetObject( "data" ) );
+			_challengeId					= rawChallenge.GetObject( "data" ).ParseString( "challenge_id" );
 			
 			_status.ParseFromJSON( rawChallenge.GetObject( "status" ) );
 			
@@ -530,7 +531,7 @@ public class Challenge {
 		
 		// Normally adds the result at the current index; a gap or a replay only logs an error and
 		// then appends or overwrites.
-		if ( _matchResults.Count < NumMatches ) {
+		if ( _matchResults.Count < NumMatches || _matchResults.Count <= _status.current_match ) {
 			if ( _matchResults.Count == _status.current_match ) {
 				_matchResults.Add( results );
 			}
