@@ -204,6 +204,7 @@ public class ChallengeListItem : MonoBehaviour
 		{
 			boxerHeads[0].SetActive(true);
 			boxerHeads[0].GetComponentInChildren<SnapTexture>().SetBoxer( _challenge.GetMatch(0).Model );
+			UITools.SetActive(boxerHeads[0], "txt_boxer_name", true);
 			UITools.SetFormattedText(boxerHeads[0].transform, "txt_boxer_name", "{0} \"{1}\"", _challenge.GetMatch(0).Name, _challenge.GetMatch(0).Alias);
 
 			//move level label
