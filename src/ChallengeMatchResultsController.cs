@@ -29,6 +29,7 @@ public class ChallengeMatchResultsController  : MonoBehaviour {
 	private void OnChangePanel () {
 		texPlayer.GetComponent<SnapTexture>().ReleaseTexture();
 		texOpponent.GetComponent<SnapTexture>().ReleaseTexture();
+		initialized = false;
 	}
 	
 	private void Awake() {
@@ -81,6 +82,7 @@ public class ChallengeMatchResultsController  : MonoBehaviour {
 				break;
 			}
 			var round = rounds.transform.GetChild(i);
+			round.gameObject.SetActive(true);
 			
 			UITools.SetLocalizedFormattedText(round, "txt_round", "TXT_round_num", (i+1));
 			
@@ -137,6 +139,7 @@ public class ChallengeMatchResultsController  : MonoBehaviour {
 		
 		// Cleared after the message so a later proceed cannot complete the same match again.
 		currentChallenge = null;
+		initialized = false;
 	}
 	
 	private void ReportAnalytics () {

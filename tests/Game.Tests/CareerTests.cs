@@ -597,6 +597,15 @@ namespace Game.Tests
 			Assert.True(challenge.is_active && !challenge.in_progress && !challenge.is_won && !challenge.is_lost);
 			Assert.Equal(1, boxer.career.stats.totalWins);
 			Assert.Equal(1, PlayerData.Instance.Stats.GetTotalArenaWins());
+
+			// The second match's result is shown afresh, and its Proceed completes the challenge.
+			Fought(challenge, true);
+			fight.ShowMatchResults();
+			Until(() => matchResults.activeSelf, "the second match result did not open");
+			Assert.Equal(challenge.GetMatch(1).Name, Text(view.txtOpponentName).Split('\n')[0]);
+			matchResults.SendMessage("OnProceed", view.btnProceed);
+			Until(() => challengeResults.activeSelf, "the challenge result did not open");
+			Assert.True(challenge.is_won);
 		}
 
 		[Fact]
