@@ -31,6 +31,8 @@ public class ChallengeMatchScore : MonoBehaviour {
 		detailsSet = false;
 		
 		scoreDetails.gameObject.SetActive (false);
+		
+		StartCoroutine (ScoreAnimation ());
 	}
 	
 	public void ToggleDetails () {

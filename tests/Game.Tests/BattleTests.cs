@@ -213,6 +213,11 @@ namespace Game.Tests
 			var score = new GameObject("score").AddComponent<ChallengeMatchScore>();
 			score.scoreDetails = Child(score.gameObject, "details").transform;
 			Child(score.scoreDetails.gameObject, "txt_sum").AddComponent<UILabel>();
+			score.scoreObject = Child(score.gameObject, "score");
+			Child(score.scoreObject, "txt_score").AddComponent<UILabel>();
+			Child(score.scoreObject, "txt_score_value").AddComponent<UILabel>();
+			score.gymPower = Child(score.gameObject, "gym_power");
+			score.gymPower.AddComponent<UILabel>();
 			score.Setup(results, PlayerData.Instance.gymPower.current);
 			score.ToggleDetails();
 			return score.scoreDetails;

@@ -316,6 +316,10 @@ namespace Game.Tests
 			results.roundDetails = Node("round_details", view.transform, false);
 			results.matchScore = Add<ChallengeMatchScore>("score", view.transform);
 			results.matchScore.scoreDetails = Node("score_details", results.matchScore.transform).transform;
+			results.matchScore.scoreObject = Node("score", results.matchScore.transform);
+			Label("txt_score", results.matchScore.scoreObject.transform);
+			Label("txt_score_value", results.matchScore.scoreObject.transform);
+			results.matchScore.gymPower = Label("gym_power", results.matchScore.transform);
 			return view;
 		}
 
@@ -589,6 +593,8 @@ namespace Game.Tests
 			Assert.True(view.playerWin.activeSelf);
 			Assert.False(view.opponentWin.activeSelf);
 			Assert.Equal(TextManager.GetText("TXT_winner_ko"), Text(view.rounds.transform.GetChild(2).GetChild(3).gameObject));
+			UILabel score = view.matchScore.scoreObject.transform.FindChild("txt_score_value").GetComponent<UILabel>();
+			Until(() => score.text == challenge.CurrentResults.playerScore.ToString(), "the match score was not shown");
 
 			matchResults.SendMessage("OnProceed", view.btnProceed);
 			Until(() => matchSelection.activeSelf, "the match selection did not come back");
