@@ -14,7 +14,7 @@ public class ChallengePageTitle : MonoBehaviour {
 			string nameLeft = TextManager.GetText (challenge.CategoryId);
 			string nameRight = TextManager.GetText (challenge.Description.id);
 			
-			SetTitle (nameRight, nameLeft);
+			SetTitle (nameLeft, nameRight);
 		}
 		else {
 			pageTitle.SetActive (false);
