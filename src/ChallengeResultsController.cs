@@ -101,6 +101,7 @@ public class ChallengeResultsController : MonoBehaviour {
 		for (int i = 0; i < currentChallenge.NumResults; i++) {
 			// Assumes at least NumResults match rows exist in the list.
 			var matchTransform = matches.transform.GetChild (i);
+			matchTransform.gameObject.SetActive (true);
 
 			var opponent = currentChallenge.GetMatch (i);
 			var winner = currentChallenge.GetMatchResults (i).winner == MatchWinner.Player;
