@@ -126,6 +126,7 @@ public class ChangeUsername : MonoBehaviour
         PlayerData.Instance.Player.playerName = inputField.GetComponent<UIInput>().text;
         PlayerData.Instance.Player.SaveToPrefs();
         
+        UITools.SetActive(transform, "Dialog", false);
         GymNameSet();
     }
 
