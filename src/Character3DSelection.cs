@@ -304,6 +304,7 @@ public class Character3DSelection : MonoBehaviour {
 			if (equipmentsRequest[i] == null){
 				LoadAssetRequest r = loader.LoadEquipmentAsync (newEquipment.item.model, newEquipment.item.equipmentClass, requestedCharacter);
 				equipmentsRequest[i] = new SetEquipmentRequest(wantedEquipments[i], r, GetCurrentObject ());
+				wantedEquipments[i] = null;
 			}else if(newEquipment == equipmentsRequest[i].visual){
 				// Drops the wanted item once the running request already carries it, so it is not
 				// loaded twice.
