@@ -48,6 +48,7 @@ public class CharacterEquipItem : ListElementBehavior {
             }
         } else {
             icon.gameObject.SetActive(true);
+            icon.enabled = true;
             UITools.ChangeSprite(icon, equipData.visual.item.icon);
             FillActions();
             FillLevelBar();
