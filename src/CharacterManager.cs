@@ -161,6 +161,7 @@ public class CharacterManager : Singleton<CharacterManager> {
     public void BackToGym(CharacterOnSale onSale) {
         _characterList.InsertCharacter(onSale.character);
         _sales.Remove(onSale);
+        _activeSales.Remove(onSale);
         if (OnSalesChanges != null) OnSalesChanges();
     }
 
