@@ -290,13 +290,15 @@ public class CharacterSell : MonoBehaviour
 	private IEnumerator WaitAndRemove(int itemIndex) 
 	{
 		GameObject go = listView.GetObject(itemIndex);
+		CharacterOnSale item = listAdapter[itemIndex] as CharacterOnSale;
 
 		go.GetComponent<CharacterSaleItem>().btnSell.SetActive(false);
 		while(BonusAnimations.Instance.HasActiveAnimations)
 		{
 			yield return null;
 		}
-		listAdapter.RemoveAt(itemIndex);
+		int currentIndex = listAdapter.IndexOf(item);
+		if (currentIndex >= 0) listAdapter.RemoveAt(currentIndex);
 		CheckCanSellBoxers();
 	}
 

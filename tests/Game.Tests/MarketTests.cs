@@ -479,6 +479,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SoldWhileAway_TwoCollectedDuringTheGainAnimationLeaveOnlyTheirRows()
+		{
+			Start();
+			Character kept = CharacterManager.Instance.Characters.Get(0);
+			CharacterOnSale[] sales = { PutOnSale(f.Hire("MIDDLE")), PutOnSale(f.Hire("HEAVY")) };
+			foreach (CharacterOnSale sale in sales) ServerSale(sale.saleId).Sold = true;
+			SaleTimeEnds();
+			Assert.True(f.RunUntil(() => sales.All(s => s.IsSold)));
+			CharacterSellOptions options;
+			CharacterSell page = SellPage(out options);
+			ui.Shown(() => SaleRow(page, kept) != null);
+
+			foreach (CharacterSaleItem row in page.scrollView.GetComponentsInChildren<CharacterSaleItem>().Where(r => r.item.IsSold).ToList())
+			{
+				int count = CharacterManager.Instance.Sales.Count;
+				Assert.True(UICamera.Click(row.btnSell));
+				Assert.True(f.RunUntil(() => CharacterManager.Instance.Sales.Count < count));
+			}
+			Assert.True(BonusAnimations.Instance.HasActiveAnimations);
+			Assert.True(f.RunUntil(() => !BonusAnimations.Instance.HasActiveAnimations));
+			PlayerLoop.Frame();
+			Assert.Equal(new[] { kept.Weight }, page.scrollView.GetComponentsInChildren<CharacterSaleItem>().Select(r => r.item.character.Weight));
+		}
+
+		[Fact]
 		public void ExpiredWhileAway_TheUnsoldBoxerIsBroughtBackToTheGym()
 		{
 			Start();
