@@ -17,13 +17,13 @@ public class DieBehaviour : Fighter_SMBH
 		if (fighter != null)
 		{
 			// Compares the previous and current normalizedTime so each threshold fires on one
-			// frame only. The threshold for emitting particles is checked first, so both cannot
-			// fire on the same frame.
+			// frame only. Each threshold is checked on its own, so both can fire on the
+			// same frame.
 			if (prevTime < emitParticles && stateInfo.normalizedTime > emitParticles)
 			{
 				ParticleEffects.Instance.EmitDeathPuddle(fighter.koCameraTarget.position);
 			}
-			else if (prevTime < deathTime && stateInfo.normalizedTime > deathTime)
+			if (prevTime < deathTime && stateInfo.normalizedTime > deathTime)
 			{
 				fighter.knockout = true;
 			}

@@ -282,6 +282,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Arena_AKnockoutWhoseAnimationALongFrameCarriesPastBothItsParticleAndDeathTimes_StillEndsTheMatch()
+		{
+			Character boxer = GymScene.Start(f);
+			PlayerData.Instance.Tutorial.CombatTutorialCompleted = true;
+			Challenge challenge = f.StartChallenge(boxer);
+			BoxingSimulation sim = LoadArena(challenge);
+			sim.Logic.GetFighter(1).hp.current = 1;
+			Animator knockedOut = sim.GetFighterController(1).target.GetComponent<Animator>();
+			float frame = PlayerLoop.FrameTime;
+			Assert.True(f.RunUntil(() =>
+			{
+				Press(sim, "attack");
+				// One long frame carries the KO animation past both its particle and death times.
+				AnimatorStateInfo state = knockedOut.GetCurrentAnimatorStateInfo(0);
+				PlayerLoop.FrameTime = state.IsName("KO") && state.normalizedTime > 0.97f && state.normalizedTime < 1f ? 0.5f : frame;
+				return SceneManager.GetActiveScene().name == "MainMenu";
+			}), "the match did not end");
+			Assert.True(challenge.CurrentResults.ko);
+		}
+
+		[Fact]
 		public void CombatTutorial_CountsTheAttacksThenTheDefencesPressed_ThenUnlocksSkipAndTheRoundClock()
 		{
 			Character boxer = GymScene.Start(f);
