@@ -136,6 +136,7 @@ public class EnergyBar : MonoBehaviour {
 		}
 		else
 		{
+			restoring = false;
 			timerHelper.SetTime(-1);
 			timer.SetActive(false);
 		}
