@@ -41,7 +41,7 @@ public class FBUtils
 		IList<object>	friends;
 		// Accepts either a dictionary with a "data" list or a bare list as the response body.
 		if( result.ResultDictionary != null )
-			friends = result.ResultDictionary["data"] as IList<object>;
+			friends = result.ResultDictionary.ContainsKey("data") ? result.ResultDictionary["data"] as IList<object> : null;
 		 
 		else
 			friends = result.ResultList;
