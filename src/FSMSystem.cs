@@ -216,6 +216,7 @@ public class FSMSystem
 	/// </summary>
 	private void _DoPopState(FSMCommand command)
 	{
+		if (stateStack.Count == 0) { return; }
 		currentState.OnExit();
 		currentStateID = stateStack.Pop(); 
 		if (currentStateID != null)

@@ -91,6 +91,16 @@ namespace Game.Tests
 
 			Assert.Equal("A", fsm.CurrentStateID);
 			Assert.Equal(new[] { "A.push", "B.enter", "B.update", "B.exit", "A.pop", "A.update", "A.update" }, log);
+
+			// Two pops asked for in one frame leave the pushed state once.
+			fsm.Push("B");
+			fsm.Update();
+			log.Clear();
+			fsm.Pop();
+			fsm.Pop();
+			fsm.Update();
+			Assert.Equal("A", fsm.CurrentStateID);
+			Assert.Equal(new[] { "B.exit", "A.pop", "A.update" }, log);
 		}
 
 		[Fact]
