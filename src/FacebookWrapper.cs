@@ -210,9 +210,13 @@ public class FacebookWrapper : Singleton<FacebookWrapper>
 					reRequestedPermissions.Add(permisson);
 					if( hasPermission(permisson) )
 						FriendsInGame( callback );
+					else if( callback != null )
+						callback();
 				} else if( callback != null )
 					callback();
 			});
+		} else if( callback != null ) {
+			callback();
 		}
 	}
 
