@@ -38,10 +38,10 @@ public class FbConnect : MonoBehaviour
 
     void Update()
     {
-        // NONE hits the default branch, so no wrapper member is touched this frame.
+        // Without the wrapper the frame is skipped, so no wrapper member is touched this frame.
         if (Singleton<FacebookWrapper>.Instance == null)
         {
-            ChangeState(ConnectionState.NONE);
+            return;
         }
 
         switch (connectionState)
