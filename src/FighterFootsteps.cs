@@ -18,8 +18,8 @@ public class FighterFootsteps
 	/// </summary>
 	public void Init(Animator animator)
 	{
-        leftFoot = animator.GetBoneTransform(HumanBodyBones.RightFoot);
-        rightFoot = animator.GetBoneTransform(HumanBodyBones.LeftFoot);
+        leftFoot = animator.GetBoneTransform(HumanBodyBones.LeftFoot);
+        rightFoot = animator.GetBoneTransform(HumanBodyBones.RightFoot);
 	}
 	
 	public void Update(Animator animator)
