@@ -65,9 +65,9 @@ public class FlexiGrid : MonoBehaviour {
 		if( flexibleMode== Mode.ExpandHorizontal){
 			scaleV= 1f;
 		}else if(flexibleMode== Mode.ExpandVertical){
-			// Vertical mode zeroes horizontal scaling, collapsing x positions to 0, unlike
-			// horizontal mode which keeps vertical at 1.
-			scaleH=0;
+			// Vertical mode keeps horizontal scaling at 1, as horizontal mode keeps vertical
+			// at 1.
+			scaleH= 1f;
 		}
 
 		// Repositioning runs only when a factor differs from the last applied one.
