@@ -16,6 +16,7 @@ public class FriendCharactersList : UnityEngine.MonoBehaviour
 	
 	// internal vars
 	FbUserInfo friendData = null;
+	AsyncCommand friendRequest = null;
 	bool started = false;
 	bool refreshData;
 	
@@ -88,9 +89,12 @@ public class FriendCharactersList : UnityEngine.MonoBehaviour
 	{
 		var descr = new ChallengeCommand(HttpVerb.Get, "/me/friends/gym");
 		descr.SetArg("friend_id", friendData.fbUserId);
+		friendRequest = descr;
 		descr.OnComplete += (obj) =>
 		{
 			// Runs when the server replies, after RefreshContents has returned.
+			if (obj != friendRequest)
+				return;
 			ParseCharacters(obj.GetJsonList());
 		};
 
