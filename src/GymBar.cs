@@ -15,8 +15,7 @@ public class GymBar : MonoBehaviour, EventPublisher.Listener {
     //EventPublisher.Listener members
     public void OnPublisherEvent(GameEvent eventID, params object[] param) {
         // Events received while the panel is hidden are dropped. RefreshContents updates the
-        // picture, details and power when the panel is shown again, but it does not update the
-        // boxer count.
+        // picture, details, power and boxer count when the panel is shown again.
         if (!gameObject.activeSelf) {
             return;
         }
@@ -62,6 +61,7 @@ public class GymBar : MonoBehaviour, EventPublisher.Listener {
             UpdateProfilePicture();
             UpdatePlayerDetails();
             UpdateGymPower();
+            UpdateBoxers();
         }
     }
 
