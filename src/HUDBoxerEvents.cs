@@ -12,7 +12,7 @@ public class HUDBoxerEvents : MonoBehaviour
 	public GameObject popupPrefab;
 	public Transform  texts;
 	
-	Queue<GameObject> objectPool;
+	Queue<GameObject> objectPool = new Queue<GameObject>(32);
 
     List<string> sequences;
     public Transform leftGroup;
