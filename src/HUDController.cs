@@ -200,11 +200,12 @@ public class HUDController : MonoBehaviour
             // GetChild throw.
             Transform slot = fighterItems.transform.GetChild(itemCount);
             slot.GetComponent<ChallengeEquipIcon>().SetItem(itemInfo);
+            slot.gameObject.SetActive(true);
             itemCount++;
         }
 
         // Slots past the loadout size are hidden, e.g. 2 items in 4 slots hides slots 2 and 3;
-        // filled slots are never turned back on here.
+        // filled slots are turned back on above.
         for (int i = items.Count; i < fighterItems.transform.childCount; i++)
         {
             fighterItems.transform.GetChild(i).gameObject.SetActive(false);
