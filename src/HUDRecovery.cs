@@ -63,6 +63,7 @@ public class HUDRecovery : MonoBehaviour
 
         //ready to fille with data
         koRecoveryItem.SetActive(true);
+        UITools.SetActive(koRecoveryItem, "ibtn_use", true);
         txtCriticalKo.SetActive(true);
 
         isShown = true;

@@ -531,7 +531,7 @@ namespace Game.Tests
 			BoxingSimulation sim = Match(1, Boxer("p", 250), Boxer("o", 250));
 			BattleLogic logic = sim.Logic;
 			Fighter player = logic.GetFighter(0);
-			player.Items = new List<string> { "L_KORESTORE_01" };
+			player.Items = new List<string> { "L_KORESTORE_01", "L_KORESTORE_01" };
 			logic.Restart();
 			ShopItem item = player.koRestoreItems[0];
 			logic.InitNewRound();
@@ -547,8 +547,19 @@ namespace Game.Tests
 			sim.hud.recoveryHUD.SendMessage("OnUseKORecharge");
 			Assert.True(f.RunUntil(() => !sim.hud.recoveryHUD.IsShown && logic.figtherActions.Count == 0), "the item was not used");
 			Assert.Equal(hp + player.hp.max * item.actions[0].updgradeValues[0] / 100, player.hp.current);
-			Assert.Empty(player.koRestoreItems);
+			Assert.Single(player.koRestoreItems);
 			Assert.Null(player.Items[0]);
+
+			// The second item owned is offered with its use button active again.
+			player.ApplyDamage(player.hp.max * 9 / 10);
+			sim.ChangeState(BoxingSimulation.InternalState.ROUND_SIM);
+			PlayerLoop.Frame();
+			sim.ChangeState(BoxingSimulation.InternalState.END_ROUND_RECOVERY);
+			Assert.True(f.RunUntil(() => sim.hud.recoveryHUD.IsShown && logic.figtherActions.Count == 0), "no second KO restore offered");
+			Assert.True(sim.hud.recoveryHUD.koRecoveryItem.transform.FindChild("ibtn_use").gameObject.activeSelf, "the use button stayed off");
+			sim.hud.recoveryHUD.SendMessage("OnUseKORecharge");
+			Assert.True(f.RunUntil(() => !sim.hud.recoveryHUD.IsShown && logic.figtherActions.Count == 0), "the second item was not used");
+			Assert.Empty(player.koRestoreItems);
 			Assert.Empty(f.Exceptions);
 		}
 
