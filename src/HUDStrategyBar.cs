@@ -80,8 +80,8 @@ public class HUDStrategyBar : MonoBehaviour {
 	}		
 	
 	void OnAttack(bool pressed){
-		// Attack inputs are ignored until the fighter is ready; defence below has no such check.
-		if(!controller.readyToFight){ return; }
+		// Attack presses are ignored until the fighter is ready; defence below has no such check.
+		if(pressed && !controller.readyToFight){ return; }
 		
 		controller.attack = pressed;
 		// Disabling happens on release, so the held press is still delivered first.
@@ -89,7 +89,7 @@ public class HUDStrategyBar : MonoBehaviour {
 	}
 	
 	void OnSuperAttack(bool pressed){
-		if(!controller.readyToFight){ return; }
+		if(pressed && !controller.readyToFight){ return; }
 		
 		controller.superAttack = pressed;
 		if(!pressed && (disableMaskAfterPress & 2) != 0){ SetButtonActive(2, false); }		
