@@ -683,7 +683,9 @@ public class HttpCommand : AsyncCommand
 			}
 			
 			// after the write we now want the response
-			command._webRequest.BeginGetResponse (new AsyncCallback (AsyncResponseCallback), command);
+			IAsyncResult responseResult = command._webRequest.BeginGetResponse (new AsyncCallback (AsyncResponseCallback), command);
+			ThreadPool.RegisterWaitForSingleObject (responseResult.AsyncWaitHandle, 
+			                                        new WaitOrTimerCallback (TimeoutCallback), command, (int) command._timeout * 1000, true);
 		}
 		catch (WebException ex)
 		{

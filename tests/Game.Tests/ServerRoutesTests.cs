@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using BC_Json;
 using OnePF;
 using Xunit;
@@ -301,6 +304,22 @@ namespace Game.Tests
 			f.Run(PlayerData.Instance.Syncronize());
 			Assert.Equal(new[] { 401 }, f.ServerErrors);
 			Assert.False(PlayerData.Instance.IsLoaded);
+		}
+
+		// A server that takes the POST and never answers: the command times out instead of staying pending.
+		[Fact]
+		public void NoAnswerAfterAPost_TimesOutAsServerError408()
+		{
+			using (var server = new TcpListener(IPAddress.Loopback, 0))
+			{
+				server.Start();
+				f.Client.ServerUrl = "127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port;
+				var cmd = new ChallengeCommand(HttpVerb.Post, "/marketplace/base/hire");
+				typeof(AsyncCommand).GetField("_timeout", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cmd, 1f);
+				f.Run(cmd);
+				Assert.Equal(408, cmd.ErrNo);
+				Assert.Equal(new[] { 408 }, f.ServerErrors);
+			}
 		}
 	}
 }
