@@ -83,8 +83,9 @@ public static class HttpUtility
 
     StringBuilder result = new StringBuilder();
 
-    foreach (var symbol in value)
+    for (int n = 0; n < value.Length; n++)
     {
+      var symbol = value[n];
       // Encodes UTF-16 code units as UTF-8 bytes. For example, 'é' (233) becomes %C3%A9, and a
       // code unit at or above 2047 takes three bytes.
       int i = symbol;
@@ -104,6 +105,15 @@ public static class HttpUtility
       {
         result.AppendFormat("%{0:X2}", 192 | i >> 6);
         result.AppendFormat("%{0:X2}", 128 | i & 63);
+      }
+      else if (char.IsHighSurrogate(symbol) && n + 1 < value.Length && char.IsLowSurrogate(value[n + 1]))
+      {
+        int cp = char.ConvertToUtf32(symbol, value[n + 1]);
+        n++;
+        result.AppendFormat("%{0:X2}", 240 | cp >> 18);
+        result.AppendFormat("%{0:X2}", 128 | cp >> 12 & 63);
+        result.AppendFormat("%{0:X2}", 128 | cp >> 6 & 63);
+        result.AppendFormat("%{0:X2}", 128 | cp & 63);
       }
       else
       {
