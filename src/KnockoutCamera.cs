@@ -30,10 +30,8 @@ public class KnockoutCamera : GameCamera {
 	
 	public override void ResetPosition()
 	{
-		targetCamera.transform.position = target.position;
-		// TransformPoint already returns a world point, so the offset lands on top of
-		// target.position a second time.
-		targetCamera.transform.position += target.TransformPoint(targetOffset);
+		// TransformPoint already returns a world point.
+		targetCamera.transform.position = target.TransformPoint(targetOffset);
 		targetCamera.transform.localRotation = Quaternion.LookRotation(lookTarget.position - targetCamera.transform.position);
 		resetPosition = false;
 	}
@@ -50,7 +48,7 @@ public class KnockoutCamera : GameCamera {
 			}
 			else
 			{
-				targetCamera.transform.position = target.position + target.TransformPoint(targetOffset);
+				targetCamera.transform.position = target.TransformPoint(targetOffset);
 				Quaternion targetRot = Quaternion.LookRotation(lookTarget.position - targetCamera.transform.position);
 				// Position follows exactly while rotation eases toward the look target at rotSpeed
 				// per second.
