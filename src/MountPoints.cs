@@ -67,7 +67,9 @@ public class MountPoints : MonoBehaviour {
 	/// mode in an ExecuteInEditMode component.
 	/// </summary>
 	public void RemoveAt(int index) {
-		if(Application.isEditor) {
+		if(mountPoints[index].bone == ReferenceBone.Root) {
+			// Root mount points reuse this game object as their node, so it is left in place.
+		} else if(Application.isEditor) {
 			Object.DestroyImmediate(mountPoints[index].nodeObject);
 		} else {
 			Destroy(mountPoints[index].nodeObject);
