@@ -76,6 +76,7 @@ public class PlacementDialog : MonoBehaviour
 
     private void OnLink()
     {
-        CloseDialog();
+        Application.OpenURL(_placement.link);
+        OnClosed();
     }
 }

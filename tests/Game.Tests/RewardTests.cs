@@ -364,6 +364,28 @@ namespace Game.Tests
 			Assert.False(Placements.ShowAnnoucement(null));
 		}
 
+		// The announcement's link button opens its link, and the start flow goes on as after a close.
+		[Fact]
+		public void StartFlow_TheAnnouncementsLinkOpensIt_ThenTheMarketUnlockIsAnnounced()
+		{
+			f.Server.Data.Placements.Rows[0][3] = "https://example.com/news";
+			f.SignIn();
+			f.Sync();
+			MenuScene.TutorialDone();
+			RewardManager.Instance.RedeemReward(RewardManager.Instance.DailyReward);
+			f.RunCommands(1);
+			f.Run(RewardManager.Instance.Syncronize());
+			PlayerData.Instance.Features.Unlock(GameFeature.MARKET);
+			MainMenuScene s = Menu();
+
+			Assert.True(f.RunUntil(() => s.placement.activeSelf));
+			PlayerLoop.Frame();
+			Assert.True(s.placement.transform.FindChild("btn_link").gameObject.activeSelf);
+			s.placement.SendMessage("OnLink");
+			Assert.Contains("Application.OpenURL: https://example.com/news", f.Log);
+			Assert.True(f.RunUntil(() => !PlayerData.Instance.Features.ShouldNotifyUnlockedFeature(GameFeature.MARKET)));
+		}
+
 		// The credits shop sub-panel over the gym screen, opened from the bucks counter as a player taps it; its
 		// list rows are the pack entries.
 		CreditsShop OpenCreditsShop()
