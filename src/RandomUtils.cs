@@ -85,9 +85,8 @@ public static class RandomUtils {
 	{
 		for (int i = data.Count - 1; i >= 1; i--)
 		{
-			// The upper bound is exclusive, so an element never stays at index i; the result is a
-			// cyclic permutation, not a uniform shuffle.
-			int other = UnityEngine.Random.Range(0, i);
+			// The upper bound is exclusive, so i + 1 lets the element at index i stay in place.
+			int other = UnityEngine.Random.Range(0, i + 1);
 			var tmp = data[other];
 			data[other] = data[i];
 			data[i] = tmp;

@@ -41,8 +41,9 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Shuffle_MovesEveryElement()
+		public void Shuffle_KeepsEveryElement_AndCanLeaveOneInPlace()
 		{
+			int inPlace = 0;
 			for (int seed = 0; seed < 20; seed++)
 			{
 				UnityEngine.Random.InitState(seed);
@@ -50,9 +51,10 @@ namespace Game.Tests
 				RandomUtils.Shuffle(data);
 
 				for (int i = 0; i < data.Count; i++)
-					Assert.NotEqual(i, data[i]);
+					if (data[i] == i) inPlace++;
 				Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, new SortedSet<int>(data));
 			}
+			Assert.True(inPlace > 0);
 		}
 	}
 }
