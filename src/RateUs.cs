@@ -115,6 +115,7 @@ public class RateUs : Singleton<RateUs>, EventPublisher.Listener
 		}
 		else if (mRatedVersion != versionInt)
 		{
+			mRatedVersion = versionInt;
 			ResetStatus();			
 		}
 
