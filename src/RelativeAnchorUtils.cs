@@ -142,15 +142,15 @@ public static class RelativeAnchorUtils
 
         Vector3 hor = p2 - p1;
         Vector3 ver = t1 - p3;
-        // Scale becomes the full edge distance, e.g. left edge at -40 and right at 60 gives width
+        // Effective size becomes the full edge distance, e.g. left edge at -40 and right at 60 gives width
         // 100.
-        scale.x = hor.x;
-        scale.y = ver.y;
-        // Centre is taken from the left and right points only, so top and bottom anchors change
-        // height but never the y position when both are unanchored.
+        scale.x = hor.x / w.relativeSize.x;
+        scale.y = ver.y / w.relativeSize.y;
+        // Centre x is taken from the left and right points; centre y from the top and bottom points
+        // when either is anchored, else from the left and right points.
         Vector3 newPos = (p2 + p1) / 2;
-        w_pos.x = newPos.x; w_pos.y = newPos.y;
-        // Writes the whole edge distance into localScale, with no division by relativeSize.
+        w_pos.x = newPos.x; w_pos.y = (t != null || b != null) ? (t1.y + p3.y) / 2 : newPos.y;
+        // Writes the edge distance divided by relativeSize into localScale.
         w.cachedTransform.localScale = scale;
         w.cachedTransform.localPosition = w_pos;
     }
