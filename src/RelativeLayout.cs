@@ -53,8 +53,8 @@ public class RelativeLayout : MonoBehaviour
                 Vector2 pscale = ptransform.localScale;
                 pscale.x *= pNormalizedSize.x; pscale.y *= pNormalizedSize.y;
                 Vector2 offset = previous.pivotOffset;
-                // Step uses the previous widget's pivot offset times its size, e.g. pivot offset 1
-                // and width 80 with spacing 10 moves the next widget by 90.
+                // Step uses the previous widget's pivot offset times its size, or its full width when
+                // laying out left to right, e.g. width 80 with spacing 10 moves the next widget by 90.
                 float x = offset.x * pscale.x;
                 float y = offset.y * pscale.y;
 
@@ -66,7 +66,7 @@ public class RelativeLayout : MonoBehaviour
                     }
                     else
                     {
-                        position.x += x + spacing;
+                        position.x += pscale.x + spacing;
                     }
 
                     

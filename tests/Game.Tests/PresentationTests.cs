@@ -174,18 +174,21 @@ namespace Game.Tests
 			UILabel name = UiKit.Label(go, "txt_gym");
 			UILabel value = UiKit.Label(go, "txt_gym_name");
 			foreach (UILabel label in new[] { name, value })
+			{
 				label.transform.localScale = new Vector3(20f, 20f, 1f);
+				label.pivot = UIWidget.Pivot.Left;
+			}
 			name.text = "Gym:";
 			layout.widgets = new UIWidget[] { name, value };
 			layout.spacing = 10f;
 			go.SetActive(true);
 			PlayerLoop.Frame();
-			float width = name.relativeSize.x * 20f * name.pivotOffset.x;
+			float width = name.relativeSize.x * 20f;
 			Assert.Equal(width + 10f, value.transform.localPosition.x, 3);
 
 			name.text = "Gym name:";
 			layout.DoLayout();
-			Assert.Equal(name.relativeSize.x * 20f * name.pivotOffset.x + 10f, value.transform.localPosition.x, 3);
+			Assert.Equal(name.relativeSize.x * 20f + 10f, value.transform.localPosition.x, 3);
 			Assert.True(value.transform.localPosition.x > width + 10f);
 		}
 
