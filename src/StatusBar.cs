@@ -27,9 +27,11 @@ public class StatusBar : MonoBehaviour, EventPublisher.Listener {
             return;
         }
         // Event NONE is not in the registered list, yet it still causes a full reload.
-        // CHARACTER_SELECTION_CHANGED falls through every branch and does nothing here.
+        // CHARACTER_SELECTION_CHANGED also causes a full reload of the newly selected character.
         if (eventMask == GameEvent.NONE) {
             RefreshCharacter();
+        } else if (eventMask == GameEvent.CHARACTER_SELECTION_CHANGED) {
+            CharacterSelectionChanged();
         } else if (eventMask == GameEvent.CHARACTER_STATS_CHANGED) {
             UpdateCharacterStats();
         } else if (eventMask == GameEvent.CHARACTER_LEVEL_XP_CHANGED) {
