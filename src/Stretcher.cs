@@ -22,7 +22,8 @@ public class Stretcher : MonoBehaviour
 
 	// Use this for initialization
 	void Start () {
-		originalScale = transform.localScale;
+		if(originalScale== Vector2.zero)
+			originalScale = transform.localScale;
 		UpdateSize();
 	}
 	
