@@ -192,6 +192,7 @@ public class TapjoyProvider {
 
 	private IEnumerator RewardQueryCoro() {
 		queryingForRewad = true;
+		tapPoints = new VirtualCurrency.Credits (0, 0);
 		float queryTimer = START_QUERY_INTERVAL;
 		int numRetry = MAX_RETRY;
 
