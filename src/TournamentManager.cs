@@ -288,7 +288,7 @@ public class TournamentManager : Singleton<TournamentManager>
 				// An empty or missing body leaves finalGroup and participants untouched, but the
 				// callback still runs so the caller is never left waiting.
 				if ((json != null) && (json.Count > 0)) {
-	                activeTournament.finalGroup = json.ParseInt("finalGroup", 0);
+	                activeTournament.finalGroup = json.ParseInt("finalGroup", -1);
 	                activeTournament.UpdateParticipants(json.GetList("participants"));
 
 	                Analytics.SendDesignEvent(Analytics.EventArea.GP, "TOURNAMENT", "Finish", activeTournament.category.id, activeTournament.getGroup());
@@ -353,7 +353,7 @@ public class TournamentManager : Singleton<TournamentManager>
 		activeTournament.endDate = jsonData.ParseTime("startDate");
 		activeTournament.endDate = jsonData.ParseTime("endDate");
 		activeTournament.groups = jsonData.ParseArrayFromJSON<TournamentGroup>("groups");
-		activeTournament.finalGroup = jsonData.ParseInt("finalGroup", 0);
+		activeTournament.finalGroup = jsonData.ParseInt("finalGroup", -1);
 		activeTournament.setStatus(jsonData.ParseInt("bits", 0));
 
 		if (jsonData.ContainsKey("condition"))
