@@ -6,13 +6,21 @@ using UnityEngine;
 /// </summary>
 public class TrainingCompletedAdv :MonoBehaviour, EventPublisher.Listener {
 
+	bool started = false;
+
 	#region MonoBehaviour methods
 	void Start(){
 		EventPublisher.Register(this, 
 		                        GameEvent.CHARACTER_SELECTION_CHANGED,
 		                        GameEvent.TRAINING_CONSUMED,
 		                        GameEvent.TRAINING_COMPLETED);
+		started = true;
 		RefreshData();
+	}
+	void OnEnable(){
+		if( started ){
+			RefreshData();
+		}
 	}
 	void OnDestroy(){
 		EventPublisher.Unregister(this);
@@ -20,7 +28,7 @@ public class TrainingCompletedAdv :MonoBehaviour, EventPublisher.Listener {
 	#endregion
 
 	public void OnPublisherEvent(GameEvent eventMask, params object[] param){
-		// Events arriving while disabled or inactive are ignored; Start refreshes once on its own.
+		// Events arriving while disabled or inactive are ignored; Start and OnEnable refresh on their own.
 		if( enabled && gameObject.activeInHierarchy ){
 			RefreshData();
 		}
