@@ -658,8 +658,8 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Holds an input lock for the whole wait and activation, so every Push here is matched by the
-    /// Pop at the end, provided the screen is not null.
+    /// Holds an input lock for the whole wait and activation, so every Push here is matched by a
+    /// Pop.
     /// </summary>
     IEnumerator ActivateDelayed(GameObject screen, bool notifyOpened = true, float delay = DEFAULT_DELAY)
     {
@@ -672,11 +672,12 @@ public class UIManager : MonoBehaviour
 			delay -= Time.unscaledDeltaTime;
 		}
 				
-        // Only logs; a null screen still reaches SetActive below and throws, which leaves the
-        // input lock pushed.
+        // Logs and releases the input lock; a null or destroyed screen is not activated.
         if (screen == null)
         {
             DbgUtil.Error("cannot activate null screen");
+            _inputControl.Pop();
+            yield break;
         }
 
 	    screen.SetActive(true);
@@ -801,8 +802,8 @@ public class UIManager : MonoBehaviour
 
     private void InternalClosePanel(GameObject panel)
     {
-        // An explicit panel is only checked against the top; it is not popped, so it stays in
-        // history after being closed.
+        // An explicit panel is only checked against the top, and is popped from history when it
+        // is the top.
         if (panel != null)
         {
             //we only check for null because someone might call ClosePanel
@@ -815,6 +816,7 @@ public class UIManager : MonoBehaviour
                     DbgUtil.Error("Panel " + panel.name + " is not the current active panel");
                     return;
                 }
+                _history.Pop();
                 
             }
         }
