@@ -11,9 +11,9 @@ public class UIToggleImageButton : MonoBehaviour
     public bool emulateDisableWithColor = false;
 
     /// <summary>
-    /// Toggle state flipped on each press; it starts as true.
+    /// Toggle state flipped on each press; it starts as false.
     /// </summary>
-    bool buttonActive = true;
+    bool buttonActive = false;
 
     void OnEnable()
     {
@@ -59,6 +59,10 @@ public class UIToggleImageButton : MonoBehaviour
             if(active)
             {
                 bool state = UICamera.IsHighlighted(gameObject);
+                if(!isStateImageValid(hoverSprite))
+                {
+                    target.spriteName = normalSprite;
+                }
                 // The hover sprite is shown only when the pointer is actually over the button.
                 OnHover(state && hoverSprite != null);
             }
