@@ -465,7 +465,7 @@ public class UITools
 
 	public static void SetLocalizedDate(GameObject parent, DateTime date, string format)
 	{
-		string value = TextManager.GetFormattedText(format, date.Year, format, date.Month, date.Day);
+		string value = TextManager.GetFormattedText(format, date.Year, date.Month, date.Day);
 		SetLabelText(parent, value);
 	}
 
