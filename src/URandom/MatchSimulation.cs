@@ -177,10 +177,9 @@ namespace URandom
 
 		public static float ScaleFloatToRange(float x, float newMin, float newMax, float oldMin, float oldMax)
 		{
-	       // Scales by the ratio of range widths and adds newMin, but oldMin is not subtracted
-	       // from x, so only inputs measured from zero map as expected; e.g. x 5 from 0..10 to
-	       // 0..100 gives 50.
-	       return ((x / ((oldMax-oldMin)/(newMax-newMin)))+newMin);
+	       // Subtracts oldMin from x, scales by the ratio of range widths and adds newMin;
+	       // e.g. x 5 from 0..10 to 0..100 gives 50.
+	       return (((x - oldMin) / ((oldMax-oldMin)/(newMax-newMin)))+newMin);
 		}
 		#endregion
 	}
