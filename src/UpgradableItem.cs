@@ -162,6 +162,7 @@ public class UpgradableItem : MonoBehaviour
                 {
 					if (itAct.descriptor.IsStatSet((CharacterAttributes.EStats) s)) {
 				        Transform at = currentStats.transform.GetChild( count );
+						at.gameObject.SetActive( true );
 						at.GetComponent<StatModifierIcon>().percentage = true;
 						at.GetComponent<StatModifierIcon>().SetData( CharacterAttributes.stats[(int)s], itAct.updgradeValues[visual.itemLevel] );
 						++count;
