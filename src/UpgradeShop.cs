@@ -8,6 +8,7 @@ public class UpgradeShop : MonoBehaviour
 	public AudioClip boughtClip;
 	
 	GameObject currentItem;
+	VisualItem pendingVisual;
 	bool started = false;
 	List<VisualItem> upgradableItems;
 
@@ -75,6 +76,7 @@ public class UpgradeShop : MonoBehaviour
 	{
 		var command = new ChallengeCommand(HttpVerb.Post, "/me/upgrade_item");
 		VisualItem visual = currentItem.GetComponent<UpgradableItem>().visual;
+		pendingVisual = visual;
 		command.SetArg ("item", visual.proxy.ID);
 		command.SetArg ("itemLevel", visual.nextLevel);
 		// The cost sent is the price confirmed during BeginPurchase, so it can differ from what
@@ -87,8 +89,9 @@ public class UpgradeShop : MonoBehaviour
 	
 	void OnUpgradeSuccess(AsyncCommand cmd)
 	{
-		// Needs currentItem to still be set; OnClosing and RefreshPage both clear it.
-		VisualItem visual = currentItem.GetComponent<UpgradableItem>().visual;
+		// Uses the item stored when the request was sent: OnClosing and RefreshPage clear currentItem,
+		// and a rebuilt list may show another item in its row.
+		VisualItem visual = pendingVisual;
 		Singleton<CharacterManager>.Instance.VisualChanger.Upgrade(visual);
 
 		BC_Json.JsonObject data = cmd.GetJsonObject();
@@ -97,8 +100,11 @@ public class UpgradeShop : MonoBehaviour
 		
 		Singleton<PlayerData>.Instance.Stats.IncrementUpgrade();
 		
-		currentItem.GetComponent<UpgradableItem>().PlayUpgradeAnimation();
-		currentItem.GetComponent<UpgradableItem>().Refresh();
+		if (currentItem != null && currentItem.GetComponent<UpgradableItem>().visual == visual)
+		{
+			currentItem.GetComponent<UpgradableItem>().PlayUpgradeAnimation();
+			currentItem.GetComponent<UpgradableItem>().Refresh();
+		}
 		NGUITools.PlaySound(boughtClip);
 		
 		// The upgrade label is looked up at itemLevel - 1, so this needs itemLevel of at least 1

@@ -319,6 +319,17 @@ namespace Game.Tests
 			Assert.Equal(5, shield.itemLevel);
 			Assert.True(row.transform.FindChild("fullUpgrade").gameObject.activeSelf);
 			Assert.False(row.transform.FindChild("ibtn_upgrade").gameObject.activeSelf);
+
+			// The page refreshed while an upgrade is on its way: the reply still upgrades the item paid for.
+			VisualItem helmet = Own("L_HELMET_001");
+			UIManager.Context.SetString("Shop/Category", "ICV_HELMETS");
+			page.SendMessage("RefreshContents");
+			ui.Shown(() => item.visual == helmet);
+			Assert.True(UICamera.Click(row.transform.FindChild("ibtn_upgrade").gameObject));
+			UIManager.Context.SetString("Shop/Category", "ICV_SHIELDS");
+			page.SendMessage("RefreshContents");
+			Assert.True(f.RunUntil(() => helmet.itemLevel == 1));
+			Assert.Equal(5, shield.itemLevel);
 		}
 
 		// The credits shop as the cash panel's coins counter opens it, with its pack rows.
