@@ -95,11 +95,6 @@ public class UserProfile : JsonParsable
 		{
 			profileKey = kUserProfile;
 		}
-		else
-		if(!profileKey.Contains("@"))
-		{
-			profileKey = profileKey + "@gladiator";
-		}
 		
 		// With no stored key the profile keeps its current fields, so a fresh profile stays
 		// invalid.
