@@ -246,7 +246,7 @@ public class TournamentManager : Singleton<TournamentManager>
 			int indexGroup = activeTournament.getGroupIndex();
 			GameActivities.ApplyCreditsGains(reward, "Tournament", activeTournament.category.id);
 
-			Analytics.SendDesignEvent(Analytics.EventArea.GP, "TOURNAMENT", "Redeem", activeTournament.category.id, activeTournament.groups[indexGroup].id);
+			Analytics.SendDesignEvent(Analytics.EventArea.GP, "TOURNAMENT", "Redeem", activeTournament.category.id, activeTournament.getGroup());
 
 			if (condition == TOURNAMENT_DROPPED)//dropped
 			{

@@ -181,10 +181,10 @@ public class UserTournament
 	// parse server data
 	public void UpdateParticipants(IList<object> partecipants)
 	{
-		if (mParticipants == null )
+		if (mParticipants == null || mParticipants.Count != partecipants.Count)
 		{
-			// Participant objects are created only on the first call; later calls reuse them by
-			// index, so a longer list on a later call would index past the end.
+			// Participant objects are created on the first call and whenever the count changes;
+			// otherwise later calls reuse them by index.
 			mParticipants = new List<TournamentPartecipant>(30);
 			
 			for (int i = 0; i < partecipants.Count; ++i)
@@ -258,12 +258,12 @@ public class UserTournament
 			var group = getGroupIndex();
 
 			// Groups are ordered best first, so a higher index is a lower group. A rank outside
-			// every group gives -1, and groups[-1] would then throw.
+			// every group gives -1, for which no event is sent.
 			if (group > this.lastGroup)
 			{
 				Analytics.SendDesignEvent(Analytics.EventArea.GP, "TOURNAMENT", "GroupDown", this.tier, this.groups[group].id);
 			}
-			else if (group < this.lastGroup)
+			else if (group < this.lastGroup && group >= 0)
 			{
 				Analytics.SendDesignEvent(Analytics.EventArea.GP, "TOURNAMENT", "GroupUp", this.tier, this.groups[group].id);
 			}

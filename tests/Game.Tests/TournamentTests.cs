@@ -232,9 +232,14 @@ namespace Game.Tests
 			Assert.Same(tournament, TournamentManager.Instance.activeTournament);
 			Assert.Equal(requests, f.Server.Requests);
 			PlayerLoop.Run((int)(20f / PlayerLoop.FrameTime));
+			// A later ranking with one more entrant than the held one replaces the participants.
+			int count = tournament.mParticipants.Count;
+			((System.Collections.Generic.List<GameServer.Player>)typeof(GameServer.Server).GetField("_players", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(f.Server)).Single().Tournament.Bots.Add(new GameServer.Participant { UserId = "900999", Name = "Late Entry" });
 			TournamentManager.Instance.Rankings(null);
 			f.RunCommands(1);
 			Assert.Equal(requests + 1, f.Server.Requests);
+			Assert.Equal(count + 1, tournament.mParticipants.Count);
 		}
 
 		// The global ranking screen: category tabs, the pooled leaderboard rows and the player's own row.
