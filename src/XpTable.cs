@@ -352,14 +352,11 @@ public class Formula1d : Formula<float>
 		return values[val];
 	}
 
-	/// <summary>
-	/// This interpolates between the clamped indices, not the table values stored at them.
-	/// </summary>
 	public float lerp(int v1, int v2, float p)
 	{
-		float min = UnityEngine.Mathf.Clamp(v1, 0, values.Count - 1);
-		float max = UnityEngine.Mathf.Clamp(v2, 0, values.Count - 1);
-		return UnityEngine.Mathf.Lerp(min, max, p);
+		int min = UnityEngine.Mathf.Clamp(v1, 0, values.Count - 1);
+		int max = UnityEngine.Mathf.Clamp(v2, 0, values.Count - 1);
+		return UnityEngine.Mathf.Lerp(values[min], values[max], p);
 	}
 
 	public void SetValues(float[] tableValues)
@@ -420,7 +417,7 @@ public class TabularFormula : Formula<int>
 	{
 		int min = UnityEngine.Mathf.Clamp(v1, 0, values.Count - 1);
 		int max = UnityEngine.Mathf.Clamp(v2, 0, values.Count - 1);
-		return UnityEngine.Mathf.Lerp(min, max, p);
+		return UnityEngine.Mathf.Lerp(values[min], values[max], p);
 	}
 
 	public void SetValues(int[] tableValues)
