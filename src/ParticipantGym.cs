@@ -14,6 +14,7 @@ public class ParticipantGym : MonoBehaviour {
 	private bool started = false;
 	private ParticipantDetails participant;
 	private UIBoxerTexture boxerTexture;
+	private AsyncCommand gymRequest;
 	
 	// Initialize the scrollview
 	void Start () {
@@ -75,7 +76,8 @@ public class ParticipantGym : MonoBehaviour {
 	private void GetGym() {
 		ChallengeCommand command = new ChallengeCommand(HttpVerb.Get, "/users/gym");
 		command.SetArg("user_id", participant.userId);
-		command.OnComplete += (AsyncCommand obj) => { ConfigureGym(obj.GetJsonList()); };
+		gymRequest = command;
+		command.OnComplete += (AsyncCommand obj) => { if (obj == gymRequest) ConfigureGym(obj.GetJsonList()); };
 		command.Send();
 		
 		if (boxerTexture != null) {
