@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Tuning values read from the game configuration table. Fields not assigned in ParseFromDict keep
@@ -89,7 +90,7 @@ public class GameConfiguration
         energyMax = int.Parse(importer["ENERGYMAX"]);
         trainingLockLevelDelta = int.Parse(importer["TRAINING_LOCK_LEVEL_DELTA"]);
         hintTrainingLevelDelta = int.Parse(importer["HINT_TRAINING_LEVEL_DELTA"]);
-        strongOpponentDelta = float.Parse(importer["STRONG_OPP_LEVEL_DELTA"]);
+        strongOpponentDelta = float.Parse(importer["STRONG_OPP_LEVEL_DELTA"], CultureInfo.InvariantCulture);
         challengeEnergyCap = int.Parse(importer["CAP_COST_ENERGY_CHALLENGE"]);
         // Training shares the challenge energy cap; the file has no separate key for it.
         trainingEnergyCap = challengeEnergyCap;
@@ -101,10 +102,10 @@ public class GameConfiguration
 
         // The file holds percentages, scaled here to fractions: 25 becomes 0.25.
         slotProbabilities = new float[4];
-        slotProbabilities[0] = float.Parse(importer["SLOT_1_PROB"]) * 0.01f;
-        slotProbabilities[1] = float.Parse(importer["SLOT_2_PROB"]) * 0.01f;
-        slotProbabilities[2] = float.Parse(importer["SLOT_3_PROB"]) * 0.01f;
-        slotProbabilities[3] = float.Parse(importer["SLOT_4_PROB"]) * 0.01f;
+        slotProbabilities[0] = float.Parse(importer["SLOT_1_PROB"], CultureInfo.InvariantCulture) * 0.01f;
+        slotProbabilities[1] = float.Parse(importer["SLOT_2_PROB"], CultureInfo.InvariantCulture) * 0.01f;
+        slotProbabilities[2] = float.Parse(importer["SLOT_3_PROB"], CultureInfo.InvariantCulture) * 0.01f;
+        slotProbabilities[3] = float.Parse(importer["SLOT_4_PROB"], CultureInfo.InvariantCulture) * 0.01f;
 
         bettingQuickSkipAds = int.Parse(importer["BETTING_QUICKSKIP_ADS"]);
     }

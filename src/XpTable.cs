@@ -337,7 +337,7 @@ public class Formula1d : Formula<float>
 		{
 			for(int i = 1; i < reader.Fields.Count; i++)
 			{
-				formulas[i - 1].AddValue(float.Parse(reader.Fields[i]));
+				formulas[i - 1].AddValue(float.Parse(reader.Fields[i], System.Globalization.CultureInfo.InvariantCulture));
 			}
 		}
 		return formulas;

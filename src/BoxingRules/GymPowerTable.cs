@@ -63,7 +63,7 @@ namespace BoxingRules
                 // Column 0 is skipped; columns 1 to 3 feed the light, middle and heavy formulas,
                 // and a bad number throws.
                 for (int i = 0; i < 3; i++)
-                    mFormulas[i].AddValue(float.Parse(reader.Fields[i+1]));
+                    mFormulas[i].AddValue(float.Parse(reader.Fields[i+1], System.Globalization.CultureInfo.InvariantCulture));
             }
 
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using BoxingRules;
 using UnityEngine;
 using Xunit;
@@ -37,6 +38,21 @@ namespace Game.Tests
 			Assert.Equal(220, heavy.BonusKO);
 			Assert.Equal(new[] { 1, 2, 4, 6, 12 }, heavy.damageScores);
 			Assert.Equal(0.5f, scores.gpTable.GetIncrement("MIDDLE", 2));
+
+			// A machine that writes decimals with a comma reads the same dot-decimal data.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(0.5f, Load().gpTable.GetIncrement("MIDDLE", 2));
+				CSVImporter importer = new CSVImporter("rate\nfloat\n0.5\n", true, true);
+				importer.MoveNext();
+				Assert.Equal(0.5f, importer.GetFloat(0));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Theory]
