@@ -17,7 +17,7 @@ namespace Game.Tests
 			f.Dispose();
 		}
 
-		// Arena cameras (85): the scene fader clears from black on entering, then switches its panel off; leaving
+		// Arena cameras: the scene fader clears from black on entering, then switches its panel off; leaving
 		// fades back to black and keeps the cover.
 		[Fact]
 		public void SceneFader_ClearsOnEnter_CoversOnExit()
@@ -44,7 +44,7 @@ namespace Game.Tests
 			Assert.True(panel.enabled);
 		}
 
-		// Fighter animation and hits (86): a punch on the boxing bag sets the hit reaction's side and break flag on
+		// Fighter animation and hits: a punch on the boxing bag sets the hit reaction's side and break flag on
 		// its animator and plays the hit particles at that attack's offset.
 		[Fact]
 		public void BoxingBag_HitSetsTheReactionAndPlaysParticlesAtTheAttack()
@@ -66,7 +66,7 @@ namespace Game.Tests
 			Assert.Equal(new Vector3((int)AttackID.SWORD_SWING_HIGH_RIGHT, 0f, 0f), bag.hitParticles.transform.localPosition);
 		}
 
-		// Visual effects (87): a gain flies from where it was won to the cash panel's coin counter; when it lands the
+		// Visual effects: a gain flies from where it was won to the cash panel's coin counter; when it lands the
 		// panel pops the amount.
 		[Fact]
 		public void GainAnimation_CoinsFlyToTheCashPanel_WhichPopsTheAmount()
@@ -89,7 +89,7 @@ namespace Game.Tests
 			Assert.Equal(UITools.FormatRelValue(100), popup.text);
 		}
 
-		// Sound (88): the music fades out and stops before a match; a won jingle ducks the music, which comes back
+		// Sound: the music fades out and stops before a match; a won jingle ducks the music, which comes back
 		// to full once the jingle is over.
 		[Fact]
 		public void JukeBox_MusicFadesOut_JingleDucksAndRestoresIt()
@@ -117,7 +117,7 @@ namespace Game.Tests
 			Assert.True(music.isPlaying);
 		}
 
-		// Fight HUD (89): a boxer's score shows its points, and the round markers light for the rounds won.
+		// Fight HUD: a boxer's score shows its points, and the round markers light for the rounds won.
 		[Fact]
 		public void HudScore_ShowsPointsAndLightsTheRoundsWon()
 		{
@@ -136,7 +136,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "checkOn", "checkOn", "checkOff" }, score.rounds.Select(r => r.GetComponent<UISprite>().spriteName));
 		}
 
-		// 3D boxer display (90): the stage's camera and light come on for the view and the zoom eases the boxer's
+		// 3D boxer display: the stage's camera and light come on for the view and the zoom eases the boxer's
 		// turn, height and the camera size to the wanted values; closing switches them off. (The boxer models are
 		// art and are not written.)
 		[Fact]
@@ -163,7 +163,7 @@ namespace Game.Tests
 			Assert.False(camera.enabled || light.enabled);
 		}
 
-		// Layout helpers (91): a label and its value side by side, the value placed after the label's printed width
+		// Layout helpers: a label and its value side by side, the value placed after the label's printed width
 		// and the spacing, and moved again when the label changes.
 		[Fact]
 		public void RelativeLayout_PlacesTheValueAfterTheLabel()
@@ -192,7 +192,7 @@ namespace Game.Tests
 			Assert.True(value.transform.localPosition.x > width + 10f);
 		}
 
-		// Badges (92): the gym tab's badge counts a trophy not yet seen, besides missions to redeem; the trophy's count
+		// Badges: the gym tab's badge counts a trophy not yet seen, besides missions to redeem; the trophy's count
 		// goes once it has been shown, at the next mission event; the active tab hides its own badge.
 		[Fact]
 		public void GymBadge_CountsTheNewTrophy_ClearsWhenShown()
@@ -226,7 +226,7 @@ namespace Game.Tests
 			void OnChallengeLoadingCompleted() { completed = true; }
 		}
 
-		// Loading screens (93): the tournament's loading screen slides in a row for each opponent of the challenges
+		// Loading screens: the tournament's loading screen slides in a row for each opponent of the challenges
 		// (match number, name and alias, gym), holding the spinner, then tells its parent to go on.
 		[Fact]
 		public void ChallengeLoading_ShowsEachOpponentThenContinues()
@@ -280,7 +280,7 @@ namespace Game.Tests
 			Assert.False(UIManager.Instance.uiSpinner.activeSelf);
 		}
 
-		// Minigame score counters (67): the debug panel shows the hits by rank, misses, points, total and the mean.
+		// Minigame score counters: the debug panel shows the hits by rank, misses, points, total and the mean.
 		[Fact]
 		public void MinigameDebug_ShowsTheScoreCounters()
 		{
@@ -300,7 +300,7 @@ namespace Game.Tests
 			Assert.Equal((score.Points * 0.01f / 3f).ToString("F2"), text("mean"));
 		}
 
-		// Fighter AI readouts (68): pressing the debug HUD shows and hides its panel.
+		// Fighter AI readouts: pressing the debug HUD shows and hides its panel.
 		[Fact]
 		public void HudDebugAI_PressTogglesThePanel()
 		{
@@ -317,7 +317,7 @@ namespace Game.Tests
 			Assert.True(panel.activeSelf);
 		}
 
-		// Test switches (71): the cash panel's test animation counts its coin counter from the start to the end value
+		// Test switches: the cash panel's test animation counts its coin counter from the start to the end value
 		// and overwrites the wallet with it.
 		[Fact]
 		public void CashPanelTestSwitch_AnimatesTheCounterAndOverwritesTheWallet()
