@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// A request is polled by the loader's Update until keepWaiting turns false. MoveNext returns
-/// isDone, so a coroutine yielding it resumes only once the request is done.
+/// isDone, so its callers poll it until it returns true; it is not meant to be yielded.
 /// </summary>
 public abstract class LoadAssetRequest : IEnumerator
 {
