@@ -440,7 +440,7 @@ namespace GameServer
 					foreach (var kv in items.Select(Item).Where(x => x != null).SelectMany(Data.StatBoosts))
 						boosts[kv.Key] = Math.Max(kv.Value, boosts.ContainsKey(kv.Key) ? boosts[kv.Key] : 0);
 				b.Boosts.Remove(t.Id);
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < GameData.StatNames.Length; i++)
 				{
 					string stat = GameData.StatNames[i];
 					int gain = tbl.Int(row, "gains." + stat) * (100 + (boosts.ContainsKey(stat) ? boosts[stat] : 0)) / 100;
@@ -558,7 +558,7 @@ namespace GameServer
 				int bots = Data.Conf("TOURNAMENT_BOTS", 9), tierIndex = Data.Tiers.Rows.FindIndex(x => x[0] == tier) + 1;
 				for (int i = 0; i < bots; i++)
 				{
-					var b = Opponent(GameData.Weights[i % 3], tierIndex, "bot", rnd);
+					var b = Opponent(GameData.Weights[i % GameData.Weights.Length], tierIndex, "bot", rnd);
 					t.Bots.Add(new Participant { UserId = (900000 + 100 * tierIndex + i).ToString(), Name = b.Name, Points = rnd.Next(20 * tierIndex, 200 * tierIndex) });
 				}
 				p.Tournament = t;

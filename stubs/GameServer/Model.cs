@@ -11,7 +11,7 @@ namespace GameServer
 		public string Id, Name, Alias, Nation = "NAT_Italy", Weight, Model, Gender = "M", Template;
 		public Player Owner;
 		public int LevelXp, TrainingXp, Energy, MaxItemsSlot = 1;
-		public int[] Stats = new int[5];
+		public int[] Stats = new int[GameData.StatNames.Length];
 		public long RegenStart;
 		public bool OnSale;
 		public DateTime Created;

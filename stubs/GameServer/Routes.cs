@@ -123,7 +123,7 @@ namespace GameServer
 				Gender = tb.Get(t, "gender") ?? "M", Created = Now, Energy = Data.Conf("ENERGYMAX", 10)
 			};
 			b.LevelXp = Data.XpFor(b.Weight, level);
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < GameData.StatNames.Length; i++)
 				b.Stats[i] = Data.XpFor(GameData.StatNames[i], level) + tb.Int(t, GameData.StatNames[i]);
 			var names = b.Gender == "F" && Data.FemaleNames.Length > 1 ? Data.FemaleNames : Data.MaleNames;
 			if (names.Length > 1)
