@@ -146,7 +146,7 @@ namespace Game.Tests
 			camera.AddComponent<Camera>().cullingMask = 1 << camera.layer;
 			camera.AddComponent<UICamera>().eventReceiverMask = 1 << camera.layer;
 			foreach (GameObject stats in hud.statsbar)
-				foreach (string stat in new[] { "strength", "stamina", "agility", "attack", "defense" })
+				foreach (string stat in CharacterAttributes.stats)
 					Child(Child(stats, stat), "white").AddComponent<TweenAlpha>();
 			hud.skipBtn.AddComponent<BoxCollider>();
 			hud.skipBtn.AddComponent<UISprite>();

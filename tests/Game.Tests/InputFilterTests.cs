@@ -37,7 +37,7 @@ namespace Game.Tests
 			NameDatabase names = ScriptableObject.CreateInstance<NameDatabase>();
 			names.maleData = new[] { "Marco;Rossi;The Hammer", "Luca;Bianchi;Iron Fist" };
 			names.femalData = new[] { "Giulia;Rinaldi;The Storm", "Sara;Moretti;Quicksilver" };
-			HashSet<string> maleFirst = new HashSet<string> { "Marco Luca", "Marco Bianchi", "Rossi Luca", "Rossi Bianchi",
+			HashSet<string> maleNames = new HashSet<string> { "Marco Luca", "Marco Bianchi", "Rossi Luca", "Rossi Bianchi",
 				"Luca Marco", "Luca Rossi", "Bianchi Marco", "Bianchi Rossi" };
 
 			for (int seed = 0; seed < 10; seed++)
@@ -45,7 +45,7 @@ namespace Game.Tests
 				UnityEngine.Random.InitState(seed);
 				string name, alias;
 				names.GetRandomName('M', out name, out alias);
-				Assert.Contains(name, maleFirst);
+				Assert.Contains(name, maleNames);
 				Assert.Contains(alias, new[] { "The Hammer", "Iron Fist" });
 
 				names.GetRandomName('F', out name, out alias);

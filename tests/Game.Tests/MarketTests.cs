@@ -317,7 +317,7 @@ namespace Game.Tests
 
 			Assert.True(UICamera.Click(popup.btnBuy));
 			ui.Shown(() => ui.DialogText != null);
-			Assert.Equal(TextManager.GetFormattedText("TXT_error_boxer_name_length", 3), ui.DialogText);
+			Assert.Equal(TextManager.GetFormattedText("TXT_error_boxer_name_length", CharacterAttributes.MIN_NAME_CHARS), ui.DialogText);
 			Assert.Equal(requests, f.Server.Requests);
 			Assert.Single(CharacterManager.Instance.Characters);
 

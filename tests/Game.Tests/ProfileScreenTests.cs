@@ -534,7 +534,7 @@ namespace Game.Tests
 			UiKit.Labels(view.details, "info/txt_name", "info/txt_nickname", "info/txt_category");
 			GameObject stats = UiKit.Child(view.details, "stats");
 			stats.AddComponent<StatsPanel>();
-			foreach (string stat in new[] { "strength", "stamina", "agility", "attack", "defense" })
+			foreach (string stat in CharacterAttributes.stats)
 			{
 				var bar = UiKit.Child(stats, stat).AddComponent<CharacterStat>();
 				bar.value = UiKit.Label(stats, stat + "/txt_" + stat + "Value");
