@@ -79,14 +79,14 @@ public class HUDBoxerEvents : MonoBehaviour
         }
 		
 		
-		string stat = TextManager.GetText("HUD_Attack_" + attackData.punchClass);
+		string moveName = TextManager.GetText("HUD_Attack_" + attackData.punchClass);
 
 		// HUD_PhraseOrder is a format string with {0} as the strength word and {1} as the move
 		// name, so languages can reorder them.
-		string word = TextManager.GetText("HUD_PhraseOrder");
-		string very = GetDamageClassText(damageClass);
+		string phraseOrder = TextManager.GetText("HUD_PhraseOrder");
+		string strengthWord = GetDamageClassText(damageClass);
 		
-		SpawnEvent(rightGroup, string.Format(word, very, stat), skin.GetSkin(HUDEventSkin.Events.AttackMovement), critical);
+		SpawnEvent(rightGroup, string.Format(phraseOrder, strengthWord, moveName), skin.GetSkin(HUDEventSkin.Events.AttackMovement), critical);
 		
 		CreateGroup();
     }
@@ -111,12 +111,12 @@ public class HUDBoxerEvents : MonoBehaviour
 			if(defenseData.superDefense.bonus > 0)
 				SpawnEvent(leftGroup, skin.GetSkin(HUDEventSkin.Events.SuperDefense));
 			
-			string stat = TextManager.GetText("HUD_Defense_" + defenseData.type);
+			string moveName = TextManager.GetText("HUD_Defense_" + defenseData.type);
 			
-			string word = TextManager.GetText("HUD_PhraseOrder");
-			string very = GetDamageClassText(damageClass);
+			string phraseOrder = TextManager.GetText("HUD_PhraseOrder");
+			string strengthWord = GetDamageClassText(damageClass);
 			
-			SpawnEvent(leftGroup, string.Format(word, very, stat), skin.GetSkin(HUDEventSkin.Events.DefenseMovement), critical);
+			SpawnEvent(leftGroup, string.Format(phraseOrder, strengthWord, moveName), skin.GetSkin(HUDEventSkin.Events.DefenseMovement), critical);
 			
 			CreateGroup();
 		}

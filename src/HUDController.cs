@@ -441,32 +441,32 @@ public class HUDController : MonoBehaviour
         // Every banner coroutine ends with sim.OnFlyerOut, which the simulation waits on before
         // going on; removing it or stopping the coroutine early stalls that hand-off.
         yield return new WaitForSeconds(0.25f);
-        GameObject koFlyer = flyers["result"];
-        koFlyer.SetActive(true);
-        UITools.SetLocalizedFormattedText(koFlyer.transform, "txt_event", "HUD_end_round", sim.Logic.GetFighter(winner).Name);
+        GameObject resultFlyer = flyers["result"];
+        resultFlyer.SetActive(true);
+        UITools.SetLocalizedFormattedText(resultFlyer.transform, "txt_event", "HUD_end_round", sim.Logic.GetFighter(winner).Name);
         yield return new WaitForSeconds(1.5f);
-        koFlyer.SetActive(false);
+        resultFlyer.SetActive(false);
         sim.OnFlyerOut();
     }
 
     IEnumerator AnnounceMatchWinner(int winner)
     {
         yield return new WaitForSeconds(0.25f);
-        GameObject koFlyer = flyers["result"];
-        koFlyer.SetActive(true);
+        GameObject resultFlyer = flyers["result"];
+        resultFlyer.SetActive(true);
         // Fighter 0 is the player's side: 0 means a win, any other value a loss.
         if (winner == 0)
         {
-            UITools.SetLocalizedText(koFlyer, "txt_event", "TXT_win");
+            UITools.SetLocalizedText(resultFlyer, "txt_event", "TXT_win");
             sim.referee.YouWin();
         }
         else
         {
-            UITools.SetLocalizedText(koFlyer, "txt_event", "TXT_lose");
+            UITools.SetLocalizedText(resultFlyer, "txt_event", "TXT_lose");
             sim.referee.YouLose();
         }
         yield return new WaitForSeconds(1.5f);
-        koFlyer.SetActive(false);
+        resultFlyer.SetActive(false);
         sim.OnFlyerOut();
     }
 

@@ -149,9 +149,7 @@ public static class HttpUtility
     {
       algo.Key = Encoding.ASCII.GetBytes(ClientConfig.Instance.MAC_KEY);
       byte[] signature = algo.ComputeHash(Encoding.ASCII.GetBytes(baseStr.ToString()));
-      // Despite the variable name, the signature is hex-encoded, not Base64.
-      string base64Signature = HexEncoder.HexDigits(signature);
-      return base64Signature;
+      return HexEncoder.HexDigits(signature);
     }
   }
 

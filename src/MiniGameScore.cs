@@ -124,10 +124,10 @@ public class MiniGameScore
     public float MeanRankValue()
     {
         // Misses count in the divisor. Points are in hundredths, so 300 over 4 targets gives 0.75.
-        int num = targetHit + targetMiss;
-        if (num > 0)
+        int targets = targetHit + targetMiss;
+        if (targets > 0)
         {
-            return (float)totalPoint * 0.01f / (float)num;
+            return (float)totalPoint * 0.01f / (float)targets;
         }
         return 0f;
     }
@@ -151,21 +151,21 @@ public class MiniGameScore
 
     public QTERank MeanRank()
     {
-        int num = targetHit + targetMiss;
-        if (num > 0)
+        int targets = targetHit + targetMiss;
+        if (targets > 0)
         {
             // Integer division truncates: 299 over 4 gives 74, which ranks Good when perfect needs
             // 75.
-            int num2 = totalPoint / num;
-            if (num2 < gameCompletedNormal)
+            int meanPoints = totalPoint / targets;
+            if (meanPoints < gameCompletedNormal)
             {
                 return QTERank.Bad;
             }
-            if (num2 < gameCompletedGood)
+            if (meanPoints < gameCompletedGood)
             {
                 return QTERank.Normal;
             }
-            if (num2 < gameCompletedPerfect)
+            if (meanPoints < gameCompletedPerfect)
             {
                 return QTERank.Good;
             }
@@ -178,20 +178,20 @@ public class MiniGameScore
     {
         // Reaction time in hundredths of a second, floored; 0.905 s becomes 90, still Perfect at
         // the default threshold.
-        int num = Mathf.FloorToInt(responseTime * 100f);
-        if (num <= threshold_Perfect)
+        int hundredths = Mathf.FloorToInt(responseTime * 100f);
+        if (hundredths <= threshold_Perfect)
         {
             return QTERank.Perfect;
         }
-        if (num <= threshold_Good)
+        if (hundredths <= threshold_Good)
         {
             return QTERank.Good;
         }
-        if (num <= threshold_Normal)
+        if (hundredths <= threshold_Normal)
         {
             return QTERank.Normal;
         }
-        if (num <= threshold_Poor)
+        if (hundredths <= threshold_Poor)
         {
             return QTERank.Bad;
         }
@@ -201,24 +201,24 @@ public class MiniGameScore
 
     public int AddPoints(QTERank rank)
     {
-        int num = 0;
+        int points = 0;
         switch (rank)
         {
             case QTERank.Perfect:
                 targetPerfectHit++;
-                num = perfectHitPoint;
+                points = perfectHitPoint;
                 break;
             case QTERank.Good:
                 targetGoodHit++;
-                num = goodHitPoint;
+                points = goodHitPoint;
                 break;
             case QTERank.Normal:
                 targetNormalHit++;
-                num = normalHitPoint;
+                points = normalHitPoint;
                 break;
             case QTERank.Bad:
                 targetPoorHit++;
-                num = poorHitPoint;
+                points = poorHitPoint;
                 break;
         }
         // Each call counts one target, either as a hit or as a miss.
@@ -230,8 +230,8 @@ public class MiniGameScore
         {
             targetMiss++;
         }
-        totalPoint += num;
-        return num;
+        totalPoint += points;
+        return points;
     }
 
     public int UpdateScore(float responseTime)
@@ -242,26 +242,26 @@ public class MiniGameScore
 
     public void ComputeXpAndGains(MiniResults results, TrainingActivity gameInfo)
     {
-        QTERank qTERank = MeanRank();
-        int num = 0;
-        switch (qTERank)
+        QTERank rank = MeanRank();
+        int rankFactor = 0;
+        switch (rank)
         {
             case QTERank.Bad:
                 // Percent multiplier: a bonus of 20 gives 120, i.e. 1.2 times the base gain.
-                num = 100 + gameInfo.miniParams.poorMultiplier;
+                rankFactor = 100 + gameInfo.miniParams.poorMultiplier;
                 break;
             case QTERank.Normal:
-                num = 100 + gameInfo.miniParams.normalMultiplier;
+                rankFactor = 100 + gameInfo.miniParams.normalMultiplier;
                 break;
             case QTERank.Good:
-                num = 100 + gameInfo.miniParams.goodMultiplier;
+                rankFactor = 100 + gameInfo.miniParams.goodMultiplier;
                 break;
             case QTERank.Perfect:
-                num = 100 + gameInfo.miniParams.perfectMultiplier;
+                rankFactor = 100 + gameInfo.miniParams.perfectMultiplier;
                 break;
             default:
                 // With no targets the rank is Null and all gains are zero.
-                num = 0;
+                rankFactor = 0;
                 break;
         }
         Character character = CharacterManager.CurrentCharacter();
@@ -273,7 +273,7 @@ public class MiniGameScore
             {
                 // Both multipliers are percentages, hence the 10000 divisor. Gain 10, table 150,
                 // rank factor 120 gives 18. Integer math truncates toward zero.
-                int val = gain.Value * gainMultiplier * num / 10000;
+                int val = gain.Value * gainMultiplier * rankFactor / 10000;
                 results.statsGains[gain.Key] = val;
             }
         }

@@ -253,9 +253,9 @@ public class MissionManager : Singleton<MissionManager>, EventPublisher.Listener
             case GameEvent.MINIGAME_COMPLETED:
                 // Both training and minigame events carry the stat key as their first argument; it
                 // is used both to match param1 and to read the stat.
-                string kind = param[0] as string;
-                CompleteMission(MissionDesc.Kind.DO_TRAINING, kind, 
-                    PlayerData.Instance.Stats[kind]);
+                string statKey = param[0] as string;
+                CompleteMission(MissionDesc.Kind.DO_TRAINING, statKey, 
+                    PlayerData.Instance.Stats[statKey]);
                 break;
             case GameEvent.CHALLENGE_MATCH_COMPLETED:
                 CompleteSimpleMission(MissionDesc.Kind.MATCH_CAREER, 

@@ -291,22 +291,19 @@ public class PlayerData : Singleton<PlayerData>
 	/// </summary>
 	public void UpdateTrophies(JsonObject jsonData)
 	{
-		string text = null;
-		foreach (KeyValuePair<string, object> current in jsonData)
+		foreach (KeyValuePair<string, object> trophy in jsonData)
 		{
-			int num = utils.ParseInt(current.Value, 0);
-			int num2 = 0;
-			if (!this._trophies.TryGetValue(current.Key, out num2))
+			int count = utils.ParseInt(trophy.Value, 0);
+			int storedCount = 0;
+			if (!this._trophies.TryGetValue(trophy.Key, out storedCount))
 			{
-				text = current.Key;
-				GameEventsTrigger.NewTrophy = text;
+				GameEventsTrigger.NewTrophy = trophy.Key;
 			}
-			else if (num != num2)
+			else if (count != storedCount)
 			{
-				text = current.Key;
-				GameEventsTrigger.NewTrophy = text;
+				GameEventsTrigger.NewTrophy = trophy.Key;
 			}
-			this._trophies[current.Key] = num;
+			this._trophies[trophy.Key] = count;
 		}
 	}
 

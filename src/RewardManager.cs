@@ -238,11 +238,11 @@ public class RewardManager : Singleton<RewardManager>
     {
         List<T> bonus = new List<T>();
         CSVImporter importer = new CSVImporter(data, true, true);
-        T bonusData;
+        T row;
 
-        while (importer.ParseRow<T>(out bonusData))
+        while (importer.ParseRow<T>(out row))
         {
-            bonus.Add(bonusData);
+            bonus.Add(row);
         }
 
         return bonus;

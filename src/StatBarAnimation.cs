@@ -176,11 +176,11 @@ public class StatBarAnimation : MonoBehaviour
             currentXp = newXp;
         }
 
-        int lastLvl = xpChart.GetLevel(currentXp);
+        int level = xpChart.GetLevel(currentXp);
 		
 		
-		int curXp = xpChart.GetXpForLevel(lastLvl);
-		int nextXp = xpChart.GetXpForLevel(lastLvl+1);
+		int curXp = xpChart.GetXpForLevel(level);
+		int nextXp = xpChart.GetXpForLevel(level+1);
 		// A level with no higher threshold shows an empty xp fill and skips a division by zero.
 		if(nextXp > curXp)
 		{
@@ -192,7 +192,7 @@ public class StatBarAnimation : MonoBehaviour
 		}
 
         //check for level up
-		CheckNewLevel(lastLvl, nextXp, curXp);
+		CheckNewLevel(level, nextXp, curXp);
     }
 
     private float getXp01(int currentXp, int baseXp, int nextXp)

@@ -320,7 +320,7 @@ public class UIManager : MonoBehaviour
 
         public override void Execute()
         {
-            mThis.ClosePopupCoro(mDestroyPanel);
+            mThis.InternalClosePopup(mDestroyPanel);
         }
     }
 
@@ -1068,8 +1068,8 @@ public class UIManager : MonoBehaviour
         }
 
         _popupStack.Push(popup);
-		// Every push matches the BlackEffect.Pop in ClosePopupCoro, so the overlay stays on while
-		// any popup is open.
+		// Every push matches the BlackEffect.Pop in InternalClosePopup, so the overlay stays on
+		// while any popup is open.
 		BlackEffect.Push();
 
         ActivateView(popup, false, DEFAULT_DELAY);
@@ -1077,10 +1077,9 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite the name this runs synchronously; on an empty stack it returns before popping
-    /// BlackEffect, which keeps the counts balanced.
+    /// On an empty stack it returns before popping BlackEffect, which keeps the counts balanced.
     /// </summary>
-    private void ClosePopupCoro(bool destroyPanel)
+    private void InternalClosePopup(bool destroyPanel)
     {
         if (_popupStack.Count == 0)
         {

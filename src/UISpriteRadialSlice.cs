@@ -109,11 +109,11 @@ public class UISpriteRadialSlice : DamageBar
 	void FillRadial(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color32> cols, Vector2[] xy, Vector2[] uv, Color32 col)
 	{
 		float maxx = xy[1].x;
-		float pi = Mathf.PI / 2f;
+		float halfPi = Mathf.PI / 2f;
 
 		// Fill within the border maps to an angle from 0 to a quarter turn.
-		float fillStart = pi * Mathf.Clamp01(mFillStart / maxx);
-		float fillEnd = pi * Mathf.Clamp01(mFillEnd / maxx);
+		float fillStart = halfPi * Mathf.Clamp01(mFillStart / maxx);
+		float fillEnd = halfPi * Mathf.Clamp01(mFillEnd / maxx);
 
 		float cosStart = Mathf.Cos(fillStart);
 		float sinStart = Mathf.Sin(fillStart);

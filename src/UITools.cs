@@ -363,26 +363,26 @@ public class UITools
 
 	public static void SetLabelIncrement(Transform parent, string path, int value)
 	{
-		string transform = FormatIncString(value);
-		SetLabelText(parent, path, transform);
+		string str = FormatIncString(value);
+		SetLabelText(parent, path, str);
 	}
 
 	public static void SetLabelIncrement(GameObject parent,  string path, int value)
 	{
-		string transform = FormatIncString(value);
-		SetLabelText(parent.transform, path, transform);
+		string str = FormatIncString(value);
+		SetLabelText(parent.transform, path, str);
 	}
 
 	public static void SetLabelIncrement(Transform parent, int value)
 	{
-		string transform = FormatIncString(value);
-		SetLabelText(parent, transform, false);
+		string str = FormatIncString(value);
+		SetLabelText(parent, str, false);
 	}
 
 	public static void SetLabelIncrement(GameObject parent, int value)
 	{
-		string transform = FormatIncString(value);
-		SetLabelText(parent.transform, transform, false);
+		string str = FormatIncString(value);
+		SetLabelText(parent.transform, str, false);
 	}
 
 	public static void SetLabelIncrement(UILabel label, int value)
@@ -714,10 +714,10 @@ public class UITools
     {
         if (parent != null)
         {
-            Transform sprite = parent.transform.FindChild(child);
-            if (sprite != null)
+            Transform tr = parent.transform.FindChild(child);
+            if (tr != null)
             {
-                sprite.gameObject.SetActive(active);
+                tr.gameObject.SetActive(active);
             }
         }
     }
@@ -726,11 +726,11 @@ public class UITools
     {
         if (parent != null)
         {
-            Transform sprite = parent.FindChild(child);
+            Transform tr = parent.FindChild(child);
             // Unity's bool conversion is also false for a destroyed object.
-            if (sprite)
+            if (tr)
             {
-                sprite.gameObject.SetActive(active);
+                tr.gameObject.SetActive(active);
             }
         }
     }

@@ -186,10 +186,10 @@ public class URLCache {
         return 0;
     }
     
-    private DateTime ParseHTTPDate(string controlHeader) {
+    private DateTime ParseHTTPDate(string dateHeader) {
         DateTime result;
 
-        if(DateTime.TryParse(controlHeader, out result)) {
+        if(DateTime.TryParse(dateHeader, out result)) {
             return result;
         }
         

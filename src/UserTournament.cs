@@ -149,10 +149,10 @@ public class UserTournament
 	// get the current player group name
 	public string getGroup()
 	{
-		var groupID = this.getGroupIndex();
-		if (groupID >= 0)
+		var groupIndex = this.getGroupIndex();
+		if (groupIndex >= 0)
 		{
-			return this.groups[groupID].id;
+			return this.groups[groupIndex].id;
 		}
 		
 		return string.Empty;

@@ -247,15 +247,15 @@ public class WorldMarket : MonoBehaviour {
 	void HandleBuyCommandNotifyFailure (AsyncCommand command) {
 		// lastSelection is set in OnMarketBuy; a later click on another item would redirect this
 		// result to it.
-		var server = lastSelection.GetComponent<CharacterMarketplaceItem>();
+		var row = lastSelection.GetComponent<CharacterMarketplaceItem>();
 		
 		switch(command.Status) {
 		// These two statuses mean the listing is no longer available; it is marked sold and the
 		// player told.
 		case 2003:
 		case 2004:
-			server.item.sold = true;
-			server.Refresh();
+			row.item.sold = true;
+			row.Refresh();
 			string text = TextManager.GetText("TXT_error_mktplace_not_avail");
 			UIManager.ShowAlert(text, gameObject, "OnDialogClosed" );
 			break;
@@ -267,16 +267,16 @@ public class WorldMarket : MonoBehaviour {
 	}
 
 	void HandleBuyCommandNotifySuccess (AsyncCommand command) {
-		var server = lastSelection.GetComponent<CharacterMarketplaceItem>();
+		var row = lastSelection.GetComponent<CharacterMarketplaceItem>();
 		// Marked hired locally so the row updates without a refetch.
-		server.item.hired = true;
-		server.Refresh();
+		row.item.hired = true;
+		row.Refresh();
 		
 		BC_Json.JsonObject result = command.GetJsonObject();
 		ServerBalance balance = ServerBalance.ParseFromJSON(result);
 		Character newBoxer = CharacterManager.ParseCharacter(result.GetObject("character"), true, true);
 		
-		GameActivities.ApplyPriceCost("Market", "WORLD_" + server.item.category, balance);		
+		GameActivities.ApplyPriceCost("Market", "WORLD_" + row.item.category, balance);		
 		CharacterManager.Instance.AddCharacter(newBoxer);
 		PlayerData.Instance.Stats.UpdateWorldMarketBuy(newBoxer.Weight);
 		

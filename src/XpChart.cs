@@ -259,10 +259,10 @@ public class XpBasedAttribute
 		float v = 0;
 		int nextLevelXp = nextXp;
 		int currentLevelXp = this.currentLevelXp;
-		int maxXp = cappedXp;
+		int xp = cappedXp;
 		if (nextLevelXp > currentLevelXp)
 		{
-			v = (float)(maxXp - currentLevelXp) / (float)(nextLevelXp - currentLevelXp);
+			v = (float)(xp - currentLevelXp) / (float)(nextLevelXp - currentLevelXp);
 		}
 		else
 		{
@@ -354,9 +354,9 @@ public class Formula1d : Formula<float>
 
 	public float lerp(int v1, int v2, float p)
 	{
-		int min = UnityEngine.Mathf.Clamp(v1, 0, values.Count - 1);
-		int max = UnityEngine.Mathf.Clamp(v2, 0, values.Count - 1);
-		return UnityEngine.Mathf.Lerp(values[min], values[max], p);
+		int i1 = UnityEngine.Mathf.Clamp(v1, 0, values.Count - 1);
+		int i2 = UnityEngine.Mathf.Clamp(v2, 0, values.Count - 1);
+		return UnityEngine.Mathf.Lerp(values[i1], values[i2], p);
 	}
 
 	public void SetValues(float[] tableValues)
@@ -415,9 +415,9 @@ public class TabularFormula : Formula<int>
 
 	public float lerp(int v1, int v2, float p)
 	{
-		int min = UnityEngine.Mathf.Clamp(v1, 0, values.Count - 1);
-		int max = UnityEngine.Mathf.Clamp(v2, 0, values.Count - 1);
-		return UnityEngine.Mathf.Lerp(values[min], values[max], p);
+		int i1 = UnityEngine.Mathf.Clamp(v1, 0, values.Count - 1);
+		int i2 = UnityEngine.Mathf.Clamp(v2, 0, values.Count - 1);
+		return UnityEngine.Mathf.Lerp(values[i1], values[i2], p);
 	}
 
 	public void SetValues(int[] tableValues)
