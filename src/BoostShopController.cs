@@ -288,7 +288,7 @@ public class BoostShopController : MonoBehaviour
     /// </summary>
     private IEnumerator PlayAnimAndBack(ShopProductProxy product)
     {
-        currentItem.GetComponent<ShopBaseItem>().PlayBoughtAnimation();
+        currentItem.PlayBoughtAnimation();
         UIManager.Instance.InputControl.Push();
 
         yield return new WaitForSeconds(.25f);

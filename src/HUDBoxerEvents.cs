@@ -233,8 +233,7 @@ public class HUDBoxerEvents : MonoBehaviour
 	{
 		if(objectPool.Count == 0)
 		{
-			GameObject prefab = NGUITools.AddChild(gameObject, popupPrefab);
-			return prefab;
+			return NGUITools.AddChild(gameObject, popupPrefab);
 		}
 		else
 		{

@@ -137,7 +137,6 @@ public class HudRankingBar : MonoBehaviour
                 break;
 
         }
-        string text = TextManager.GetText(key);
-        return text;
+        return TextManager.GetText(key);
     }
 }

@@ -422,21 +422,21 @@ public class MainMenu : MonoBehaviour, EventPublisher.Listener {
     public void GoToFriends() {
         // Closes the friend reward first so the start flow continues before switching tab.
         FriendBonusClosed();
-        menubar.GetComponent<Menubar>().ActivateTab("tab_friends");
+        menubar.ActivateTab("tab_friends");
     }
 
     public void GoToMainPage() {
-        menubar.GetComponent<Menubar>().ActivateTab("tab_gym");
+        menubar.ActivateTab("tab_gym");
     }
 
     public void GoToBoxers(Character toFocus = null) {
         if (toFocus != null) UIManager.Context.SetObject("BoxerSeleFocus", toFocus);
 
-        menubar.GetComponent<Menubar>().ActivateTab("tab_boxers");
+        menubar.ActivateTab("tab_boxers");
     }
 
     public void GoToMarket() {
-        menubar.GetComponent<Menubar>().ActivateTab("tab_market");
+        menubar.ActivateTab("tab_market");
     }
 
     public void GoToMissions() {
@@ -467,12 +467,12 @@ public class MainMenu : MonoBehaviour, EventPublisher.Listener {
         {
             tab = "tab_betting";
         }
-        menubar.GetComponent<Menubar>().PlayUnlockTabAnim(tab);
+        menubar.PlayUnlockTabAnim(tab);
 
 		// Waits for the unlock tab animation before restoring the menubar and moving on.
 		yield return new WaitForSeconds(1.25f);
 
-		menubar.GetComponent<Menubar>().SetNormalMode();
+		menubar.SetNormalMode();
         if (state == State.START_FLOW_HINTS)
         {
             this.ShowHintStartFlow();

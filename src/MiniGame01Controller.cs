@@ -46,7 +46,7 @@ public class MiniGame01Controller : MiniGameController
 			float gameSpeed = (gameTime > 1.0f) ?  1.0f :  slowMotionSpeed;
 			AttackID randomAttackID = GetRandomAttack(shield.transform.position);
 
-			boxer.GetComponent<MiniFighterControl>().ThrowPunchToTarget(randomAttackID, shield.transform, gameSpeed);
+			boxer.ThrowPunchToTarget(randomAttackID, shield.transform, gameSpeed);
 		}
 		else
 		{

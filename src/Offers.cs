@@ -138,8 +138,7 @@ public class Offers : PurchaseProductDelegate {
         	info.ProductPrice = 0.0f;
         	return info;
 		}
-        IAPOfferInfo offerInfo = FuseSDK.GetIAPOfferInfoForZone(MAIN_OFFER);
-		return offerInfo;
+		return FuseSDK.GetIAPOfferInfoForZone(MAIN_OFFER);
 	}
 
 	/// <summary>

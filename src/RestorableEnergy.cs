@@ -95,8 +95,8 @@ public class RestorableEnergy
 		if (deltaTime >= _rate)
 		{
 			// compute how many times the rate in seconds is contained in the delta-time
-			int quantity = 0, remainder;
-			quantity = System.Math.DivRem(deltaTime, _rate, out remainder);
+			int remainder;
+			int quantity = System.Math.DivRem(deltaTime, _rate, out remainder);
 			// update the regen-start to the last good value
 			_regenStart += quantity * _rate;
 			// if the remainder is non zero assign the next time to the current remainder

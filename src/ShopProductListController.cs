@@ -236,7 +236,7 @@ public class ShopProductListController: MonoBehaviour
 	/// </summary>
 	IEnumerator PlayAnimAndBack(ShopProductProxy product)
 	{	
-		currentItem.GetComponent<ShopBaseItem>().PlayBoughtAnimation();
+		currentItem.PlayBoughtAnimation();
 		UIManager.Instance.InputControl.Push ();
 		yield return new WaitForSeconds(0.25f); 
 		if(product.Details.itemClass == ShopItemClass.InstantTraining){

@@ -238,8 +238,7 @@ public class TournamentManager : Singleton<TournamentManager>
 			command.OnComplete += delegate(AsyncCommand obj) {
 			BC_Json.JsonObject json = obj.GetJsonObject();
 			ServerBalance reward = ServerBalance.ParseFromJSON(json);
-			int condition = 0;
-			condition = json.ParseInt("condition", 0);
+			int condition = json.ParseInt("condition", 0);
 			Singleton<PlayerData>.Instance.UpdateTrophies(json.GetObject("trophies"));
 			// Read before activeTournament is cleared below; the analytics and promotion checks
 			// depend on it.

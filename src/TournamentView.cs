@@ -70,7 +70,7 @@ public class TournamentView : MonoBehaviour {
 		
 		for (int i = 0; i < this.rowGroupSize; i++)
 		{
-			var go = (GameObject)Instantiate(this.groupPrefab);
+			var go = Instantiate(this.groupPrefab);
 			go.hideFlags = HideFlags.HideInHierarchy;
 			go.SetActive(false);
 			
@@ -80,7 +80,7 @@ public class TournamentView : MonoBehaviour {
 		
 		for (int i = 0; i < this.rowPoolSize; i++)
 		{
-			var go = (GameObject)Instantiate(this.rowPrefab);
+			var go = Instantiate(this.rowPrefab);
 			go.hideFlags = HideFlags.HideInHierarchy;
 			go.SetActive(false);
 			

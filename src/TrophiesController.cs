@@ -80,7 +80,7 @@ public class TrophiesController : MonoBehaviour
 			TournamentCategory cte = cat[i];
 			Transform trophy = trophies.GetChild(i);
 			
-			int count = -1;
+			int count;
 			// A missing entry leaves count at 0, which shows the trophy locked.
 			pd.Trophies.TryGetValue(cte.id, out count);
 			

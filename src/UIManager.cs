@@ -461,8 +461,7 @@ public class UIManager : MonoBehaviour
     public static void ShowActionDialog(string message, string action, object receiver, string onConfirm,string onCancel = null)
     {
         UIDialogParams dialogParams = new UIDialogParams();
-		string confirm = action;
-        dialogParams.InitializeAction(message, confirm, receiver, onConfirm, onCancel);
+        dialogParams.InitializeAction(message, action, receiver, onConfirm, onCancel);
         instance._uiCommands.Enqueue(new UIShowDialog(instance, dialogParams));
     }
 	
@@ -1031,7 +1030,7 @@ public class UIManager : MonoBehaviour
         GameObject popup;
         if (instance)
         {
-            popup = GameObject.Instantiate(prefab) as GameObject;
+            popup = GameObject.Instantiate(prefab);
             popup.transform.parent = parent;
             float zpos = DIALOG_BASE_ZOFFSET - (_popupStack.Count * 20f);			
             popup.transform.localPosition = new Vector3(0, 0, zpos);

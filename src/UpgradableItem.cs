@@ -138,9 +138,9 @@ public class UpgradableItem : MonoBehaviour
 						at.GetComponent<StatModifierIcon>().percentage = true;
 						// updgradeValues is indexed by level, so it needs an entry for itemLevel
 						// and, when upgradable, for nextLevel.
-						at.GetComponent<StatModifierIcon>().SetData( CharacterAttributes.stats[(int)s], itAct.updgradeValues[actualLevel] );
+						at.GetComponent<StatModifierIcon>().SetData( CharacterAttributes.stats[s], itAct.updgradeValues[actualLevel] );
 						at2.GetComponent<StatModifierIcon>().percentage = true;
-						at2.GetComponent<StatModifierIcon>().SetData( CharacterAttributes.stats[(int)s], itAct.updgradeValues[upgradedLevel] );
+						at2.GetComponent<StatModifierIcon>().SetData( CharacterAttributes.stats[s], itAct.updgradeValues[upgradedLevel] );
 						++count;
 					}
                 }
@@ -164,7 +164,7 @@ public class UpgradableItem : MonoBehaviour
 				        Transform at = currentStats.transform.GetChild( count );
 						at.gameObject.SetActive( true );
 						at.GetComponent<StatModifierIcon>().percentage = true;
-						at.GetComponent<StatModifierIcon>().SetData( CharacterAttributes.stats[(int)s], itAct.updgradeValues[visual.itemLevel] );
+						at.GetComponent<StatModifierIcon>().SetData( CharacterAttributes.stats[s], itAct.updgradeValues[visual.itemLevel] );
 						++count;
 					}
                 }

@@ -119,7 +119,7 @@ public class VisualShop : MonoBehaviour
 
 	void OnBuyConfirm()
 	{
-		ChallengeCommand command = new ShopItemBuy(currentItem.GetComponent<ShopBaseItem>().product);
+		ChallengeCommand command = new ShopItemBuy(currentItem.product);
 
 		// The purchase is tied to a character only while the visual editor is open.
 		if(Singleton<CharacterManager>.Instance.VisualChanger.IsEditing)
@@ -135,11 +135,11 @@ public class VisualShop : MonoBehaviour
 	
 	void HandleBuySuccess(AsyncCommand command)
 	{
-		ShopProductProxy shopItem = currentItem.GetComponent<ShopBaseItem>().product;
+		ShopProductProxy shopItem = currentItem.product;
 		BC_Json.JsonObject data = command.GetJsonObject();
 		shopItem.Bought = true;
 
-		currentItem.GetComponent<ShopBaseItem>().PlayBoughtAnimation();
+		currentItem.PlayBoughtAnimation();
 
 		ServerBalance balance = ServerBalance.ParseFromJSON(data);	
 		GameActivities.ApplyPriceCost("VisualItem", shopItem.Details.weight_category + shopItem.Details.category, balance);

@@ -156,7 +156,7 @@ namespace Rng
 
         public override uint GetHash(int data)
         {
-            return HashValue32((uint)((uint)s ^ (uint)data));
+            return HashValue32((uint)s ^ (uint)data);
         }
 
         public static uint HashValue32(uint h)
