@@ -455,7 +455,7 @@ public class HUDController : MonoBehaviour
         GameObject resultFlyer = flyers["result"];
         resultFlyer.SetActive(true);
         // Fighter 0 is the player's side: 0 means a win, any other value a loss.
-        if (winner == 0)
+        if (winner == MatchWinner.Player)
         {
             UITools.SetLocalizedText(resultFlyer, "txt_event", "TXT_win");
             sim.referee.YouWin();

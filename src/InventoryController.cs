@@ -27,7 +27,7 @@ public class VisualItem : InventoryItem
 {
     private int currentLevel;
     private bool canUpdgrade;
-    private int[] boosts = new int[5];
+    private int[] boosts = new int[CharacterAttributes.numStats];
 
     public VisualItem(ShopProductProxy product, int level=0, bool hasUpgrade=true) : base(product, 1)
     {
@@ -65,7 +65,7 @@ public class VisualItem : InventoryItem
     {
         foreach (ItemAction action in item.actions)
         {
-            for (int st = 0; st < 5; st++)
+            for (int st = 0; st < CharacterAttributes.numStats; st++)
             {
                 if (action.descriptor.IsStatSet(st))
                 {

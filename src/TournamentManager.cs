@@ -185,7 +185,7 @@ public class TournamentManager : Singleton<TournamentManager>
 		// reported only when the tier differs from the stored one.
 		if (this.activeTournament.condition != -1)
 		{
-			if (this.activeTournament.condition != 2)
+			if (this.activeTournament.condition != TOURNAMENT_SAME)
 			{
 				Analytics.Progression_Start(this.activeTournament.category.id, Singleton<PlayerData>.Instance.Scores.GetGlobalScore());
 			}

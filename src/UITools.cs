@@ -634,7 +634,7 @@ public class UITools
 
         // Hidden slots must exist: FindChild returns null for a missing child, and this then
         // throws.
-        for(int i = n; i < 2; ++i)
+        for(int i = n; i < price_texts.Length; ++i)
         {
 			transform.FindChild(price_texts[i]).gameObject.SetActive(false);
 			transform.FindChild(price_icons[i]).gameObject.SetActive(false);
@@ -665,7 +665,7 @@ public class UITools
 			ChangeSpriteAtPath(go.transform, price_icons[n], "ico_dollars", false);
 			++n;
 		}
-		for (int i = n; i < 2; ++i)
+		for (int i = n; i < price_texts.Length; ++i)
 		{
 			go.transform.FindChild(price_texts[i]).gameObject.SetActive(false);
 			go.transform.FindChild(price_icons[i]).gameObject.SetActive(false);

@@ -125,7 +125,7 @@ public class UpgradableItem : MonoBehaviour
             {
                 ItemAction itAct = itemActions[c];
                 // Only the first five stat kinds are checked for each action.
-                for (int s = 0; s < 5; s++)
+                for (int s = 0; s < CharacterAttributes.numStats; s++)
                 {
 					if (itAct.descriptor.IsStatSet((CharacterAttributes.EStats) s)) {
 				        Transform at = currentStats.transform.GetChild( count );
@@ -158,7 +158,7 @@ public class UpgradableItem : MonoBehaviour
             for (int c = 0; c < itemActions.Count; c++)
             {
                 ItemAction itAct = itemActions[c];
-                for (int s = 0; s < 5; s++)
+                for (int s = 0; s < CharacterAttributes.numStats; s++)
                 {
 					if (itAct.descriptor.IsStatSet((CharacterAttributes.EStats) s)) {
 				        Transform at = currentStats.transform.GetChild( count );

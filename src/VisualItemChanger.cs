@@ -133,7 +133,7 @@ public class VisualItemChanger
 
     private void NotifyStatsChanges(VisualItem visualItem)
     {
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < CharacterAttributes.numStats; ++i)
         {
 			string stat = CharacterAttributes.stats[i];
 			// Each gain is a percent of base xp, in whole numbers; for example, 400 with a 15%

@@ -182,7 +182,7 @@ public class ShopBaseItem : MonoBehaviour
 			ItemAction action = itemActions[j];
 			// Each action can set up to five stats. Every stat that is set takes the next child of
 			// stats, so there must be at least that many children.
-			for(int i = 0; i < 5; i++)
+			for(int i = 0; i < CharacterAttributes.numStats; i++)
 			{
 				if(action.descriptor.IsStatSet(i))
 				{

@@ -252,7 +252,7 @@ public class WorldMarket : MonoBehaviour {
 		switch(command.Status) {
 		// These two statuses mean the listing is no longer available; it is marked sold and the
 		// player told.
-		case 2003:
+		case (int)RemoteResult.MARKET_NO_PRODUCT:
 		case 2004:
 			row.item.sold = true;
 			row.Refresh();
