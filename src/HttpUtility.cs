@@ -86,8 +86,8 @@ public static class HttpUtility
     for (int n = 0; n < value.Length; n++)
     {
       var symbol = value[n];
-      // Encodes UTF-16 code units as UTF-8 bytes. For example, 'é' (233) becomes %C3%A9, and a
-      // code unit at or above 2047 takes three bytes.
+      // Encodes the text as UTF-8 bytes, a surrogate pair as one four-byte code point. For example,
+      // 'é' (233) becomes %C3%A9, and a code unit at or above 2047 takes three bytes.
       int i = symbol;
       if (i == 32)
       {

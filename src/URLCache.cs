@@ -238,7 +238,7 @@ public class URLCache {
         value = responseHeader.Get("EXPIRES");
 
         if(!string.IsNullOrEmpty(value)) {
-            return ParseHTTPDate(responseHeader["EXPIRES"]);
+            return ParseHTTPDate(value);
         }
 
         return DateTime.MinValue;

@@ -171,7 +171,7 @@ public class WorldMarket : MonoBehaviour {
 		if(shopItems.Count  == 0) ShowNoBoxer(true); 
 	}
 	
-	//callback por "PanelController.cs"
+	// Sent by UIManager when this panel is closed.
 	private void OnChangePanel()
 	{
 		//Reset the focused gameobject
