@@ -22,7 +22,6 @@ public class MainLoadingScreen: MonoBehaviour {
 	void Awake() {
 		lastState = null;
 		showTips = false;
-		lastState = null;
 	}
 
 	/// <summary>

@@ -96,7 +96,6 @@ public abstract class MiniGameController : MonoBehaviour, IGameController
         // A zero timer means no respawn is pending; SpawnTargets only counts down a positive
         // timer, so a target appears only after WaitCollisionAndSpawnTarget sets it.
         respawnTimer = 0f;
-        respawnTimer = 0f;
         targetSpawned = 0;
         OnPlay();
         GetComponent<MinigameTracker>().Play();

@@ -117,7 +117,6 @@ public class MiniGameScore
         targetPoorHit = 0;
         targetHit = 0;
         totalPoint = 0;
-        targetHit = 0;
         targetMiss = 0;
     }
 

@@ -52,7 +52,6 @@ public class TournamentManager : Singleton<TournamentManager>
 	{
 		tournamentTimer = null;
 		activeTournament = null;
-		tournamentTimer = null;
 
 		tournamentOver.Clear();
 		tournamentRedempt.Clear();
