@@ -45,7 +45,7 @@ public class AbstractCharacter
 		}
 		// The level attribute gets no chart, unlike each stat, which gets its own chart from the
 		// table.
-		_level = new XpBasedAttribute("level", (XpChart)null);
+		_level = new XpBasedAttribute("level", null);
 	}
 
 	/// <summary>
@@ -227,7 +227,7 @@ public class AbstractCharacter
 		Dictionary<string, XpBasedAttribute>.Enumerator iter = _stats.GetEnumerator();
 		while (iter.MoveNext())
 		{
-			XpBasedAttribute stat = new XpBasedAttribute(iter.Current.Value, (string)null);
+			XpBasedAttribute stat = new XpBasedAttribute(iter.Current.Value, null);
 			dest.Add(iter.Current.Key, stat);
 		}
 		return dest;

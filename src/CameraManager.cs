@@ -86,7 +86,7 @@ public class CameraManager : MonoBehaviour
             {
                 // Assumes the matching child carries a GameCamera; a child without one makes the
                 // next line throw.
-                current = transform.GetChild(i).GetComponent<GameCamera>() as GameCamera;
+                current = transform.GetChild(i).GetComponent<GameCamera>();
                 current.ActivateCamera();
                 current.ResetPosition();
                 break;

@@ -166,7 +166,7 @@ public class CharacterEquipController : MonoBehaviour {
             cmd.SetArg("code", visualChanger.character.Model);
             // The bound works out to 1 + 4 + 1 = 6, so slots slot0..slot5 are all sent;
             // AllEquipped must return at least six entries.
-            for ( int n = 0; n < CharacterAttributes.minItemSlot + (int)CharacterAttributes.maxItemSlot + 1; n++) {
+            for ( int n = 0; n < CharacterAttributes.minItemSlot + CharacterAttributes.maxItemSlot + 1; n++) {
                 cmd.SetArg(CharacterAttributes.slotsNames[n], visualItems[n]);
             }
             cmd.OnComplete += (obj) => { UIManager.Instance.Back(); };

@@ -37,7 +37,7 @@ public class CharacterSell : MonoBehaviour
 		stage.GetComponent<Character3DSelection>().ResetRenderStage();
 		if(listView.centeredItem >= 0)
 		{
-			CharacterOnSale selected = listAdapter[listView.centeredItem] as CharacterOnSale;
+			CharacterOnSale selected = listAdapter[listView.centeredItem];
 			UIManager.Context.SetString("Market/Sell/Selection", selected.characterId);
 		}
 		else
@@ -155,7 +155,7 @@ public class CharacterSell : MonoBehaviour
 		}
 		else
 		{
-			CharacterOnSale model = listAdapter[selected] as CharacterOnSale;
+			CharacterOnSale model = listAdapter[selected];
 			stage.GetComponent<Character3DSelection>().ChangeCharacter(model.character);
 		}
 	}
@@ -290,7 +290,7 @@ public class CharacterSell : MonoBehaviour
 	private IEnumerator WaitAndRemove(int itemIndex) 
 	{
 		GameObject go = listView.GetObject(itemIndex);
-		CharacterOnSale item = listAdapter[itemIndex] as CharacterOnSale;
+		CharacterOnSale item = listAdapter[itemIndex];
 
 		go.GetComponent<CharacterSaleItem>().btnSell.SetActive(false);
 		while(BonusAnimations.Instance.HasActiveAnimations)

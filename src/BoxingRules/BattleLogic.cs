@@ -767,7 +767,7 @@ namespace BoxingRules
 				results.playerScoreBase = fighters[0].score;
 				// playerScore stays unchanged when no PlayerData instance exists.
 				if(Singleton<PlayerData>.Instance != null)
-					results.playerScore = Mathf.RoundToInt(results.playerScoreBase * (float)Singleton<PlayerData>.Instance.gymPower.current);
+					results.playerScore = Mathf.RoundToInt(results.playerScoreBase * Singleton<PlayerData>.Instance.gymPower.current);
 			}
 			else
 			{
