@@ -84,9 +84,7 @@ public class ChallengeLoading : MonoBehaviour
 		child.transform.localPosition 	= newPos;
 
 		// Slides the row from x 0 to the negative of the start x.
-		Tweener tween = child.DOLocalMoveX(-startPosX, tweenTime).SetEase(Ease.InQuad);
-
-		return tween;
+		return child.DOLocalMoveX(-startPosX, tweenTime).SetEase(Ease.InQuad);
 	}
 
 	IEnumerator SequenceCoro(List<MatchData> all_fights) 

@@ -104,8 +104,7 @@ namespace BoxingRules
         public int InstantProb(int myAttacks, int otherAttacks)
         {
             var diff = (otherAttacks - myAttacks);
-            var res = diff * AI_InstantAttackMul;
-            return res;
+            return diff * AI_InstantAttackMul;
         }
 
         /// <summary>

@@ -410,9 +410,7 @@ namespace BoxingRules
 			if(attackFighter.attack == Strategy.Attack1)
 				return 0;
 
-			int missProb = GetDerivateStatValue("Miss", attackFighter.GetEnergy(attackFighter.attack));
-
-			return missProb;
+			return GetDerivateStatValue("Miss", attackFighter.GetEnergy(attackFighter.attack));
 		}
 
 		public bool IsStrategyAvailable(Fighter f, Strategy s)
@@ -810,9 +808,7 @@ namespace BoxingRules
 		public float SequenceAttackTime(Fighter fighter)
 		{
 			float rndValue = (float) URandom.NormalDistribution.Normalize(this.rng.Random(), 3f);
-			float attackTime = Mathf.Lerp(fighter.aiParams.AI_SEQ_MIN_ATTACK_TIME, fighter.aiParams.AI_SEQ_MAX_ATTACK_TIME, rndValue);
-			
-			return attackTime;
+			return Mathf.Lerp(fighter.aiParams.AI_SEQ_MIN_ATTACK_TIME, fighter.aiParams.AI_SEQ_MAX_ATTACK_TIME, rndValue);
 		}
 
 		public void SelectRandomAIAttack(Fighter fighter, Fighter opponent)
