@@ -96,9 +96,9 @@ public class BoostShopController : MonoBehaviour
     private void PrefetchAds()
     {
         // Prefetches only when TagIsReady reports the tag.
-        if (AdsManager.TagIsReady("49b2e88e"))
+        if (AdsManager.TagIsReady(AdsManager.TAG_BOOSTS))
         {
-            AdsManager.Prefetch("49b2e88e");
+            AdsManager.Prefetch(AdsManager.TAG_BOOSTS);
         }
     }
 
@@ -130,7 +130,7 @@ public class BoostShopController : MonoBehaviour
 
             // A free item is listed only when an ad can be shown and one is available, because the
             // free path needs a watched video.
-            if (!product.IsFree || (AdsManager.CanShowTag("49b2e88e") && AdsManager.AdAvailable("49b2e88e")))
+            if (!product.IsFree || (AdsManager.CanShowTag(AdsManager.TAG_BOOSTS) && AdsManager.AdAvailable(AdsManager.TAG_BOOSTS)))
             {
                 GameObject newItem = list.Add(trainingBoost);
                 ShopBaseItem item = newItem.GetComponent<ShopBaseItem>();
@@ -216,7 +216,7 @@ public class BoostShopController : MonoBehaviour
         // runs directly so cleanup and the unsubscribe still happen.
         SingletonMonobehavior<AdsManager>.Instance.onAdClosed += OnAdsClosed;
 
-        if(!AdsManager.ShowTag("49b2e88e", null))
+        if(!AdsManager.ShowTag(AdsManager.TAG_BOOSTS, null))
         {
             OnAdsClosed();
         }

@@ -40,9 +40,9 @@ public class BoxerEditPopup : MonoBehaviour {
 
         boxerName.text = name;
         // 18 matches the upper bound checked in ValidateInput.
-        boxerName.maxChars = 18;
+        boxerName.maxChars = CharacterAttributes.MAX_NAME_CHARS;
         boxerNick.text = alias;
-        boxerNick.maxChars = 18;
+        boxerNick.maxChars = CharacterAttributes.MAX_NICK_CHARS;
     }
 
     void OnClosing() {
@@ -64,18 +64,18 @@ public class BoxerEditPopup : MonoBehaviour {
 	private bool ValidateInput(string newName, string newNick, string country) {
 		// Names and nicknames need at least 3 characters; shorter input shows an alert and cancels
 		// the hire.
-		if (newName.Length<3) {
-			string mess = TextManager.GetFormattedText("TXT_error_boxer_name_length", 3);
+		if (newName.Length<CharacterAttributes.MIN_NAME_CHARS) {
+			string mess = TextManager.GetFormattedText("TXT_error_boxer_name_length", CharacterAttributes.MIN_NAME_CHARS);
 			UIManager.ShowAlert(mess, null, "OnDialogClosed");
 			return false;
-		} else if (newName.Length>18) {
+		} else if (newName.Length>CharacterAttributes.MAX_NAME_CHARS) {
             // This case should never happen because of the limit set on the input field.
 			return false;
-		} else if (newNick.Length<3) {
-			string mess = TextManager.GetFormattedText("TXT_error_boxer_nick_length", 3);
+		} else if (newNick.Length<CharacterAttributes.MIN_NICK_CHARS) {
+			string mess = TextManager.GetFormattedText("TXT_error_boxer_nick_length", CharacterAttributes.MIN_NICK_CHARS);
 			UIManager.ShowAlert(mess, null, "OnDialogClosed");
 			return false;
-		} else if (newName.Length>18) {
+		} else if (newName.Length>CharacterAttributes.MAX_NAME_CHARS) {
             // This case should never happen because of the limit set on the input field.
 			return false;
 		}

@@ -1087,7 +1087,7 @@ public class BoxingSimulation : MonoBehaviour
         hud.RoundStart(battleLogic.round);
         cameraMng.ActivateStrategyCamera();
 
-        AdsManager.Prefetch("672f7c6");
+        AdsManager.Prefetch(AdsManager.TAG_KORECOVERY);
     }
 
     private void EnterRoundEnd()
@@ -1211,7 +1211,7 @@ public class BoxingSimulation : MonoBehaviour
 
         // The player celebrates when winning, and also shows a defeat reaction on a loss by
         // points; a loss by KO has no celebration.
-        if (Results.winner == 0)
+        if (Results.winner == MatchWinner.Player)
         {
             GetFighterController(0).InitForCelebration(true);
             cameraMng.ActivateCamera("Celebration");
@@ -1294,7 +1294,7 @@ public class BoxingSimulation : MonoBehaviour
             {
                 itemToOffer = _battle.fighter1.koRestoreItems[0];
             }
-            else if (freeKoProduct != null && battleLogic.CanUseFreeKoRestore && AdsManager.CanShowTag("672f7c6"))
+            else if (freeKoProduct != null && battleLogic.CanUseFreeKoRestore && AdsManager.CanShowTag(AdsManager.TAG_KORECOVERY))
             {
                 itemToOffer = freeKoProduct.Details;
             }

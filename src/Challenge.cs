@@ -603,7 +603,7 @@ public class Challenge {
 		
 		for ( int i = 0; i < _matchResults.Count; i++ ) 
 		{
-			if ( 0 == _matchResults[i].winner ) 
+			if ( MatchWinner.Player == _matchResults[i].winner ) 
 			{
 				_status.numVictories++;
 			}

@@ -45,7 +45,7 @@ public class ChallengeBattle
 
 	public bool Won()
 	{
-		return results.winner == 0;
+		return results.winner == MatchWinner.Player;
 	}
 
 	void InitResults(long seed, int humanIndex)

@@ -403,7 +403,7 @@ public class ChallengeManager : Singleton<ChallengeManager> {
 
         // The flag is read before BattleCompleted applies the result, because that call may change
         // CurrentResults.
-        bool isfinalFight = currentChallenge.CurrentResults.winner == 0;
+        bool isfinalFight = currentChallenge.CurrentResults.winner == MatchWinner.Player;
         currentChallenge.BattleCompleted(result);
 
         Singleton<EventPublisher>.Instance.notifyEvent(GameEvent.CHALLENGE_MATCH_COMPLETED);

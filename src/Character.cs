@@ -402,7 +402,7 @@ public class Character : AbstractCharacter
 			{
 				// Only the first five stat names get item boosts, and statsBoost needs at least
 				// five entries.
-				for (int k = 0; k < 5; k++)
+				for (int k = 0; k < CharacterAttributes.numStats; k++)
 				{
 					_stats[CharacterAttributes.stats[k]].modifier += i.statsBoost[k];
 				}

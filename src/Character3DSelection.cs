@@ -38,8 +38,8 @@ public class Character3DSelection : MonoBehaviour {
 	/// One slot per equipment class, indexed by (int)equipmentClass, so both arrays must stay the
 	/// same length as the class count.
 	/// </summary>
-	SetEquipmentRequest[] equipmentsRequest = new SetEquipmentRequest[6];
-	VisualItem[] wantedEquipments = new VisualItem[6];
+	SetEquipmentRequest[] equipmentsRequest = new SetEquipmentRequest[(int)EquipmentClass.NUMCLASSES];
+	VisualItem[] wantedEquipments = new VisualItem[(int)EquipmentClass.NUMCLASSES];
 
 	void Start () {
 		loadedGladiators = new RecycleBin<GameObject> (10, "Gladiators");

@@ -85,8 +85,7 @@ public class CharacterEquipItem : ListElementBehavior {
         } else {
             statBoost.SetActive(true);
             foreach (var action in equipData.visual.item.actions) {
-                // Five stat indices are checked, the same as CharacterAttributes.numStats.
-                for (int n = 0; n < 5; n++) {
+                for (int n = 0; n < CharacterAttributes.numStats; n++) {
                     if (action.descriptor.IsStatSet(n)) {
                         var iconBoost = statBoost.transform.GetChild(stat);
                         iconBoost.gameObject.SetActive(true);

@@ -92,7 +92,7 @@ public class EnergyShop : MonoBehaviour
                 {
                     currentItems.Add(product);
                 }
-                else if(AdsManager.CanShowTag("7f241354"))
+                else if(AdsManager.CanShowTag(AdsManager.TAG_ENERGY))
                 {
                     currentItems.Add(product);
                 }
@@ -117,7 +117,7 @@ public class EnergyShop : MonoBehaviour
                 currentItems.RemoveAt(i);
                 refresh = true;
             }
-            else if(currentItems[i].IsFree && !AdsManager.CanShowTag("7f241354"))
+            else if(currentItems[i].IsFree && !AdsManager.CanShowTag(AdsManager.TAG_ENERGY))
             {
                 currentItems.RemoveAt(i);
                 refresh = true;
@@ -163,7 +163,7 @@ public class EnergyShop : MonoBehaviour
 
         // If the ad cannot be shown, close handling runs at once so the music and the sponsor text
         // are restored.
-        if(!AdsManager.ShowTag("7f241354", null))
+        if(!AdsManager.ShowTag(AdsManager.TAG_ENERGY, null))
         {
             OnAdsClosed();
         }
@@ -226,9 +226,9 @@ public class EnergyShop : MonoBehaviour
 
     private void PrefetchAds()
     {
-        if (AdsManager.TagIsReady("7f241354"))
+        if (AdsManager.TagIsReady(AdsManager.TAG_ENERGY))
         {
-            AdsManager.Prefetch("7f241354");
+            AdsManager.Prefetch(AdsManager.TAG_ENERGY);
         }
     }
 

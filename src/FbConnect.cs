@@ -125,7 +125,7 @@ public class FbConnect : MonoBehaviour
             // FBUID has been linked to the user!
             Singleton<RewardManager>.Instance.GenerateInstallReward(Singleton<PlayerData>.Instance.Player.invitedByUser);
         }
-        else if (result == 11)
+        else if (result == ChallengeClient.Result.FB_USER_MISMATCH)
         {
             UIManager.ShowDialogMessage(TextManager.GetText("WRN_profile_change"), gameObject, "OnChangeProfileConfirm", "OnChangeProfileCancel");
         }

@@ -46,7 +46,7 @@ public class GameDatabase : Singleton<GameDatabase>
     /// </summary>
     public void Init()
     {
-        dbFile.Load("gladiators.dat");
+        dbFile.Load(DB_File.DB_FILE);
         NameDB = Resources.Load<NameDatabase>("Misc/NameDatabase");
     }
 
@@ -84,7 +84,7 @@ public class GameDatabase : Singleton<GameDatabase>
     public void Load()
     {
         // The archive must be opened before any LoadText call, since LoadText reads from it first.
-        dbFile.Load("gladiators.dat");
+        dbFile.Load(DB_File.DB_FILE);
 
         LoadAllData();
     }

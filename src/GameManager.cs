@@ -111,8 +111,8 @@ public class GameManager : MonoBehaviour {
 	{
 		Time.timeScale = 1.0f;
 		ShowLoadingScreen(false, false);
-		sleepTimeout = -2;
-		Screen.sleepTimeout = -2;
+		sleepTimeout = SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		
 		StartCoroutine("UnloadMinigameCoroutine");
 		AudioListener.volume = 0f;
@@ -122,8 +122,8 @@ public class GameManager : MonoBehaviour {
 	{
 		Time.timeScale = 1.0f;
 		ShowLoadingScreen(false, false);
-		sleepTimeout = -2;
-		Screen.sleepTimeout = -2;
+		sleepTimeout = SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		
 		StartCoroutine("UnloadSimulationCoroutine");
 		AudioListener.volume = 0f;
@@ -187,7 +187,7 @@ public class GameManager : MonoBehaviour {
 		if (tm != null) tm.Update ();
 	}
 	
-	private int sleepTimeout = -2;
+	private int sleepTimeout = SleepTimeout.SystemSetting;
 	//Buffer for actions that need to be executed during the next update call, needed because
 	//and action could queue other actions
 	CircularQueue<Action> mActionQueue = new CircularQueue<Action> (128);
@@ -256,7 +256,7 @@ public class GameManager : MonoBehaviour {
 		if (!_initialized) return;
 		
 		if (paused) {			
-			Screen.sleepTimeout = -2;
+			Screen.sleepTimeout = SleepTimeout.SystemSetting;
 			if (AppNotifications.HasAskedPermission())
 			{
 				// The reminders are cancelled before they are rescheduled, so each pause moves
@@ -273,8 +273,7 @@ public class GameManager : MonoBehaviour {
 			                    				DateTime.UtcNow.AddDays(7));
 			}
 		} else {
-			// Restores the value last set by the unload methods. -2 is Unity's
-			// SleepTimeout.SystemSetting.
+			// Restores the value last set by the unload methods.
 			Screen.sleepTimeout = sleepTimeout;
 		}
 		
@@ -939,7 +938,7 @@ public class GameManager : MonoBehaviour {
 	{
 		_simulationConfig = config;
 		// This is an opaque ads placement id, passed through as is.
-		AdsManager.Prefetch ("672f7c6");
+		AdsManager.Prefetch (AdsManager.TAG_KORECOVERY);
 		UIManager.Instance.ResetHistory();
 		_lastState = "MainMenu";
 		// The state is set after the scene load finishes. The wait on levelLoaded then covers the

@@ -209,7 +209,7 @@ public class GameStats
 			}
 		}
 		// Winner index 0 is treated as the player's side; any other value counts as a loss.
-		if (currentResults.winner == 0)
+		if (currentResults.winner == MatchWinner.Player)
 		{
 			this[GameStats.Field.totalWins] = this[GameStats.Field.totalWins] + 1;
 			if (currentResults.ko)

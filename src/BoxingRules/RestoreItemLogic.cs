@@ -75,7 +75,7 @@ namespace BoxingRules
 				{
 					// Only the first five stat indexes are checked, and each set stat keeps the
 					// larger of its current boost and this action's value.
-					for (int j = 0; j < 5 /* assuming 5 stats */; ++j)
+					for (int j = 0; j < CharacterAttributes.numStats; ++j)
 					{
 						if (itemAction.descriptor.IsStatSet(j))
 						{

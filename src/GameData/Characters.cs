@@ -283,7 +283,7 @@ public class CharacterCareer
 	/// </summary>
 	public void UpdateMatchStats(ChallengeMatchResults results)
 	{
-		if (results.winner == 0)
+		if (results.winner == MatchWinner.Player)
 		{
 			stats.totalWins++;
 			stats.tournamentWins++;
