@@ -403,11 +403,11 @@ public class ChallengeManager : Singleton<ChallengeManager> {
 
         // The flag is read before BattleCompleted applies the result, because that call may change
         // CurrentResults.
-        bool isfinalFight = currentChallenge.CurrentResults.winner == MatchWinner.Player;
+        bool matchWon = currentChallenge.CurrentResults.winner == MatchWinner.Player;
         currentChallenge.BattleCompleted(result);
 
         Singleton<EventPublisher>.Instance.notifyEvent(GameEvent.CHALLENGE_MATCH_COMPLETED);
-        if (isfinalFight) {
+        if (matchWon) {
             Singleton<EventPublisher>.Instance.notifyEvent(GameEvent.CHALLENGE_MATCH_WON);
         }
         else if (GameEvents.ShouldHintBuyItem(Singleton<PlayerData>.Instance.Stats[GameStats.Field.totalLosses])) {

@@ -548,9 +548,8 @@ public class FighterController : MonoBehaviour, FighterAnimEventDelegate {
 					break;
 			}
 			var h = HitAreas[area];
-			// This local shadows the component's transform; it is the hit bone's transform.
-			var transform = animator.GetBoneTransform(h.bone);
-			var pos = transform.TransformPoint(h.offset);
+			var boneTransform = animator.GetBoneTransform(h.bone);
+			var pos = boneTransform.TransformPoint(h.offset);
 			ParticleEffects.Instance.EmitHitBlow(pos);
 			animator.SetTrigger("hitTrigger");
 			if(knockout)

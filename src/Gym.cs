@@ -122,9 +122,9 @@ public class Gym : MonoBehaviour, EventPublisher.Listener {
     /// </summary>
     private void UpdateButtons() {
         foreach (Transform b in buttons.transform) {
-            var dab = b.GetComponent<TutorialDisabledCondition>();
-            if (dab != null) {
-                dab.QueryConditon();
+            var condition = b.GetComponent<TutorialDisabledCondition>();
+            if (condition != null) {
+                condition.QueryConditon();
             }
         }
     }
