@@ -937,7 +937,6 @@ public class GameManager : MonoBehaviour {
 	IEnumerator LoadSimulationCoroutine (SimulationConfig config)
 	{
 		_simulationConfig = config;
-		// This is an opaque ads placement id, passed through as is.
 		AdsManager.Prefetch (AdsManager.TAG_KORECOVERY);
 		UIManager.Instance.ResetHistory();
 		_lastState = "MainMenu";

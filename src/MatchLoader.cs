@@ -27,10 +27,10 @@ public class MatchLoader : MonoBehaviour {
 		} else {
 			// The event is signalled before the check so the ad system can decide whether this tag
 			// may show now.
-			AdsManager.SignalEvent ("57112c30");
+			AdsManager.SignalEvent (AdsManager.TAG_PREMATCH);
 			AdsManager.PrefetchNextMatchIfNeeded ();
 
-			if (AdsManager.CanShowTag ("57112c30")) {
+			if (AdsManager.CanShowTag (AdsManager.TAG_PREMATCH)) {
 				StartCoroutine (StartSponsoredMatch ());
 			} else {
 				GameEventsTrigger.AddEvent (new GameManager.LoadMatchCommand(config));
@@ -64,7 +64,7 @@ public class MatchLoader : MonoBehaviour {
 		AdsManager.Instance.onAdClosed += OnAdsClosed;
 		
 		// If the ad cannot be shown, the closed handler runs at once so the match still loads.
-		if (!AdsManager.ShowTag ("57112c30")) {
+		if (!AdsManager.ShowTag (AdsManager.TAG_PREMATCH)) {
 			OnAdsClosed ();
 		}
 	}

@@ -230,8 +230,7 @@ public abstract class MiniGameController : MonoBehaviour, IGameController
         }
         if (!Application.isEditor)
         {
-            // -1 keeps the screen awake during play on device.
-            Screen.sleepTimeout = -1;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
         }
     }
 

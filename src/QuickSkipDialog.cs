@@ -63,7 +63,7 @@ public class QuickSkipDialog : MonoBehaviour
     {
         // Pushed each refresh and popped in OnClosing, so the two must stay paired per open.
         UIManager.Instance.InputControl.Push();
-        if(AdsManager.CanShowTag("34664ccd"))
+        if(AdsManager.CanShowTag(AdsManager.TAG_QUICKSKIP))
         {
             UITools.SetActive(transform, "Reduce", true);
             // With the reduce button visible the skip button shifts by buttonOffset; otherwise it

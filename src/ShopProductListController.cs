@@ -8,7 +8,7 @@ public class ShopProductListController: MonoBehaviour
     /// <summary>
     /// Rewarded-ad tag used for free items; free items are hidden while this tag cannot be shown.
     /// </summary>
-    const string FightItemAdTag = "67dfb22f";
+    const string FightItemAdTag = AdsManager.TAG_FIGHTITEMS;
 
     /// <summary>
     /// Lists with this many items or fewer are centred on their middle item instead of scrolling
