@@ -31,7 +31,6 @@ public class HUDBoxerEvents : MonoBehaviour
 	void Start()
 	{
 		// Every child of texts starts as a pooled label; more are made on demand in GetObject.
-		objectPool = new Queue<GameObject>(32);
 		foreach(Transform t in texts)
 		{
 			objectPool.Enqueue(t.gameObject);
