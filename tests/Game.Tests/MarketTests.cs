@@ -93,17 +93,10 @@ namespace Game.Tests
 				PlayerLoop.Frame();
 			}
 
-			// The players the server stand-in keeps.
-			public List<GameServer.Player> Players()
-			{
-				return (List<GameServer.Player>)typeof(GameServer.Server)
-					.GetField("_players", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.Server);
-			}
-
 			// The server sets the player's balance and the wallet is synced to it.
 			public void Wallet(int coins, int gems)
 			{
-				GameServer.Player player = Players().Single();
+				GameServer.Player player = f.Players().Single();
 				player.Coins = coins;
 				player.Gems = gems;
 				f.Run(PlayerData.Instance.Syncronize());
@@ -420,7 +413,7 @@ namespace Game.Tests
 
 		GameServer.Sale ServerSale(string id)
 		{
-			return ui.Players().SelectMany(p => p.Sales).Single(s => s.Id == id);
+			return f.Players().SelectMany(p => p.Sales).Single(s => s.Id == id);
 		}
 
 		[Fact]
@@ -696,7 +689,7 @@ namespace Game.Tests
 		public void GymSlot_TheNextLockedSlotIsBoughtAndTheOneAfterItBecomesBuyable()
 		{
 			Start();
-			ui.Players().Single().Stats["totalArenaWins"] = GameDatabase.Instance.Configuration.marketUnlockVictories;
+			f.Players().Single().Stats["totalArenaWins"] = GameDatabase.Instance.Configuration.marketUnlockVictories;
 			f.Run(PlayerData.Instance.Syncronize());
 			BoxerSelection boxers = Boxers();
 			int slots = PlayerData.Instance.GymSlotCount, coins = PlayerData.Instance.Credits.Coins;
@@ -707,7 +700,7 @@ namespace Game.Tests
 			Assert.True(UICamera.Click(SlotAction(boxers, slots)));
 			Assert.True(f.RunUntil(() => PlayerData.Instance.GymSlotCount == slots + 1));
 			Assert.Equal(coins - config.slotParams[slots].coins, PlayerData.Instance.Credits.Coins);
-			Assert.Equal(slots + 1, ui.Players().Single().GymSlots);
+			Assert.Equal(slots + 1, f.Players().Single().GymSlots);
 			Assert.False(Slot(boxers, slots).data.slotLocked);
 			Assert.True(Slot(boxers, slots + 1).data.nextToUnlock);
 			Assert.True(SlotAction(boxers, slots + 1).activeSelf);

@@ -165,6 +165,13 @@ namespace Game.Tests
 			return command;
 		}
 
+		// The players the server stand-in keeps.
+		public List<GameServer.Player> Players()
+		{
+			return (List<GameServer.Player>)typeof(GameServer.Server)
+				.GetField("_players", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Server);
+		}
+
 		// Runs frames until n more foreground commands have completed (for manager methods that send their own).
 		public void RunCommands(int n)
 		{

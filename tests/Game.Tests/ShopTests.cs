@@ -33,7 +33,7 @@ namespace Game.Tests
 
 		GameServer.Player Player
 		{
-			get { return ui.Players().Single(); }
+			get { return f.Players().Single(); }
 		}
 
 		// A shop row as the shop prefabs hold it.

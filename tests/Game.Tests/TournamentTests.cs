@@ -234,8 +234,7 @@ namespace Game.Tests
 			PlayerLoop.Run((int)(20f / PlayerLoop.FrameTime));
 			// A later ranking with one more entrant than the held one replaces the participants.
 			int count = tournament.mParticipants.Count;
-			((System.Collections.Generic.List<GameServer.Player>)typeof(GameServer.Server).GetField("_players", BindingFlags.NonPublic | BindingFlags.Instance)
-				.GetValue(f.Server)).Single().Tournament.Bots.Add(new GameServer.Participant { UserId = "900999", Name = "Late Entry" });
+			f.Players().Single().Tournament.Bots.Add(new GameServer.Participant { UserId = "900999", Name = "Late Entry" });
 			TournamentManager.Instance.Rankings(null);
 			f.RunCommands(1);
 			Assert.Equal(requests + 1, f.Server.Requests);
