@@ -18,6 +18,11 @@ public class PriorityQueue<T> where T : IComparable<T>
 		get { return _items.Count; }
 	}
 
+	public void Enqueue(T item)
+	{
+		_items.Add(item);
+	}
+
 	public T Dequeue()
 	{
 		int top = 0;

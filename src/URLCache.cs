@@ -76,6 +76,7 @@ public class URLCache {
         if(_lruMemoryCache != null) {
             _lruMemoryCache.Clear();
         }
+        _memoryCacheSize = 0;
     }
 
     public string tag {
@@ -89,8 +90,8 @@ public class URLCache {
     }
 
     /// <summary>
-    /// Memory is checked first, then storage; a storage hit is put into the dictionary under the
-    /// hashed key before trimming.
+    /// Memory is checked first, then storage; a storage hit is cached in memory under the hashed
+    /// key before trimming.
     /// </summary>
     public URLCacheMemoryInfo GetCachedDataForRequest(string URL) {
         string urlKey = GetKey(URL);
@@ -99,7 +100,7 @@ public class URLCache {
         if(info == null && _storageStrategy != null) {
             info = _storageStrategy.getCachedRequest(urlKey, URL);
             if(info != null) {
-                _memoryCache[urlKey] = info;
+                CacheResponseInMemory(urlKey, URL, info.rawData, info.size, info.expires);
                 TrimMemoryUsage();
             }
         }
@@ -258,6 +259,7 @@ public class URLCache {
         while( _lruMemoryCache.Count > 0 && _memoryCacheSize > targetSize) {
             URLCacheMemoryInfo toRemove = _lruMemoryCache.Dequeue();
 
+            _memoryCache.Remove(GetKey(toRemove.realURL));
             _memoryCacheSize -= toRemove.size;
         }
 
@@ -276,6 +278,7 @@ public class URLCache {
             urlInfo.lastAccessTime = DateTime.UtcNow;
             urlInfo.expires = cacheExpire;
             _memoryCache.Add(key, urlInfo);
+            _lruMemoryCache.Enqueue(urlInfo);
 
             _memoryCacheSize += size;
         } else {

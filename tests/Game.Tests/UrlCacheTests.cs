@@ -45,5 +45,48 @@ namespace Game.Tests
 
 			Assert.Null(cache.GetCachedDataForRequest("/user/profile"));
 		}
+
+		[Fact]
+		public void Cache_DropsTheOldestResponsesWhenFull()
+		{
+			URLCache cache = new URLCache(30, "ChallengeCache", null);
+
+			foreach (string url in new[] { "/a", "/b", "/c" })
+				cache.CacheRequest(url, url, 10, Headers("Cache-Control: max-age=60"));
+
+			Assert.Null(cache.GetCachedDataForRequest("/a"));
+			Assert.NotNull(cache.GetCachedDataForRequest("/b"));
+			Assert.NotNull(cache.GetCachedDataForRequest("/c"));
+		}
+
+		class Storage : URLStorageProvider
+		{
+			public int reads;
+
+			public void initialize() { }
+
+			public URLCacheMemoryInfo getCachedRequest(string key, string url)
+			{
+				reads++;
+				return new URLCacheMemoryInfo { realURL = url, rawData = url, size = 10, expires = System.DateTime.UtcNow.AddMinutes(1) };
+			}
+
+			public void storeRequestForURL(string key, string url, object data, int size, System.DateTime expires) { }
+		}
+
+		[Fact]
+		public void Cache_CountsResponsesReadFromStorage()
+		{
+			Storage storage = new Storage();
+			URLCache cache = new URLCache(20, "ChallengeCache", storage);
+
+			cache.GetCachedDataForRequest("/a");
+			cache.GetCachedDataForRequest("/a");
+			Assert.Equal(1, storage.reads);
+
+			cache.GetCachedDataForRequest("/b");
+			cache.GetCachedDataForRequest("/a");
+			Assert.Equal(3, storage.reads);
+		}
 	}
 }
