@@ -282,8 +282,7 @@ public class MiniGameScore
     {
         results.perfectShots = targetPerfectHit;
         results.goodShots = targetGoodHit;
-        // poorShots carries the miss count, not PoorHit.
-        results.poorShots = targetMiss;
+        results.poorShots = targetPoorHit;
         results.hits = targetHit;
         results.misses = targetMiss;
         results.energyRestored = 0;

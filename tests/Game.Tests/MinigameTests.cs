@@ -119,6 +119,7 @@ namespace Game.Tests
 			typeof(MiniGameController).GetMethod("WriteResults", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
 			MiniResults results = config.results;
 			Assert.Equal(1, results.perfectShots);
+			Assert.Equal(0, results.poorShots);
 			Assert.Equal(1, results.hits);
 			Assert.Equal(1, results.misses);
 			Assert.Equal(QTERank.Normal, results.performance);
