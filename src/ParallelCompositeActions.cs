@@ -24,12 +24,12 @@ public class ParallelCompositeActions : AbstractCompositeAction
 			if (!action.isCompleted)
 			{
 				action.OnUpdate(dt);
-				completed &= all_completed;
+				if (action.isCompleted) action.OnEnd();
+				completed &= action.isCompleted;
 			}
 			else
 			{
-				action.OnEnd();
-				completed = false;
+				completed &= all_completed;
 			}
 		}
 		mCompleted = completed;
