@@ -436,6 +436,7 @@ public class TournamentView : MonoBehaviour {
 		// show cup sprite if promoted
 		if (group.promoteToNextCategory)
 		{
+			row.cup.gameObject.SetActive(true);
 			UITools.ChangeSpriteAtPath(row.cup, "scaled/img_cup", category.icon, true);
 		}
 		// hide if no promote
@@ -450,19 +451,19 @@ public class TournamentView : MonoBehaviour {
 		// rewards (only coins & gems supported, no other reward!)
 		if (group.reward.coins > 0 && group.reward.gems > 0)
 		{
-			UITools.SetLabelIncrement(row.coins, group.reward.coins);
-			UITools.SetLabelIncrement(row.bucks, group.reward.gems);
+			UITools.SetLabelIncrement(row.coins.transform, group.reward.coins);
+			UITools.SetLabelIncrement(row.bucks.transform, group.reward.gems);
 		}
 		else if (group.reward.coins > 0)
 		{
-			UITools.SetLabelIncrement(row.coins, group.reward.coins);
+			UITools.SetLabelIncrement(row.coins.transform, group.reward.coins);
 
 			// disable icon
 			row.bucks.gameObject.SetActive(false);
 		}
 		else if (group.reward.gems > 0)
 		{
-			UITools.SetLabelIncrement(row.bucks, group.reward.gems);
+			UITools.SetLabelIncrement(row.bucks.transform, group.reward.gems);
 			
 			row.coins.gameObject.SetActive(false);
 		}

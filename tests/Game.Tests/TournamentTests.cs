@@ -204,7 +204,8 @@ namespace Game.Tests
 			Assert.Equal(1, boxer.FightItemSlots);
 			Assert.Equal(tournament.tier, PlayerData.Instance.CurrentTier);
 
-			// The next season is a new one, joined from the list again.
+			// The next season is a new one, joined from the list again; its groups come in the other order.
+			f.Server.Data.Groups.Rows.Reverse();
 			UIManager.ShowView(list.gameObject, UIManager.OpenMode.Panel);
 			Assert.True(f.RunUntil(() => list.gameObject.activeSelf));
 			PlayerLoop.Frame();
@@ -212,6 +213,11 @@ namespace Game.Tests
 			Assert.True(f.RunUntil(() => view.gameObject.activeSelf && TournamentManager.Instance.activeTournament != null));
 			Assert.True(TournamentManager.Instance.activeTournament.isRunning);
 			Assert.True(TournamentManager.Instance.activeTournament.endDate > tournament.endDate);
+			TournamentGroupRow promotion = null;
+			Assert.True(f.RunUntil(() => (promotion = view.grid.GetComponentsInChildren<TournamentGroupRow>(true).LastOrDefault()) != null
+				&& promotion.groupId.text == TextManager.GetText("GROUP_PROMOTION")));
+			Assert.True(promotion.cup.gameObject.activeSelf);
+			Assert.True(promotion.bucks.gameObject.activeSelf);
 		}
 
 		[Fact]
