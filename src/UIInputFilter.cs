@@ -93,7 +93,7 @@ public class UIInputFilter
     /// <summary>
     /// current must end with the high surrogate when ch is its low half.
     /// </summary>
-    public static char SymbolsFilter(string current, char ch)
+    public static char SymbolsFilter(StringBuilder current, char ch)
     {
         if (Char.IsHighSurrogate(ch))
         {
@@ -105,6 +105,7 @@ public class UIInputFilter
 			int value = Char.ConvertToUtf32(highSurrogate, ch);
 			if (IsSymbol(value)) 
 			{ 
+				current.Length -= 1;
                 return '\0';
 			}
             return ch;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -20,15 +21,17 @@ namespace Game.Tests
 		}
 
 		[Theory]
-		[InlineData('x', '\u2192', '\0')]
-		[InlineData('x', '\u3000', '\0')]
-		[InlineData('x', 'a', 'a')]
-		[InlineData('x', '\u00e8', '\u00e8')]
-		[InlineData('\ud835', '\udc00', '\0')]
-		[InlineData('\ud83d', '\ude00', '\ude00')]
-		public void SymbolsFilter_RejectsSymbolBlocks(char previous, char ch, char result)
+		[InlineData('x', '\u2192', '\0', false)]
+		[InlineData('x', '\u3000', '\0', false)]
+		[InlineData('x', 'a', 'a', false)]
+		[InlineData('x', '\u00e8', '\u00e8', false)]
+		[InlineData('\ud835', '\udc00', '\0', true)]
+		[InlineData('\ud83d', '\ude00', '\ude00', false)]
+		public void SymbolsFilter_RejectsSymbolBlocks(char previous, char ch, char result, bool dropsPrevious)
 		{
-			Assert.Equal(result, UIInputFilter.SymbolsFilter("x" + previous, ch));
+			StringBuilder current = new StringBuilder("x" + previous);
+			Assert.Equal(result, UIInputFilter.SymbolsFilter(current, ch));
+			Assert.Equal(dropsPrevious ? "x" : "x" + previous, current.ToString());
 		}
 
 		[Fact]
