@@ -109,7 +109,10 @@ public class UIToast : MonoBehaviour, EventPublisher.Listener {
     }
 
     public void EnqueueMessage(string title, string text, string link, float duration = 0f) {
-        _instance.EnqueueMessage(_instance.CreateEvent(link, null, new ToastMessage(title, text, link, duration)));
+        var ev = _instance.CreateEvent(link, null, new ToastMessage(title, text, link, duration));
+        ev.localizedTittle = TextManager.GetText(title);
+        ev.localizedMessage = TextManager.GetText(text);
+        _instance.EnqueueMessage(ev);
     }
 
     /// <summary>

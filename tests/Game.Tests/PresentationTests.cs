@@ -17,6 +17,24 @@ namespace Game.Tests
 			f.Dispose();
 		}
 
+		// Toasts: one queued by its title and message keys shows their texts.
+		[Fact]
+		public void Toast_ShowsTheTextsOfTheKeysItIsGiven()
+		{
+			GameObject go = new GameObject("UIToast");
+			var toast = go.AddComponent<UIToast>();
+			toast.anchor = go.transform;
+			toast.toastView = UiKit.Child(go, "view");
+			toast.toastView.AddComponent<UIPanel>();
+			toast.toastView.AddComponent<BoxCollider>();
+			UILabel title = UiKit.Label(toast.toastView, "txt_title"), message = UiKit.Label(toast.toastView, "txt_message");
+
+			toast.EnqueueMessage("TXT_betting_results", "TXT_bet_won", "missions");
+
+			Assert.Equal(TextManager.GetText("TXT_betting_results"), title.text);
+			Assert.Equal(TextManager.GetText("TXT_bet_won"), message.text);
+		}
+
 		// Arena cameras: the scene fader clears from black on entering, then switches its panel off; leaving
 		// fades back to black and keeps the cover.
 		[Fact]
