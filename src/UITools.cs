@@ -525,8 +525,9 @@ public class UITools
 	{
 		if (sprite != null && spriteName != null)
 		{
-			// Unlike the Transform overload, this one does not activate sprite first.
-			UISprite uiSprite = sprite.GetComponentInChildren<UISprite>();
+			// Unlike the Transform overload, this one does not activate sprite first; an inactive
+			// sprite is changed where it is.
+			UISprite uiSprite = sprite.GetComponentInChildren<UISprite>(true);
 			ChangeSprite(uiSprite, spriteName, searchInDatabase, makePixelPerfect);
 		}
 	}
