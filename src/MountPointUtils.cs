@@ -87,6 +87,9 @@ public static class MountPointUtils
             else
             {
                 destMount = dest.mountPoints[i];
+                // A root mount point's node is the avatar itself, so a bone mount needs a node of its own.
+                if (destMount.bone == ReferenceBone.Root && srcMount.bone != ReferenceBone.Root)
+                    destMount.nodeObject = new GameObject("MP_" + srcMount.name);
 
                 destMount.name = srcMount.name;
                 destMount.SetBone(srcMount.bone);

@@ -604,5 +604,24 @@ namespace Game.Tests
 			Assert.True(stored.ParseBool("skip2"));
 			Assert.Empty(f.Exceptions);
 		}
+
+		[Fact]
+		public void MountPointCopy_GivesABoneMountItsOwnNode_WhereARootOneWas()
+		{
+			var dest = new GameObject("Dest");
+			dest.AddComponent<Animator>();
+			MountPoints destMounts = dest.AddComponent<MountPoints>();
+			destMounts.AddMountPoint("HELMET");
+			var source = new GameObject("Source");
+			source.AddComponent<Animator>();
+			MountPoints sourceMounts = source.AddComponent<MountPoints>();
+			sourceMounts.AddMountPoint("HELMET", ReferenceBone.Head);
+
+			MountPointUtils.Copy(destMounts, sourceMounts);
+
+			MountPoint helmet = destMounts.GetMP("HELMET");
+			Assert.Equal("Dest", dest.name);
+			Assert.Equal(dest.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Head), helmet.nodeObject.transform.parent);
+		}
 	}
 }
