@@ -255,7 +255,8 @@ public class FacebookWrapper : Singleton<FacebookWrapper>
 		}
 		
 		// Takes up a session that is still valid from a previous run without raising the login
-		// event; CheckLoginStatusChanged raises it later.
+		// event: this runs in the boot's Init state, before the screens that listen for it start
+		// and read isLoggedIn.
 		if( FB.IsLoggedIn )
 		{
 			this.currentSignedUser = AccessToken.CurrentAccessToken.UserId;
