@@ -56,5 +56,52 @@ namespace Game.Tests
 			}
 			Assert.True(inPlace > 0);
 		}
+
+		[Fact]
+		public void ChangeSprite_ChangesAnInactiveSpriteWhereItIs()
+		{
+			UnityEngine.GameObject icon = new UnityEngine.GameObject("icon");
+			UISprite sprite = icon.AddComponent<UISprite>();
+			icon.SetActive(false);
+
+			UITools.ChangeSprite(icon, "pause_icon", false, false);
+
+			Assert.Equal("pause_icon", sprite.spriteName);
+			Assert.False(icon.activeSelf);
+		}
+
+		class Step : AbstractAction
+		{
+			public int frames, ends;
+
+			public override void OnUpdate(float dt) { mCompleted = --frames <= 0; }
+
+			public override void OnEnd() { ends++; }
+		}
+
+		class Parallel : ParallelCompositeActions
+		{
+			public Parallel(params AbstractAction[] actions) { mActions.AddRange(actions); }
+		}
+
+		[Fact]
+		public void ParallelActions_CompleteWhenTheLastOneDoes_EndingEachOnce()
+		{
+			Step shortStep = new Step(), longStep = new Step();
+			Parallel both = new Parallel(shortStep, longStep);
+			both.Start();
+			shortStep.frames = 1;
+			longStep.frames = 3;
+
+			for (int frame = 1; frame <= 2; frame++)
+			{
+				both.OnUpdate(0.1f);
+				Assert.False(both.isCompleted, "completed at frame " + frame);
+			}
+			both.OnUpdate(0.1f);
+			Assert.True(both.isCompleted);
+			Assert.Equal(1, shortStep.ends);
+			Assert.Equal(1, longStep.ends);
+		}
 	}
 }
